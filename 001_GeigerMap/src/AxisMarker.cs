@@ -216,9 +216,9 @@ namespace GeigerMap
                 bounds[1] = orgY;
                 bounds[2] = orgX; 
                 bounds[3] = orgY;
-                GrmMath.JoinRect(bounds, dirX, dirY);
-                GrmMath.JoinRect(bounds, rngX2,  rngY2);
-                GrmMath.JoinRect(bounds, rngX1,  rngY1);
+                LanvinexMath.JoinRect(bounds, dirX, dirY);
+                LanvinexMath.JoinRect(bounds, rngX2,  rngY2);
+                LanvinexMath.JoinRect(bounds, rngX1,  rngY1);
                 Bounds = bounds;
             }
         }
@@ -253,7 +253,7 @@ namespace GeigerMap
                     Point pos = GridToScreen(renderer, 0, 0);
                     Point posB = GridToScreen(renderer, 0, 1);
                     // pix is the screen length of 1 m. Above 10 px the 1 m mesh is drawn.
-                    double pix = GrmMath.Distance(pos.X, pos.Y, posB.X, posB.Y);
+                    double pix = LanvinexMath.Distance(pos.X, pos.Y, posB.X, posB.Y);
                     bool isLevelMesh = false;
                     if (pix > 10) isLevelMesh = true; 
                     int ditsR = 3;
@@ -261,7 +261,7 @@ namespace GeigerMap
                     // Labels use the screen length of 3 m as font size and are left out below 6
                     // px.
                     posB = GridToScreen(renderer, 0, ditsR);
-                    pix = GrmMath.Distance(pos.X, pos.Y, posB.X, posB.Y);
+                    pix = LanvinexMath.Distance(pos.X, pos.Y, posB.X, posB.Y);
 
                     Font labelFnt = null;
                     if (pix >= 6)
@@ -423,7 +423,7 @@ namespace GeigerMap
                         // pos still holds the screen origin set for the start control, so this
                         // measures the screen length of 20 m. Code that reassigns pos before here
                         // changes the title size.
-                        pix = GrmMath.Distance(pos.X, pos.Y, posB.X, posB.Y);
+                        pix = LanvinexMath.Distance(pos.X, pos.Y, posB.X, posB.Y);
                         labelFnt = pix < 3 ? null : new Font("メイリオ", (float)pix, FontStyle.Bold | FontStyle.Italic);
                         if (labelFnt != null)
                         {
@@ -435,7 +435,7 @@ namespace GeigerMap
                             posB = GridToScreen(renderer, RangeX, 0);
                             // The title is turned to the screen angle of the X axis, brought into
                             // 0 to 360 degrees.
-                            double dir = GrmMath.ToDegree(Math.Atan2(posB.Y - pos.Y, posB.X - pos.X));
+                            double dir = LanvinexMath.ToDegree(Math.Atan2(posB.Y - pos.Y, posB.X - pos.X));
                             if (dir < 0)
                                 dir += 360;
 

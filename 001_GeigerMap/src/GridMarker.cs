@@ -279,7 +279,7 @@ namespace GeigerMap
 
                     Point p1 = BaseAxis.GridToScreen(renderer, 0, 0);
                     Point p2 = BaseAxis.GridToScreen(renderer, 0, fontSize);
-                    double dist = GrmMath.Distance(p1.X, p1.Y, p2.X, p2.Y);
+                    double dist = LanvinexMath.Distance(p1.X, p1.Y, p2.X, p2.Y);
 
                     Font afont = (dist < 6) ? null : new Font("メイリオ", (float)dist, FontStyle.Bold | FontStyle.Italic);
 
@@ -383,7 +383,7 @@ namespace GeigerMap
                         double r = 0.3 * PitchX;
                         p1 = BaseAxis.GridToScreen(renderer, 0, 0);
                         p2 = BaseAxis.GridToScreen(renderer, 0, r);
-                        r = GrmMath.Distance(p1.X, p1.Y, p2.X, p2.Y);
+                        r = LanvinexMath.Distance(p1.X, p1.Y, p2.X, p2.Y);
 
                         pen = new Pen(Color.ForestGreen, 2);
                         fillBrush = new SolidBrush(Color.FromArgb(128, Color.White));
@@ -393,7 +393,7 @@ namespace GeigerMap
 
                         p1 = BaseAxis.GridToScreen(renderer, 0, 0);
                         p2 = BaseAxis.GridToScreen(renderer, 0, fontSize);
-                        dist = GrmMath.Distance(p1.X, p1.Y, p2.X, p2.Y);
+                        dist = LanvinexMath.Distance(p1.X, p1.Y, p2.X, p2.Y);
 
                         afont = (dist < 6) ? null : new Font("メイリオ", (float)dist, FontStyle.Bold | FontStyle.Italic);
 

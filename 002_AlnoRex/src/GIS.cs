@@ -11,7 +11,6 @@ using AlnoRex.StdCtrls;
 using AlnoRex.Plugins;
 using AlnoRex.Coordinate;
 using AlnoRex.WMS;
-using AlnoRex.Info;
 
 namespace AlnoRex
 {
@@ -226,9 +225,9 @@ namespace AlnoRex
 			get{ return m_wms; }
 		}
 
-		public static LanvinexMainForm AppMainForm
+		public static GrmMainForm AppMainForm
 		{
-			get{ return LanvinexMainForm.MainForm; }
+			get{ return GrmMainForm.MainForm; }
 		}
 
 		public static bool IsExtension

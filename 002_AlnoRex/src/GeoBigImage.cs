@@ -7,7 +7,6 @@ using System.Drawing.Imaging;
 
 using System.Runtime.InteropServices;
 
-using GIS;
 using AlnoRex.Coordinate;
 
 namespace AlnoRex
@@ -232,7 +231,7 @@ namespace AlnoRex
             {
                 m_cashFiles = new ArrayList();
                 m_meshFiles = new ArrayList();
-                StreamReader sr = new StreamReader(filename, Localizer.CurrentEncoding);
+                StreamReader sr = new StreamReader(filename, GIS.Localizer.CurrentEncoding);
                 int lin = 1;
                 while(sr.Peek() >= 0)
                 {
@@ -352,7 +351,7 @@ namespace AlnoRex
                 return;
 
             ArrayList items = new ArrayList();
-            StreamReader sr = new StreamReader(indexFile, Localizer.CurrentEncoding);
+            StreamReader sr = new StreamReader(indexFile, GIS.Localizer.CurrentEncoding);
             BinaryWriter bw = new BinaryWriter(new FileStream(cashFile, FileMode.Create, FileAccess.Write));
             Int32 ver = 2; // version
             GeoCoord tokyo = GeoCoords.TokyoDatum;
@@ -977,7 +976,7 @@ namespace AlnoRex
                 else
                     return -1;
             }
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(name + "\\index.csv", false, Localizer.CurrentEncoding);
+            System.IO.StreamWriter sw = new System.IO.StreamWriter(name + "\\index.csv", false, GIS.Localizer.CurrentEncoding);
             
             // Write original image parameter
             string format_lvorg = "{0:F},{1:F},{2:F},{3:F},{4:F},{5:F},{6:F},{7:F},{8},{9},{10}";
@@ -1582,6 +1581,15 @@ namespace AlnoRex
         }
 
         /// <summary>
+        /// Band images of m_meshPix rows each, made as GeoBigImageEx makes them.
+        /// </summary>
+        private bool TiffToBandImages(string fileName, int bandRows, ArrayList bands)
+        {
+            bool is1bit = false;
+            return new GeoBigImageEx().TiffToBandImages(fileName, bandRows, bands, ref is1bit);
+        }
+
+        /// <summary>
         /// Legacy folder cache for TIFFs that are too large for GDI+. It is built from horizontal
         /// band images of m_meshPix rows each, produced by TiffToBandImages.
         /// </summary>
@@ -1590,7 +1598,7 @@ namespace AlnoRex
             if (!System.IO.File.Exists(fileName))
                 return -1;
 
-            byte[] fnb = Localizer.CurrentEncoding.GetBytes(fileName);
+            byte[] fnb = GIS.Localizer.CurrentEncoding.GetBytes(fileName);
             if (!OpenTiffFile(fnb))
                 return -1;
                 
@@ -1617,7 +1625,7 @@ namespace AlnoRex
                 System.IO.Directory.CreateDirectory(name);
 
             // making index file
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(name + "\\index.csv", false, Localizer.CurrentEncoding);
+            System.IO.StreamWriter sw = new System.IO.StreamWriter(name + "\\index.csv", false, GIS.Localizer.CurrentEncoding);
 
             // making the first image file from given large geo-tiff
             int width  = src_w / 4;
@@ -1774,7 +1782,7 @@ namespace AlnoRex
             if (!System.IO.File.Exists(fileName))
                 return -1;
 
-            byte[] fnb = Localizer.CurrentEncoding.GetBytes(fileName);
+            byte[] fnb = GIS.Localizer.CurrentEncoding.GetBytes(fileName);
             if(!OpenTiffFile(fnb))
                 return -1;
                 
@@ -2060,7 +2068,7 @@ namespace AlnoRex
             if (!System.IO.File.Exists(filename))
                 return size;
 
-            byte[] fnb = Localizer.CurrentEncoding.GetBytes(filename);
+            byte[] fnb = GIS.Localizer.CurrentEncoding.GetBytes(filename);
             if (!OpenTiffFile(fnb))
                 return size;
 
@@ -2085,7 +2093,7 @@ namespace AlnoRex
             if(!System.IO.File.Exists(fileName))
                 return -1;
 
-			byte[] fnb = Localizer.CurrentEncoding.GetBytes(fileName);
+			byte[] fnb = GIS.Localizer.CurrentEncoding.GetBytes(fileName);
             if(!OpenTiffFile(fnb))
                 return -1;
                 

@@ -1849,6 +1849,85 @@ namespace AlnoRex
         }
 
         /// <summary>
+        /// Converts the TIFF into horizontal band images of bandRows rows each (the last band takes
+        /// the rest), written as .bmp files in the temporary folder and listed in files from the
+        /// top band down. 1-bit and 8-bit single-sample images keep a palette (the TIFF's colour
+        /// map, or grey levels; is1bit is set for 1-bit), 3- and 4-sample images become 24-bit RGB.
+        /// Tiled TIFFs are read only when 8-bit single-sample, as GetTiledScanLine copies one byte
+        /// per pixel. Returns false when the TIFF cannot be opened, has another layout, or a read
+        /// fails; bands already written stay listed.
+        /// </summary>
+        internal bool TiffToBandImages(string fileName, int bandRows, ArrayList files, ref bool is1bit)
+        {
+            if (!OpenTiffFile(GIS.Localizer.CurrentEncoding.GetBytes(fileName))) return false;
+            int width = 0, height = 0;
+            GetTiffSize(ref width, ref height);
+            int bits = GetTiffBitsPerSample();
+            int samples = GetTiffSamplesPerPixel();
+            int photometric = GetPhotometric();
+            bool tiled = GetNumberOfTiles() > 0;
+            bool ok = (bits == 8 && samples == 1) || (!tiled && ((bits == 1 && samples == 1) || (bits == 8 && samples >= 3)));
+            is1bit = (bits == 1);
+            PixelFormat format = is1bit ? PixelFormat.Format1bppIndexed
+                : (samples == 1 ? PixelFormat.Format8bppIndexed : PixelFormat.Format24bppRgb);
+            int rowBytes = is1bit ? (width + 7) / 8 : (samples == 1 ? width : width * 3);
+            byte[] line = null;
+            byte[] row = new byte[rowBytes];
+            for (int top = 0; ok && top < height; top += bandRows)
+            {
+                int rows = Math.Min(bandRows, height - top);
+                Bitmap band = new Bitmap(width, rows, format);
+                if (format != PixelFormat.Format24bppRgb)
+                {
+                    // Palette TIFFs (photometric 3) bring their colour map; otherwise grey levels,
+                    // reversed when 0 is white (photometric 0).
+                    if (photometric == 3) SetColorPalette(band);
+                    else
+                    {
+                        ColorPalette pal = band.Palette;
+                        for (int i = 0; i < pal.Entries.Length; i++)
+                        {
+                            int v = i * 255 / (pal.Entries.Length - 1);
+                            if (photometric == 0) v = 255 - v;
+                            pal.Entries[i] = Color.FromArgb(v, v, v);
+                        }
+                        band.Palette = pal;
+                    }
+                }
+                BitmapData bd = band.LockBits(new Rectangle(0, 0, width, rows), ImageLockMode.WriteOnly, format);
+                for (int y = 0; ok && y < rows; y++)
+                {
+                    // Rows are requested from 0 upward, as the scan line readers need.
+                    ok = (tiled ? GetTiledScanLine(top + y, ref line) : GetStrippedScanLine(top + y, ref line)) >= 0;
+                    if (!ok) break;
+                    if (samples >= 3)
+                    {
+                        // TIFF pixels are R,G,B(,A); a 24-bit bitmap row is B,G,R.
+                        for (int x = 0; x < width; x++)
+                        {
+                            row[3 * x] = line[samples * x + 2];
+                            row[3 * x + 1] = line[samples * x + 1];
+                            row[3 * x + 2] = line[samples * x];
+                        }
+                    }
+                    else Array.Copy(line, row, rowBytes);
+                    Marshal.Copy(row, 0, bd.Scan0 + y * bd.Stride, rowBytes);
+                }
+                band.UnlockBits(bd);
+                if (ok)
+                {
+                    // Path.Combine: GDI+ opens the path as given (Mono maps no backslashes there).
+                    string file = Path.Combine(GIS.TmpPath, Path.GetFileNameWithoutExtension(fileName) + "_band" + files.Count + ".bmp");
+                    band.Save(file, ImageFormat.Bmp);
+                    files.Add(file);
+                }
+                band.Dispose();
+            }
+            CloseTiffFile();
+            return ok;
+        }
+
+        /// <summary>
         /// Returns 0x0 if the file is missing or LibTiff cannot open it.
         /// </summary>
         public static Size GetSizeOfLargeTiff(string filename)

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 
 using AlnoRex.Coordinate;
 using AlnoRex.DataConvert.Shape;
-using AlnoRex.DataConvert.GrmFile;
 
 namespace AlnoRex
 {
@@ -47,6 +46,13 @@ namespace AlnoRex
 		protected bool				m_visible = true;	// 表示/非表示
 		protected int				m_linkID;			// リンク先ID
 		protected string			m_linkCode;			// リンクコード
+
+		/// <summary> HitTestIsJoint の戻り値 </summary>
+		public enum JointResultCode
+		{
+			JOIN_NOTHING = 0,	// 接合していない
+			JOIN_POINT = 1		// 点(始点)が一致
+		}
 
 		abstract public GeoObject Clone();
 		abstract public GeoObjTypes ObjType {get;}

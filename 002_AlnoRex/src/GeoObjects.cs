@@ -98,7 +98,7 @@ namespace AlnoRex
         {
             // Results 1 and 2 both count as a hit, which this method treats as inside or on the
             // boundary.
-            int rt = GrmMath.IsPointInsideArea(m_x,m_y,pointCount,area);
+            int rt = LanvinexMath.IsPointInsideArea(m_x,m_y,pointCount,area);
             return (rt == 1 ||
                     rt == 2);
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using AlvaNia.GIS;
 using AlnoRex.DataConvert.Shape;
 
 namespace AlnoRex

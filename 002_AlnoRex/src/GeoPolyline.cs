@@ -253,7 +253,7 @@ namespace AlnoRex
                         double ymin = Math.Min(points[2 * n + 1], points[2 * n + 3]);
                         double ymax = Math.Max(points[2 * n + 1], points[2 * n + 3]);
                         if (ymax < rect[1] || ymin > rect[3]) continue;
-                        int r = GrmMath.IsLineInsideArea(points[2 * n], points[2 * n + 1],
+                        int r = LanvinexMath.IsLineInsideArea(points[2 * n], points[2 * n + 1],
                             points[2 * n + 2], points[2 * n + 3], 5, array);
                         // Only result 2 counts as a hit here; every vertex was already outside, so
                         // only a segment crossing the rectangle makes it a hit.
@@ -272,23 +272,23 @@ namespace AlnoRex
             bool counter_clock = false;
             // The area is made to run one way before testing; the true result flags the reversal
             // that must be undone.
-            counter_clock = GrmMath.IsClockwise(pointCount, area);
+            counter_clock = LanvinexMath.IsClockwise(pointCount, area);
             // ReversePoints changes the caller's array, so every return below reverses it back
             // first.
-            if (counter_clock) GrmMath.ReversePoints(pointCount, area);
+            if (counter_clock) LanvinexMath.ReversePoints(pointCount, area);
             if (boundary == Boundary.Inner)
             {
                 for (int i = 0; i < m_points.Length; i++)
                 {
                     double[] points = m_points[i];
                     for (int n = 0; n < points.Length / 2; n++)
-                        if (GrmMath.IsPointInsideArea(points[n * 2], points[n * 2 + 1], pointCount, area) == 3)
+                        if (LanvinexMath.IsPointInsideArea(points[n * 2], points[n * 2 + 1], pointCount, area) == 3)
                         {
-                            if (counter_clock) GrmMath.ReversePoints(pointCount, area);
+                            if (counter_clock) LanvinexMath.ReversePoints(pointCount, area);
                             return false;
                         }
                 }
-                if (counter_clock) GrmMath.ReversePoints(pointCount, area);
+                if (counter_clock) LanvinexMath.ReversePoints(pointCount, area);
                 return true;
             }
             else
@@ -300,10 +300,10 @@ namespace AlnoRex
                     double[] points = m_points[i];
                     for (int n = 0; n < points.Length / 2 - 1; n++)
                     {
-                        int r = GrmMath.IsLineInsideArea(points[n * 2], points[n * 2 + 1],
+                        int r = LanvinexMath.IsLineInsideArea(points[n * 2], points[n * 2 + 1],
                                 points[n * 2 + 2], points[n * 2 + 3], pointCount, area);
                         if (r == 2) {
-                            if (counter_clock) GrmMath.ReversePoints(pointCount, area);
+                            if (counter_clock) LanvinexMath.ReversePoints(pointCount, area);
                             return true; // 当たり
                         }
                         if (flag < 0) flag = r;
@@ -312,13 +312,13 @@ namespace AlnoRex
                             // Segments giving different results means the line has parts both in
                             // and out of the area, which counts as a hit.
                             if (r != flag) {
-                                if (counter_clock) GrmMath.ReversePoints(pointCount, area);
+                                if (counter_clock) LanvinexMath.ReversePoints(pointCount, area);
                                 return true;
                             }
                         }
                     }
                 }
-                if (counter_clock) GrmMath.ReversePoints(pointCount, area);
+                if (counter_clock) LanvinexMath.ReversePoints(pointCount, area);
                 // With no crossing and all segments alike, the line hits only if that shared
                 // result is 1.
                 return flag == 1;
@@ -338,7 +338,7 @@ namespace AlnoRex
                 // part; the first crossing stops the search and its point is left in cx, cy.
                 for (int n = 0; n < pointCount - 1; ++n)
                 {
-                    bool r = GrmMath.IsLinePolylineCross(area[2 * n], area[2 * n + 1], area[2 * n + 2], area[2 * n + 3],
+                    bool r = LanvinexMath.IsLinePolylineCross(area[2 * n], area[2 * n + 1], area[2 * n + 2], area[2 * n + 3],
                         points.Length / 2, points, ref cx, ref cy);
                     if (r) return r;
                 }
@@ -355,7 +355,7 @@ namespace AlnoRex
             {
                 double[] points = m_points[i];
 
-               bool r = GrmMath.IsHLinePolylineCross(xs, ys, xe,
+               bool r = LanvinexMath.IsHLinePolylineCross(xs, ys, xe,
                         points.Length / 2, points, ref cx, ref cy);
                 if (r) return r;
             }
@@ -377,7 +377,7 @@ namespace AlnoRex
 
                 for (int n = 0; n < pointCount - 1; ++n)
                 {
-                    int nc = GrmMath.GetLinePolylineCross(area[2 * n], area[2 * n + 1], area[2 * n + 2], area[2 * n + 3],
+                    int nc = LanvinexMath.GetLinePolylineCross(area[2 * n], area[2 * n + 1], area[2 * n + 2], area[2 * n + 3],
                         points.Length / 2, points, crossPoints);
                     if (nc > 0) 
                         sum+=nc;
@@ -417,7 +417,7 @@ namespace AlnoRex
             for (int i = 0; i < m_points.Length; i++)
             {
                 double[] points = m_points[i];
-                double d = GrmMath.PolylineNear(x, y, points.Length/2, points, ref tx, ref ty);
+                double d = LanvinexMath.PolylineNear(x, y, points.Length/2, points, ref tx, ref ty);
                 if (dist < 0 || d < dist) dist = d;
             }
             // PolylineNear is taken here as a squared distance, so the square root is applied once

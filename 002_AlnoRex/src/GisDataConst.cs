@@ -15,7 +15,16 @@ namespace AlnoRex
         Cnt = 0x05,   // 等高線	
         Mmd = 0x06,   // メッシュの境界線	
         Img = 0x07,   // 画像データ	
-        Pgn = 0x08    // 多角形	
+        Pgn = 0x08,   // 多角形	
+
+        // 別名
+        Line = Lin, LINE = Lin, Polyline = Lin, PointLabel = Lin,
+        Point = Pnt, GeoPoint = Pnt, Obj = Pnt,
+        Text = Str, Label = Str, GeoText = Str,
+        Attribute = Sym,
+        Mesh = Mmd,
+        Image = Img,
+        Polygon = Pgn, GeoPolygon = Pgn, Rect = Pgn
     }
 
     // 単位
@@ -33,7 +42,13 @@ namespace AlnoRex
         Year = 9,
         Month = 10,
         Day = 11,
-        Hour = 12
+        Hour = 12,
+
+        // 別名
+        Degrees = Degree,
+        Arc_Second = Second,
+        Meter = m,
+        METER = m
     }
 
     // サイズの計量単位
@@ -55,6 +70,10 @@ namespace AlnoRex
         /// </summary>
         Inner = 1,
         InnerOrCross = 2,
-        Cross = 3
+        Cross = 3,
+
+        // 別名
+        Intersect = InnerOrCross,
+        Partial = InnerOrCross
     }
 }

@@ -53,7 +53,7 @@ namespace AlnoRex
 			MapName = (isJp ? "新規地点情報" : "NewFile") + m_lastNewFileNo.ToString();
 			MapCoord = GeoCoords.WorldJGD2000;
 			// Requires an active map view. The new map's bounds and home view are taken from it.
-			m_mapBounds = GrmMath.GetBounds(4, MapView.ActiveMapView.GetViewBounds());
+			m_mapBounds = LanvinexMath.GetBounds(4, MapView.ActiveMapView.GetViewBounds());
 			HomeView.Copy(MapView.ActiveMapView.ViewArea);
 			HomeView.Time = DateTime.Today;
 		}

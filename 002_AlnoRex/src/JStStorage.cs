@@ -486,7 +486,7 @@ namespace AlnoRex {
                     // Progress is reported every 100 records. If the main form returns false, the
                     // build stops and no tree file is written for this run.
                     if (count % 100 == 0)
-                        if (!LanvinexMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
+                        if (!GrmMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
                             return false;
                     count++;
                 }
@@ -511,7 +511,7 @@ namespace AlnoRex {
                     tree.Insert(points, jfr.CurrSeekPos - sobj.GetRecordSize());
 
                     if (count % 100 == 0)
-                        if (!LanvinexMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
+                        if (!GrmMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
                             return false;
                     count++;
                 }
@@ -536,7 +536,7 @@ namespace AlnoRex {
                     tree.Insert(points, jfr.CurrSeekPos - symobj.GetRecordSize());
 
                     if (count % 100 == 0)
-                        if (!LanvinexMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
+                        if (!GrmMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
                             return false;
                     count++;
                 }
@@ -563,7 +563,7 @@ namespace AlnoRex {
                     tree.Insert(points, jfr.CurrSeekPos - conobj.GetRecordSize());
 
                     if (count % 100 == 0)
-                        if (!LanvinexMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
+                        if (!GrmMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
                             return false;
                     count++;
                 }
@@ -588,7 +588,7 @@ namespace AlnoRex {
                     tree.Insert(points, jfr.CurrSeekPos - merobj.GetRecordSize());
 
                     if (count % 100 == 0)
-                        if (!LanvinexMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
+                        if (!GrmMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
                             return false;
                     count++;
                 }
@@ -613,7 +613,7 @@ namespace AlnoRex {
                     tree.Insert(points, jfr.CurrSeekPos - picobj.GetRecordSize());
 
                     if (count % 100 == 0)
-                        if (!LanvinexMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
+                        if (!GrmMainForm.MainForm.DoProgress(this, (int)jfr.CurrSeekPos, (int)jfr.CurrFileSize, hint))
                             return false;
                     count++;
                 }

@@ -5,9 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
 
-using AlnoRex.CoordTransform;
 using AlnoRex.DataConvert.Shape;
-using AlnoRex.DbfMapSources;
 using AlnoRex.WMS;
 
 namespace AlnoRex

@@ -79,7 +79,13 @@ namespace AlnoRex
 			Cross,
             CrossBold,
             CrossBoldRed,
-            Stop
+            Stop,
+
+            // 別名 (GPS)
+            Standard = Cross,
+            Target = CrossBold,
+            CustomPosition = CrossBoldRed,
+            CloseCursor = Stop
         }
 
         public MapView()

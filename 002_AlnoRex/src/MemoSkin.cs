@@ -47,7 +47,7 @@ namespace AlnoRex {
 
 			Bitmap bmp = Resources.ButtonGray;
 			if(bmp != null) {
-				Image.DrawImageButton(g, bmp, Bounds, "", Color.Black
+				AlnoRex.CtrlHelpers.Image.DrawImageButton(g, bmp, Bounds, "", Color.Black
 					, View.Font, ContentAlignment.MiddleCenter);
 				bmp.Dispose();
 			}

@@ -752,7 +752,7 @@ namespace AlnoRex
             ff.ContentsPanel.Width = ctrl.Width;
             ff.ContentsPanel.Controls.Add(ctrl);
             ff.ContentsPanel.Controls.SetChildIndex(ctrl, 0);
-            ff.Show(StdCtrls.LanvinexMainForm.MainForm);
+            ff.Show(StdCtrls.GrmMainForm.MainForm);
         }
 
         private void SaveAsKmlFile(object sender, EventArgs e)
@@ -760,7 +760,7 @@ namespace AlnoRex
             using (DataConvert.KML.KmlExportForm ff = new DataConvert.KML.KmlExportForm()) {
                 ff.TargetMap = this;
                 ff.TargetLayerID = ctLayerID;
-                ff.ShowDialog(StdCtrls.LanvinexMainForm.MainForm);
+                ff.ShowDialog(StdCtrls.GrmMainForm.MainForm);
             }
         }
 
@@ -1108,7 +1108,7 @@ namespace AlnoRex
                             if (attrSearch.LimitCount > 0 && attrSearch.Results.Count >= attrSearch.LimitCount) {
                                 if (attrSearch.ShowLimitNotify) {
                                     Database.TooManyResultNotifyForm ff = new Database.TooManyResultNotifyForm();
-                                    if (ff.ShowDialog(StdCtrls.LanvinexMainForm.MainForm) == DialogResult.Abort) {
+                                    if (ff.ShowDialog(StdCtrls.GrmMainForm.MainForm) == DialogResult.Abort) {
                                         ff.Dispose();
                                         attrSearch.Aborted = true;
                                         break;
@@ -1126,7 +1126,7 @@ namespace AlnoRex
 
                             // 処理状態の通知(あまり頻繁でも、遅い接続だと問題なので100件おきに送る)
                             if (i % 100 == 0)
-                                StdCtrls.LanvinexMainForm.MainForm.DoProgress(this, i + 1, n,
+                                StdCtrls.GrmMainForm.MainForm.DoProgress(this, i + 1, n,
                                     "属性を検索しています...");
                         }
                         table.Dispose();

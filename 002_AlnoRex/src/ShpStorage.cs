@@ -123,12 +123,12 @@ namespace AlnoRex
 			double[] coords = MapView.ActiveMapView.GetViewBounds();
 			// `m_bounds` is taken before `coords` is converted in place, so it stays in system
 			// coordinates. The header extent below is in map coordinates.
-			m_bounds = GrmMath.GetBounds(coords.Length / 2, coords);
+			m_bounds = LanvinexMath.GetBounds(coords.Length / 2, coords);
 			m_bounds.CopyTo(m_dataBounds, 0);
 			GeoTransrator tr = new GeoTransrator(
 				GIS.SystemCoord, mapCoord) { AxisSwap = true };
 			tr.Convert(coords.Length / 2, coords);
-			double[] initBounds = GrmMath.GetBounds(coords.Length / 2, coords);
+			double[] initBounds = LanvinexMath.GetBounds(coords.Length / 2, coords);
 			m_reader = null;
 
 			//ヘッダを作成する．
@@ -218,12 +218,12 @@ namespace AlnoRex
 				{
 					//初期座標値配列を作成する．
 					double[] coords = MapView.ActiveMapView.GetViewBounds();
-					m_bounds = GrmMath.GetBounds(coords.Length / 2, coords);
+					m_bounds = LanvinexMath.GetBounds(coords.Length / 2, coords);
 					m_bounds.CopyTo(m_dataBounds, 0);
 					GeoTransrator tr = new GeoTransrator(
 						GIS.SystemCoord, mapCoord) { AxisSwap = true };
 					tr.Convert(coords.Length / 2, coords);
-					double[] initBounds = GrmMath.GetBounds(coords.Length / 2, coords);
+					double[] initBounds = LanvinexMath.GetBounds(coords.Length / 2, coords);
 
 					//ヘッダを作成する．
 					m_header.Xmin = initBounds[0];
@@ -591,7 +591,7 @@ namespace AlnoRex
 						GeoPolygon pgn = (GeoPolygon) obj;
 						double x = 0;
 						double y = 0;
-						GrmMath.GetAreaPoint(pgn.Points, ref x, ref y);
+						LanvinexMath.GetAreaPoint(pgn.Points, ref x, ref y);
 						text.X = x;
 						text.Y = y;
 					}
@@ -663,7 +663,7 @@ namespace AlnoRex
 											  bounds[2],bounds[3],bounds[2],bounds[1]};
 
 			SystemToData(points.Length / 2, points);
-			double[] reqBounds = GrmMath.GetBounds(points.Length / 2, points);
+			double[] reqBounds = LanvinexMath.GetBounds(points.Length / 2, points);
 
 			m_searchBuffer.Clear();
 			// Once edited, or for a new file, the session tree is the live index. Otherwise the

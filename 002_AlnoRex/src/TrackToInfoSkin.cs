@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using AlnoRex.CtrlHelpers;
-using AlnoRex.FileTypes;
 using AlnoRex.Markers;
 using System.Collections;
-using AlnoRex.Shapes;
 using AlnoRex.Commands.Edit;
 
 namespace AlnoRex
@@ -72,7 +70,7 @@ namespace AlnoRex
             Bitmap buttonWhite = Properties.Resources.ButtonGray;
             if (buttonWhite != null)
             {
-                Image.DrawImageButton(g, buttonWhite, this.Bounds, "", Color.Black, View.Font,
+                AlnoRex.CtrlHelpers.Image.DrawImageButton(g, buttonWhite, this.Bounds, "", Color.Black, View.Font,
                     ContentAlignment.MiddleCenter);
                 // The resource getter is disposed right after drawing because each access returns
                 // a new bitmap.
@@ -202,7 +200,7 @@ namespace AlnoRex
                                 // they are projected again here for each new photo.
                                 gt.Convert(infmkr.X, infmkr.Y, ref dd1, ref dd2);
                                 //--- 距離判定
-                                if (GrmMath.Distance(basisX, basisY, dd1, dd2) <= distMargeRange)
+                                if (LanvinexMath.Distance(basisX, basisY, dd1, dd2) <= distMargeRange)
                                 {
                                     infmkr.Items.Add(new InfomationMarkerItem(path));
                                     existed = true;

@@ -10,8 +10,6 @@ using AlnoRex.DataConvert;
 using AlnoRex.DataConvert.Shape;
 using AlnoRex.DataConvert.GPS;
 using AlnoRex.Markers;
-using AlnoRex.Legends;
-using AlnoRex.Labels;
 
 namespace AlnoRex
 {

@@ -1,6 +1,5 @@
 using System;
 using AlnoRex.Coordinate;
-using AlnoRex.Tables;
 
 namespace AlnoRex
 {

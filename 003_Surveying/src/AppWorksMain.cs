@@ -180,7 +180,7 @@ namespace Surveying
         SurveyPoint sp = sps[i];
         // Horizontal distance is the slope distance times the cosine of the slope angle. For
         // example, 10 m at 30° gives 8.66 m.
-        sp.DistV = sp.Distance * Math.Cos(GrmMath.ToRadian(sp.Slope));
+        sp.DistV = sp.Distance * Math.Cos(LanvinexMath.ToRadian(sp.Slope));
 
         // Converts the compass reading into a math angle measured counter-clockwise from east. The
         // declination is subtracted first, then the angle is 360 - a - 270, which equals 90 - a.
@@ -189,7 +189,7 @@ namespace Surveying
         double wa = sp.Direction - sp.Declination;
         wa = 360 - wa;
         wa = wa - 270;
-        wa = GrmMath.ToRadian(wa);
+        wa = LanvinexMath.ToRadian(wa);
 
         double dx = sp.DistV * Math.Cos(wa);
         double dy = sp.DistV * Math.Sin(wa);
@@ -241,14 +241,14 @@ namespace Surveying
       double distSum = 0;
       for (int i = 1; i < coords.Length / 2; i++)
       {
-        dists[i] = GrmMath.Distance(coords[i * 2 + 0], coords[i * 2 + 1],
+        dists[i] = LanvinexMath.Distance(coords[i * 2 + 0], coords[i * 2 + 1],
           coords[i * 2 - 2], coords[i * 2 - 1]);
         distSum += dists[i];
       }
       // The last point should land back on the first, so the gap between them is the closing
       // error. closeRatio is that gap over the total leg length. For example, 0.05 m over 100 m
       // gives 0.0005.
-      double error = GrmMath.Distance(coords[0], coords[1],
+      double error = LanvinexMath.Distance(coords[0], coords[1],
           coords[coords.Length - 2], coords[coords.Length - 1]);
       double dx_error = coords[coords.Length - 2] - coords[0];
       double dy_error = coords[coords.Length - 1] - coords[1];
@@ -280,12 +280,12 @@ namespace Surveying
       distSum = 0;
       for (int i = 1; i < coords.Length / 2; i++)
       {
-        dists[i] = GrmMath.Distance(coords[i * 2 + 0], coords[i * 2 + 1],
+        dists[i] = LanvinexMath.Distance(coords[i * 2 + 0], coords[i * 2 + 1],
           coords[i * 2 - 2], coords[i * 2 - 1]);
         distSum += dists[i];
       }
 
-      double area = GrmMath.GetAreaS(coords.Length / 2, coords);
+      double area = LanvinexMath.GetAreaS(coords.Length / 2, coords);
 
       outp.Add("総延長", distSum.ToString() + ",ｍ");
       outp.Add("面積", area.ToString() + ",㎡");
@@ -307,8 +307,8 @@ namespace Surveying
 
       for (int i = 0; i < coords.Length / 2; i++)
       {
-        string lat = GrmMath.SecondToDMS(coords[i * 2 + 0]);
-        string lon = GrmMath.SecondToDMS(coords[i * 2 + 1]);
+        string lat = LanvinexMath.SecondToDMS(coords[i * 2 + 0]);
+        string lon = LanvinexMath.SecondToDMS(coords[i * 2 + 1]);
         double len = dists[i];
       }
 
@@ -392,8 +392,8 @@ namespace Surveying
       sw.DbfHeader.Fields.Add(new DbfField("ERRORL", DbfFieldTypes.TEXT, 20, 0));
 
       // The ring is written clockwise, the order shapefiles use for outer rings.
-      if (!GrmMath.IsClockwise(coords.Length / 2, coords))
-        GrmMath.ReversePoints(coords.Length / 2, coords);
+      if (!LanvinexMath.IsClockwise(coords.Length / 2, coords))
+        LanvinexMath.ReversePoints(coords.Length / 2, coords);
 
       ShpPolygon sp1 = new ShpPolygon();
       sp1.AddPoints(coords.Length / 2, coords);
@@ -429,7 +429,7 @@ namespace Surveying
       if (ret >= 0) MapView.ActiveMapView.MoveMapSourceForward(ret, true);
 
       //画面を結果表示位置に移動
-      double[] bnds = GrmMath.GetBounds(coords.Length / 2, coords);
+      double[] bnds = LanvinexMath.GetBounds(coords.Length / 2, coords);
       double tox = (bnds[0] + bnds[2]) / 2, toy = (bnds[1] + bnds[3]) / 2;
       tr = new GeoTransrator(dest, GIS.SystemCoord);
       tr.Convert(ref tox, ref toy);
@@ -791,9 +791,9 @@ namespace Surveying
       xls.SetCellValue(vName, (string)addrs[IsJp ? "実施日" : "Implementation date"], val1); //実施日
 
       xls.SetCellValue(vName, (string)addrs[IsJp ? "起点番号" : "Starting point number"], bpIdx.ToString());  //起点番号
-      val1 = GrmMath.SecondToDMS(basLat * 3600);
+      val1 = LanvinexMath.SecondToDMS(basLat * 3600);
       xls.SetCellValue(vName, (string)addrs[IsJp ? "起点緯度" : "Starting point latitude"], val1);  //起点緯度
-      val1 = GrmMath.SecondToDMS(basLon * 3600);
+      val1 = LanvinexMath.SecondToDMS(basLon * 3600);
       xls.SetCellValue(vName, (string)addrs[IsJp ? "起点経度" : "Starting point longitude"], val1);
       val1 = string.Format("{0:F1}[{1}]", plist[0].Declination, IsJp ? "度" : "deg");
       xls.SetCellValue(vName, (string)addrs[IsJp ? "磁気偏角" : "Magnetic Declination"], val1);
@@ -895,7 +895,7 @@ namespace Surveying
         if (isXY)
           str = string.Format("{0:F3}", y2);
         else
-          str = GrmMath.DegreeToDMS(y2);
+          str = LanvinexMath.DegreeToDMS(y2);
         varray.Add(str);
       }
       xls.SetRangeValues(sheetName, (string)cns[IsJp ? "緯度" : "latitude"], varray);
@@ -908,7 +908,7 @@ namespace Surveying
         if (isXY)
           str = string.Format("{0:F3}", x2);
         else
-          str = GrmMath.DegreeToDMS(x2);
+          str = LanvinexMath.DegreeToDMS(x2);
         varray.Add(str);
       }
       xls.SetRangeValues(sheetName, (string)cns[IsJp ? "経度" : "longitude"], varray);

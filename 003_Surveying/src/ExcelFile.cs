@@ -3,6 +3,8 @@ using System.Runtime.InteropServices;
 
 using Excel = Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Interop.Excel;
+// The Excel stand-in's objects are not COM objects (Marshal.ReleaseComObject throws on them).
+using Marshal = Microsoft.Office.Interop.Excel.ComObject;
 
 namespace Surveying
 {

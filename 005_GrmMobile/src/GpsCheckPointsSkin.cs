@@ -331,7 +331,7 @@ namespace GrmMobile
                 // stays 0.
                 if (m_gpsCheckPoints.Count > 3)
                 {
-                    S = GrmMath.GetAreaS(n + 1, pts);
+                    S = LanvinexMath.GetAreaS(n + 1, pts);
                 }
             }
             // Length and area are recomputed on every draw, so the properties report the values

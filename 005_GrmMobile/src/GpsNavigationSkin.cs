@@ -90,7 +90,7 @@ namespace GrmMobile
 			yy2 -= yy1;
 			double d = Math.Sqrt(xx2 * xx2 + yy2 * yy2);
 			double rad = Math.Atan2(yy2, xx2);
-			double deg = GrmMath.ToDegree(rad);
+			double deg = LanvinexMath.ToDegree(rad);
 
 			//方位角を計算する
 			double azimuth = deg + 90 + 180;

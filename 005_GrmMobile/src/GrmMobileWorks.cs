@@ -1285,7 +1285,7 @@ namespace GrmMobile
                 if (bounds == null)
                     bounds = (double[])mapBounds.Clone();
                 else
-                    bounds = GrmMath.JoinRect(bounds, mapBounds);
+                    bounds = LanvinexMath.JoinRect(bounds, mapBounds);
             }
 
             ArrayList meshes = new ArrayList();
@@ -1445,7 +1445,7 @@ namespace GrmMobile
                         }
 
                         double[] partPts = (double[])parts[i];
-                        double[] partBounds = GrmMath.GetBounds(partPts.Length / 2, partPts);
+                        double[] partBounds = LanvinexMath.GetBounds(partPts.Length / 2, partPts);
 
                         mapView.ViewArea.Scale = scale;
                         mapView.ViewArea.X = (partBounds[0] + partBounds[2])/2;

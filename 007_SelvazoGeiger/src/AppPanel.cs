@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using AlnoRex;
 using AlnoRex.Coordinate;
+using AlnoRex.Markers;
 
 namespace SelvazoGeiger
 {

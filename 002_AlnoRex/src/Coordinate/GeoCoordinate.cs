@@ -173,6 +173,11 @@ namespace AlnoRex.Coordinate
     {
       return second * Math.PI / (3600 * 180);
     }
+    //度からラジアンへの変換
+    public static double DegToRad(double degree)
+    {
+      return degree * Math.PI / 180;
+    }
     //秒とDMS度の変換
     protected static double DmsToSecond(double dddmmss)
     {

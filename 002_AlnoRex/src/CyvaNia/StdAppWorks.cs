@@ -17,7 +17,6 @@ using AlnoRex.Commands.Help;
 using AlnoRex.Commands.Measure;
 using AlnoRex.DataConvert.Archives;
 using AlnoRex.DataConvert.GARMIN;
-using AlnoRex.MapSources;
 
 namespace CyvaNia 
 {
@@ -31,7 +30,7 @@ namespace CyvaNia
 			// can already be opened through StdMapLoader.
 			GIS.Maps.MapLoaders.Add( new AlnoRex.MapSources.MapSourceLoader( this.StdMapLoader ) );
 
-			LanvinexMainForm mform = LanvinexMainForm.MainForm;
+			GrmMainForm mform = GrmMainForm.MainForm;
 			if( mform != null )
 			{
 				GIS.ApplyCtrlFont( mform );
@@ -104,7 +103,7 @@ namespace CyvaNia
 		private void OnMouseMoveEventHander(object sender, MouseEventArgs e)
 		{
 			MapView mapView        = (MapView)sender;
-			StatusBar statusBar = LanvinexMainForm.MainForm.StatusBar;
+			StatusBar statusBar = GrmMainForm.MainForm.StatusBar;
 
 			if( mapView != null &&
 				statusBar != null )
@@ -248,9 +247,9 @@ namespace CyvaNia
 
 			// The plug-in menu is added only when plug-in folders exist. Its items are rebuilt
 			// each time it opens, in MenuToolPluginOpening.
-			if( Directory.Exists( GIS.PluginPath ) )
+			if( System.IO.Directory.Exists( GIS.PluginPath ) )
 			{
-				string[] pluginDirs = Directory.GetDirectories( GIS.PluginPath );
+				string[] pluginDirs = System.IO.Directory.GetDirectories( GIS.PluginPath );
 				if( pluginDirs.Length > 0 )
 				{
 					//プラグイン有効化ツール
@@ -295,7 +294,7 @@ namespace CyvaNia
 			GIS.Maps.CloseMapSourceAll();
 
 			// MapSourceView を再描画
-			MapSourceView mapsrcView = LanvinexMainForm.MainForm.MapSourceView;
+			MapSourceView mapsrcView = GrmMainForm.MainForm.MapSourceView;
 			if( mapsrcView != null )
 				mapsrcView.UpdateContents();
 		}
@@ -509,7 +508,7 @@ namespace CyvaNia
 			}
 			
 			MapView mapView = MapView.ActiveMapView;
-			LanvinexMainForm.MainForm.OpenProgressBar();
+			GrmMainForm.MainForm.OpenProgressBar();
 			foreach( DictionaryEntry ext in exts )
 			{
 				ArrayList files = (ArrayList)ext.Value;
@@ -521,7 +520,7 @@ namespace CyvaNia
 					string file = filename;
 
 					if( !File.Exists(file) &&
-						!Directory.Exists(file) )
+						!System.IO.Directory.Exists(file) )
 						continue;
 
 					// GPX is converted to one or more shapefiles, and each of those is opened and
@@ -576,13 +575,13 @@ namespace CyvaNia
 					}
 				}
 			}
-			LanvinexMainForm.MainForm.CloseProgressBar();
+			GrmMainForm.MainForm.CloseProgressBar();
 			
 			// mapView is used here without a null check, unlike inside the loop.
 			mapView.Redraw();
 
 			// MapSourceView を再描画
-			MapSourceView mapsrcView = LanvinexMainForm.MainForm.MapSourceView;
+			MapSourceView mapsrcView = GrmMainForm.MainForm.MapSourceView;
 			if( mapsrcView != null )
 				mapsrcView.UpdateContents();
 		}
@@ -848,7 +847,7 @@ namespace CyvaNia
 
 				// This captures the whole main panel, so a second view in split layout is
 				// included, unlike the file saves, which capture only the active view.
-				using( Bitmap img = AlnoRex.CtrlHelpers.Control.GetCtrlImage( LanvinexMainForm.MainForm.MainPanel ) )
+				using( Bitmap img = AlnoRex.CtrlHelpers.Control.GetCtrlImage( GrmMainForm.MainForm.MainPanel ) )
 				{
 					Clipboard.SetDataObject( img, true );
 				}
@@ -1045,7 +1044,7 @@ namespace CyvaNia
 
 						try {
 							//出力先ディレクトリ作成
-							Directory.CreateDirectory( tmpPath );
+							System.IO.Directory.CreateDirectory( tmpPath );
 
 							//画像ファイルと
 							img.Save( imgFile, System.Drawing.Imaging.ImageFormat.Png );
@@ -1107,8 +1106,8 @@ namespace CyvaNia
 						finally 
 						{
 							//テンポラリディレクトリごと削除
-							if( Directory.Exists( tmpPath ) )
-								Directory.Delete( tmpPath, true );
+							if( System.IO.Directory.Exists( tmpPath ) )
+								System.IO.Directory.Delete( tmpPath, true );
 						}
 					}
 				}
@@ -1133,7 +1132,7 @@ namespace CyvaNia
 		{
 			ToolStripMenuItem parentItem = (ToolStripMenuItem)sender;
 			parentItem.DropDownItems.Clear();
-			string[] pluginDirs = Directory.GetDirectories( GIS.PluginPath );
+			string[] pluginDirs = System.IO.Directory.GetDirectories( GIS.PluginPath );
 			foreach( string pluginDir in pluginDirs )
 			{
 				string pluginName = Path.GetFileName( pluginDir );
@@ -1235,7 +1234,7 @@ namespace CyvaNia
 				return;
 
 			Prepare2ndMapView();
-			LanvinexMainForm mform = LanvinexMainForm.MainForm;
+			GrmMainForm mform = GrmMainForm.MainForm;
 			if( mform != null && m_2ndView != null ) 
 			{
 				if( !mform.MainPanelB.Contains( m_2ndView ) )
@@ -1279,7 +1278,7 @@ namespace CyvaNia
 				return;
 			
 			Prepare2ndMapView();
-			LanvinexMainForm mform = LanvinexMainForm.MainForm;
+			GrmMainForm mform = GrmMainForm.MainForm;
 			if( mform != null && m_2ndView != null ) 
 			{
 				if( !mform.MainPanelB.Contains( m_2ndView ) )
@@ -1311,7 +1310,7 @@ namespace CyvaNia
 		//単一画面
 		private void MenuWindowLayoutOne(object sender, EventArgs e)
 		{
-			LanvinexMainForm mform = LanvinexMainForm.MainForm;
+			GrmMainForm mform = GrmMainForm.MainForm;
 			if( mform != null && m_2ndView != null ) 
 			{
 				//パネルから２ビューを削除
@@ -1378,7 +1377,7 @@ namespace CyvaNia
 		private void MenuHelpVersion(object sender, EventArgs e)
 		{
 			VersionInfoForm frm= new VersionInfoForm();
-			frm.ShowDialog( LanvinexMainForm.MainForm );
+			frm.ShowDialog( GrmMainForm.MainForm );
 			frm.Dispose();
 		}
 

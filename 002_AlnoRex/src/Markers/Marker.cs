@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using AlvaNia.GIS;
 using AlnoRex.DataConvert.GPS;
 using AlnoRex.Coordinate;
 using AlnoRex.Properties;

@@ -287,7 +287,7 @@ namespace OpenLayers
 				}
 			}
 
-			var sourceView = AlnoRex.StdCtrls.LanvinexMainForm.MainForm.MapSourceView;
+			var sourceView = AlnoRex.StdCtrls.GrmMainForm.MainForm.MapSourceView;
 			if (sourceView != null) sourceView.UpdateContents();
 		}
 

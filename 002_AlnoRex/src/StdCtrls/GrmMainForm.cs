@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Collections;
 using System.IO;
 using AlnoRex.WMS;
-using GrmMaps;
 
 namespace AlnoRex.StdCtrls
 {

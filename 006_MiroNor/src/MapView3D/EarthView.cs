@@ -110,7 +110,7 @@ namespace MiroNor.MapView3D
             //현재 카메라의 이동방향에 따른 픽셀위치 좌표 복원
             double baseReach = Math.Sqrt(m_cameraPos.X * m_cameraPos.X + m_cameraPos.Y * m_cameraPos.Y + m_cameraPos.Z * m_cameraPos.Z);
             baseReach -= EarthRadiusKm;
-            double viewKm = baseReach * Math.Tan(GrmMath.ToRadian(15));
+            double viewKm = baseReach * Math.Tan(LanvinexMath.ToRadian(15));
             double sizeH = viewKm * GraphicsDevice.Viewport.Width / GraphicsDevice.Viewport.Height;
 
             double halfW = GraphicsDevice.Viewport.Width / 2;
@@ -178,8 +178,8 @@ namespace MiroNor.MapView3D
         public Vector3 LatLonToWorld(double lon, double lat, double height)
         {
             double realHeight = EarthRadiusKm + height;
-            double radLon = GrmMath.ToRadian(lon);
-            double radLat = GrmMath.ToRadian(lat);
+            double radLon = LanvinexMath.ToRadian(lon);
+            double radLat = LanvinexMath.ToRadian(lat);
             double x = realHeight * Math.Cos(radLat) * Math.Cos(radLon);
             double y = realHeight * Math.Sin(radLat);
             double z = realHeight * Math.Cos(radLat) * Math.Sin(radLon);
@@ -214,8 +214,8 @@ namespace MiroNor.MapView3D
                 if (pos.Z < 0) radLon *= -1;
             }
 
-            lon = GrmMath.ToDegree(radLon);
-            lat = GrmMath.ToDegree(radLat);
+            lon = LanvinexMath.ToDegree(radLon);
+            lat = LanvinexMath.ToDegree(radLat);
             // height is measured from the sphere radius, so points below the surface give a
             // negative value.
             height = realHeight - EarthRadiusKm;
@@ -234,7 +234,7 @@ namespace MiroNor.MapView3D
         {
             double baseReach = Math.Sqrt(m_cameraPos.X * m_cameraPos.X + m_cameraPos.Y * m_cameraPos.Y + m_cameraPos.Z * m_cameraPos.Z);
             baseReach -= EarthRadiusKm;
-            double viewKm = baseReach * Math.Tan(GrmMath.ToRadian(15));
+            double viewKm = baseReach * Math.Tan(LanvinexMath.ToRadian(15));
             double sizeH = viewKm * GraphicsDevice.Viewport.Width / GraphicsDevice.Viewport.Height;
 
             // rate shrinks both half extents together. 0.9 gives a rectangle at 90% of the screen
@@ -294,7 +294,7 @@ namespace MiroNor.MapView3D
             // edge by 2 times.
             if (CameraPitch != 0 && CameraPitch < 90)
             {
-                double pitch = GrmMath.ToRadian(CameraPitch);
+                double pitch = LanvinexMath.ToRadian(CameraPitch);
                 double cosV = Math.Cos(pitch);
                 float scale = (float)(1 / cosV);
                 Vector3 v = pts[0] - pts[3];
@@ -458,7 +458,7 @@ namespace MiroNor.MapView3D
                 // With a pitch the view is tilted. The target is pulled off the surface point in
                 // the direction of latitude plus pitch, and the camera is pushed the same way by
                 // the height above the surface, so the surface point stays between them.
-                double y1 = angleV + GrmMath.ToRadian(m_cameraPitch);
+                double y1 = angleV + LanvinexMath.ToRadian(m_cameraPitch);
                 double x1 = angleH;
                 m_cameraTarget.X = camTargetInit.X - (float)(reach * Math.Cos(x1) * Math.Cos(y1));
                 m_cameraTarget.Y = camTargetInit.Y - (float)(reach * Math.Sin(y1));

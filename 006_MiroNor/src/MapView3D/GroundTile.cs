@@ -710,7 +710,7 @@ namespace MiroNor.MapView3D
 			// view bounds land in tile pixel space.
 			AlnoRex.TransCnv tr = new AlnoRex.TransCnv(0, 0, size, size, m_tile.lonMin, m_tile.latMin, m_tile.lonMax, m_tile.latMin, m_tile.lonMax, m_tile.latMax, m_tile.lonMin, m_tile.latMax);
 			tr.Inv(bounds.Length / 2, bounds);
-			double[] rect = AlnoRex.GrmMath.GetBounds(bounds.Length / 2, bounds);
+			double[] rect = AlnoRex.LanvinexMath.GetBounds(bounds.Length / 2, bounds);
 			// The Y flip turns upward latitude into downward bitmap rows.
 			rect[1] = size - rect[1];
 			rect[3] = size - rect[3];

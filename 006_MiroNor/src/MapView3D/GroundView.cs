@@ -1262,7 +1262,7 @@ namespace MiroNor.MapView3D
 
             // 注視点のレンジかタイルレンジが違う場合又は注視点がタイル範囲内にない場合はタイルを追加する
             if (m_currTileBounds == null || Math.Abs(m_currTileReach - d) > 0 ||
-                GrmMath.HitTest(m_currTileBounds, cameraLon, cameraLat) == false)
+                LanvinexMath.HitTest(m_currTileBounds, cameraLon, cameraLat) == false)
             {
                 // カレントのグリッドタグ取得
                 string currTileID = EarthGrid.GetGridID(type, cameraLon, cameraLat);
@@ -1633,14 +1633,14 @@ namespace MiroNor.MapView3D
                     System.Drawing.Point worldp1 = this.WorldToScreen(p1);
                     System.Drawing.Point worldp2 = this.WorldToScreen(p2);
 
-                    double value0 = GrmMath.Distance(worldp1.X, worldp1.Y, worldp2.X, worldp2.Y);
+                    double value0 = LanvinexMath.Distance(worldp1.X, worldp1.Y, worldp2.X, worldp2.Y);
 
                     p1 = LatLonToWorld(m_cameraTargetLon, m_cameraTargetLat - 0.01, 0);
                     p2 = LatLonToWorld(m_cameraTargetLon, m_cameraTargetLat + 0.01, 0);
                     worldp1 = this.WorldToScreen(p1);
                     worldp2 = this.WorldToScreen(p2);
 
-                    double value1 = GrmMath.Distance(worldp1.X, worldp1.Y, worldp2.X, worldp2.Y);
+                    double value1 = LanvinexMath.Distance(worldp1.X, worldp1.Y, worldp2.X, worldp2.Y);
 
                     double dmax = Math.Max(value0, value1);
                     // interval is degrees per pixel. For example, 0.02° spanning 40 px gives

@@ -174,8 +174,8 @@ namespace MiroNor.MapView3D
             // 636.62 + 0.1.
             double r = m_earthRadius + height / VirtualScale;
 
-            double lonRad = GrmMath.ToRadian(lonDeg);
-            double latRad = GrmMath.ToRadian(latDeg);
+            double lonRad = LanvinexMath.ToRadian(lonDeg);
+            double latRad = LanvinexMath.ToRadian(latDeg);
 
             // Lon 0 / lat 0 lies on +Z, east is +X and north is +Y. CalcCameraPosition relies on
             // this same frame.
@@ -223,8 +223,8 @@ namespace MiroNor.MapView3D
                 if (pos.Z < 0)
                     lonRad = lonRad >= 0 ? Math.PI - lonRad : -Math.PI - lonRad;
             }
-            lonDeg = GrmMath.ToDegree(lonRad);
-            latDeg = GrmMath.ToDegree(latRad);
+            lonDeg = LanvinexMath.ToDegree(lonRad);
+            latDeg = LanvinexMath.ToDegree(latRad);
 
             // This is the inverse of LatLonToWorld, so heights below the globe surface come out
             // negative.
@@ -272,8 +272,8 @@ namespace MiroNor.MapView3D
         static public void CalcCameraPosition(double targetLonDeg, double targetLatDeg, double targetHeight, double angleH, double angleV, double reach, ref Vector3 cameraPos, ref Vector3 upperVector)
         {
             double r = reach / VirtualScale;
-            double angleHRad = GrmMath.ToRadian(angleH);
-            double angleVRad = GrmMath.ToRadian(angleV);
+            double angleHRad = LanvinexMath.ToRadian(angleH);
+            double angleVRad = LanvinexMath.ToRadian(angleV);
 
             double height = targetHeight / VirtualScale;
             // The camera is first placed as if the target were at lon 0 / lat 0 on +Z. With angleH
@@ -290,8 +290,8 @@ namespace MiroNor.MapView3D
             Vector3 upper = new Vector3(target.X, target.Y, target.Z + 1000);
             // The X rotation by −lat must come before the Y rotation by lon. This matches
             // LatLonToWorld, where (0, 0, R) becomes the target's latitude and then its longitude.
-            Matrix rot = Matrix.CreateRotationX((float)GrmMath.ToRadian(-targetLatDeg))
-                * Matrix.CreateRotationY((float)GrmMath.ToRadian(targetLonDeg));
+            Matrix rot = Matrix.CreateRotationX((float)LanvinexMath.ToRadian(-targetLatDeg))
+                * Matrix.CreateRotationY((float)LanvinexMath.ToRadian(targetLonDeg));
             target = Vector3.Transform(target, rot);
             upper = Vector3.Transform(upper, rot);
             cameraPos = target;

@@ -117,7 +117,7 @@ namespace AlnoRex.Commands.Edit{
             // be of image type, before any search is made.
             if (ms == null || ms.CurrentLayerIDs.Count == 0)
             {
-                AlnoRex.StdCtrls.LanvinexMainForm.MainForm.PanelContainer.ShowControl(isLangJp ? "地図セット" : "MapSet");
+                AlnoRex.StdCtrls.GrmMainForm.MainForm.PanelContainer.ShowControl(isLangJp ? "地図セット" : "MapSet");
                 MessageBox.Show(isLangJp ? "「地図セット」で画像レイヤを選択してから操作してください。" : "Select image layer on MapSet view at first.");
 
                 return;
@@ -129,7 +129,7 @@ namespace AlnoRex.Commands.Edit{
 
             if (((GeoLegend)layer.Legends[0]).LegendType != GeoObjTypes.Img)
             {
-                AlnoRex.StdCtrls.LanvinexMainForm.MainForm.PanelContainer.ShowControl(isLangJp ? "地図セット" : "MapSet");
+                AlnoRex.StdCtrls.GrmMainForm.MainForm.PanelContainer.ShowControl(isLangJp ? "地図セット" : "MapSet");
                 MessageBox.Show(isLangJp ? "「地図セット」で画像レイヤを選択してから操作してください。" : "Select image layer on MapSet view at first.");
 
                 return;

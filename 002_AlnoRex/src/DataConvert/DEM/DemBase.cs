@@ -10,7 +10,6 @@ using System.Net;
 
 using AlnoRex.DataConvert.Grid;
 using AlnoRex.Coordinate;
-using LanvinexMath;
 
 namespace AlnoRex.DataConvert.DEM
 {
@@ -332,7 +331,7 @@ namespace AlnoRex.DataConvert.DEM
 				int offsetRow = (yUnit < 0.5) ? row - 2 : row - 1;
 				yUnit = (yUnit < 0.5) ? yUnit + 0.5 : yUnit - 0.5;
 
-				Spline spline = new Spline();
+				LanvinexMath.Spline spline = new LanvinexMath.Spline();
 				double[] values = new double[4];
 				for (int i = 0, colist = startCol; i < 4; i++, colist++)
 				{

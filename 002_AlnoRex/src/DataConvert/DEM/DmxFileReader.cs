@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using LanvinexMath;
 
 namespace AlnoRex.DataConvert.DEM
 {

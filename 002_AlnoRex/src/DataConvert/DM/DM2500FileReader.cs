@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections;
-using GIS;
 
 namespace AlnoRex.DataConvert.DM {
   public class DM2500FileReader {
@@ -31,7 +30,7 @@ namespace AlnoRex.DataConvert.DM {
           m_entityType = DM2500EntityTypes.Atr;
           break;
       }
-      m_reader = new StreamReader(filename, Localizer.CurrentEncoding);
+      m_reader = new StreamReader(filename, GIS.Localizer.CurrentEncoding);
       m_header = new DM2500FileHeader();
       // The header is read first; its DataHead offset is where entity records start.
       m_header.Read(m_reader);

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using System.IO;
-using GIS;
 
 namespace AlnoRex.DataConvert.DXF
 {
@@ -39,7 +38,7 @@ namespace AlnoRex.DataConvert.DXF
 			StreamReader sr=null;
 			try
 			{
-				sr=new StreamReader(filename, Localizer.CurrentEncoding);
+				sr=new StreamReader(filename, GIS.Localizer.CurrentEncoding);
 				DxfRecord rec=new DxfRecord();
 				DxfRecord rec_prev=new DxfRecord();
 				while(rec.Read(sr) && !rec.IsEOF)

@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Collections.Generic;
 using AlnoRex;
-using AlnoRex.FileIO;
 using AlnoRex.Markers;
 
 namespace AlnoRex.DataConvert.KML

@@ -2,7 +2,6 @@ using System.Text;
 using System.Xml;
 using System.Collections.Generic;
 using AlnoRex;
-using AlnoRex.FileIO;
 
 namespace AlnoRex.DataConvert.KML
 {

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using AlnoRex;
-using AlnoRex.FileIO;
 using AlnoRex.Markers;
 
 namespace AlnoRex.DataConvert.KML

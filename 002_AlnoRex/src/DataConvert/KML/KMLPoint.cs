@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Drawing;
 using AlnoRex;
-using AlnoRex.FileIO;
 
 namespace AlnoRex.DataConvert.KML
 {

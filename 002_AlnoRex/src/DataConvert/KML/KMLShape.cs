@@ -1,6 +1,5 @@
 using System.Xml;
 using AlnoRex;
-using AlnoRex.FileIO;
 
 namespace AlnoRex.DataConvert.KML
 {

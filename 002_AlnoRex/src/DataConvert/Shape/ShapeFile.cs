@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Runtime.InteropServices;
-using AlnoRex.Layers;
 using AlnoRex.Markers;
 using AlnoRex.Coordinate;
 

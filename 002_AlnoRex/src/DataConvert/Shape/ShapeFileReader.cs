@@ -362,7 +362,7 @@ namespace AlnoRex.DataConvert.Shape
 			if (max > 0)
 			{
 				//プログレスバー計算用
-				var mainform = AlnoRex.StdCtrls.LanvinexMainForm.MainForm;
+				var mainform = AlnoRex.StdCtrls.GrmMainForm.MainForm;
 				// The first entry is read before the loop so the end-of-index check can sit after
 				// each record.
 				int offset = ShpFileHeader.ReadInt32AsBig(m_shxReader) * 2;//レコードシーク位置

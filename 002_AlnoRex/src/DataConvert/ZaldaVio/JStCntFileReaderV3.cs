@@ -16,7 +16,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
         /// </summary>
         public override int ReadRecord(JStGeoObject rec)
         {
-            return  (rec.ObjType == (byte)GeoObjectTypeV3.JST_TYPE_CONNECTOR) ? base.ReadRecord(rec) : -1;
+            return  (rec.ObjType == (byte)GeoObjTypes.Cnt) ? base.ReadRecord(rec) : -1;
         }
 
         public override JStGeoObject CreateGeoObject()

@@ -89,7 +89,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 
         public override byte ObjType
         {
-            get{return (byte)GeoObjectTypeV3.JST_TYPE_CONNECTOR;}
+            get{return (byte)GeoObjTypes.Cnt;}
         }
 
         public double X

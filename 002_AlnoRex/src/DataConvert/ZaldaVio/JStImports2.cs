@@ -1,9 +1,7 @@
 using System.Diagnostics;
 using System.IO;
-using JStShpLib;
 using AlnoRex;
 using AlnoRex.Markers;
-using AlvaNia.GIS;
 
 
 namespace AlnoRex.DataConvert.ZaldaVio

@@ -283,25 +283,25 @@ public override bool HitTestInRect(Boundary boundary, double[] rect)
 }
 public override bool HitTestInArea(Boundary boundary, int pointCount, double[] area)
 {
-	// The area is reversed in place to counterclockwise for GrmMath, and every return path
+	// The area is reversed in place to counterclockwise for LanvinexMath, and every return path
 	// reverses it back so the caller's array ends up unchanged.
-	bool isClock = GrmMath.IsClockwise(pointCount, area);
+	bool isClock = LanvinexMath.IsClockwise(pointCount, area);
 	if (isClock)
-		GrmMath.ReversePoints(pointCount, area);
+		LanvinexMath.ReversePoints(pointCount, area);
 	if (boundary == Boundary.Inner)
 	{
 		bool result = true;
 		for (int i = 0; i < m_pointCount; i++)
 		{
 			// A result of 3 counts as outside; other results count as inside or on the edge.
-			if (GrmMath.IsPointInsideArea(m_points[2*i], m_points[2*i+1], pointCount, area) == 3)
+			if (LanvinexMath.IsPointInsideArea(m_points[2*i], m_points[2*i+1], pointCount, area) == 3)
 			{
 				result = false;
 				break;
 			}
 		}
 		if (isClock)
-			GrmMath.ReversePoints(pointCount, area);
+			LanvinexMath.ReversePoints(pointCount, area);
 		return result;
 	}
 	else
@@ -309,14 +309,14 @@ public override bool HitTestInArea(Boundary boundary, int pointCount, double[] a
 		int first = -1;
 		for (int i = 0; i < m_pointCount - 1; i++)
 		{
-			int ret = GrmMath.IsLineInsideArea(m_points[2*i], m_points[2*i+1], 
+			int ret = LanvinexMath.IsLineInsideArea(m_points[2*i], m_points[2*i+1], 
 				m_points[2*i+2], m_points[2*i+3], pointCount, area);
 			// A result of 2 means the segment crosses the boundary. Segments with differing
 			// results also mean the line spans both sides.
 			if (ret == 2)
 			{
 				if (isClock)
-					GrmMath.ReversePoints(pointCount, area);
+					LanvinexMath.ReversePoints(pointCount, area);
 				return true;
 			}
 			if (first < 0)
@@ -326,13 +326,13 @@ public override bool HitTestInArea(Boundary boundary, int pointCount, double[] a
 				if (ret != first)
 				{
 					if (isClock)
-						GrmMath.ReversePoints(pointCount, area);
+						LanvinexMath.ReversePoints(pointCount, area);
 					return true;
 				}
 			}
 		}
 		if (isClock)
-			GrmMath.ReversePoints(pointCount, area);
+			LanvinexMath.ReversePoints(pointCount, area);
 		// No crossing and all segments agree: hit only when they are all inside (1). A line with
 		// one point has no segments and never hits.
 		return first == 1;
@@ -344,7 +344,7 @@ public override bool HitTestIsCross(double band, int pointCount, double[] area, 
 	// crossing. band is not used.
 	for (int i = 0; i < pointCount - 1; i++)
 	{
-		bool ret = GrmMath.IsLinePolylineCross(area[2 * i], area[2 * i + 1],
+		bool ret = LanvinexMath.IsLinePolylineCross(area[2 * i], area[2 * i + 1],
 			area[2 * i + 2], area[2 * i + 3], PointCount, Points, ref cx, ref cy);
 		if (ret)
 			return ret;
@@ -354,7 +354,7 @@ public override bool HitTestIsCross(double band, int pointCount, double[] area, 
 	public bool HitTestIsHLineCross(double band, 
 	double xs, double ys, double xe, ref double cx, ref double cy)
 	{
-		return GrmMath.IsHLinePolylineCross(xs, ys, xe, PointCount, Points, ref cx, ref cy);
+		return LanvinexMath.IsHLinePolylineCross(xs, ys, xe, PointCount, Points, ref cx, ref cy);
 	}
 public int GetCrossPoints(double band, int pointCount, double[] area, ArrayList crossPoints)
 {
@@ -363,7 +363,7 @@ public int GetCrossPoints(double band, int pointCount, double[] area, ArrayList 
 	int cnt = 0;
 	for (int i = 0; i < pointCount - 1; i++)
 	{
-		int ret = GrmMath.GetLinePolylineCross(area[2 * i], area[2 * i + 1],
+		int ret = LanvinexMath.GetLinePolylineCross(area[2 * i], area[2 * i + 1],
 			area[2 * i + 2], area[2 * i + 3], PointCount, Points, crossPoints);
 		if (ret > 0)
 			cnt += ret;
@@ -389,7 +389,7 @@ public override double DistanceFrom(double x, double y)
 	if (m_pointCount <= 0 || m_points == null)
 		return 0;
 	double cx=0, cy=0;
-	double minDist = GrmMath.PolylineNear(x, y, (int)m_pointCount, m_points, ref cx, ref cy);
+	double minDist = LanvinexMath.PolylineNear(x, y, (int)m_pointCount, m_points, ref cx, ref cy);
 	// PolylineNear gives a squared distance. An empty line reports distance 0.
 	return Math.Sqrt(minDist);
 }

@@ -13,7 +13,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
     public JStSymFileReaderV3(Stream input)
 		{
 			int err;
-			err = Open(input, (int)JStObjType.SymbolType);
+			err = Open(input, (int)GeoObjTypes.Sym);
 		}
 
 		// JStFileReaderV3 メンバー
@@ -21,7 +21,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 		public override int ReadRecord(JStGeoObject rec)
 		{
       // A record of another object type is rejected with -1 before any bytes are read.
-      if (rec.ObjType != (byte)JStObjType.SymbolType)
+      if (rec.ObjType != (byte)GeoObjTypes.Sym)
         return -1;
 			return(base.ReadRecord(rec));
 		}

@@ -14,7 +14,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 		public JStSymFileWriterV3(Stream input)
 		{
 			int err;
-			err = Open(input, (int)JStObjType.SymbolType);
+			err = Open(input, (int)GeoObjTypes.Sym);
 		}
 
 		// JStFileWriterV3 メンバー
@@ -22,7 +22,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 		public override int WriteRecord(JStGeoObject rec)
 		{
       // A record of another object type is rejected with -1 before any bytes are written.
-      if (rec.ObjType != (byte)JStObjType.SymbolType)
+      if (rec.ObjType != (byte)GeoObjTypes.Sym)
         return -1;
 			return(base.WriteRecord(rec));
 		}

@@ -45,7 +45,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 		}
 
     //派生クラスで実装するメソッド
-    public override byte ObjType { get { return (byte)JStObjType.SymbolType; } }
+    public override byte ObjType { get { return (byte)GeoObjTypes.Sym; } }
 		/// <summary>
 		/// The size must match what Write emits: base data, four Int32 coordinates, the height
 		/// fields present under m_existFlags, and a 2-byte Int16 anchor.

@@ -1,0 +1,10 @@
+using System;
+
+namespace AlnoRex.Plugins
+{
+	public interface IAppPlugin
+	{
+		bool Initialize();
+		void Dispose();
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections;
+
+namespace AlnoRex.Plugins
+{
+	public interface ISrvPlugin
+	{
+		void Initialize(ArrayList commands);
+	}
+}
