@@ -13,6 +13,23 @@ using AlnoRex.DataConvert.Shape;
 
 namespace AlnoRex.Tests
 {
+	// The program's start as tests share it: the main form (it initializes GIS) shown, so its Load
+	// handler starts the service (built-in commands, map loaders, plug-ins).
+	internal static class TestApp
+	{
+		public static GrmMainForm Start()
+		{
+			GrmMainForm form = GrmMainForm.MainForm;
+			if (form == null || form.IsDisposed) form = new GrmMainForm();
+			if (!form.Visible)
+			{
+				form.Show();
+				Application.DoEvents();
+			}
+			return form;
+		}
+	}
+
 	// Job C1: the program's start builds the main window; closing it saves AlnoRex.ini and the
 	// next start reads the pinned maps and recent files back.
 	public class AppTests
@@ -41,24 +58,22 @@ namespace AlnoRex.Tests
 			if (File.Exists(IniFile)) File.Delete(IniFile);
 
 			// the start: the form initializes GIS; its Load handler starts the service (plug-ins, commands)
-			GrmMainForm form = GrmMainForm.MainForm;
-			if (form == null || form.IsDisposed) form = new GrmMainForm();
-			form.Show();
-			Application.DoEvents();
+			GrmMainForm form = TestApp.Start();
 			string[] top = form.MainMenu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
 			string[] expected = GIS.IsLangJp ? new[] { "ファイル(&F)", "編集(&E)", "表示(&V)", "ツール(&T)", "ヘルプ(&H)" }
 											 : new[] { "File(&F)", "Edit(&E)", "View(&V)", "Tool(&T)", "Help(&H)" };
 			foreach (string t in expected) Assert.Contains(t, top);
 			Assert.Same(form.MapView, MapView.ActiveMapView);
-			Assert.True(form.MapSourceView.Parent != null && form.IndexView.Parent != null);
-			Assert.True(form.StatusBar.Controls.Count >= 2);	// position box and scale box
+			Assert.NotNull(form.MapSourceView);
+			Assert.NotNull(form.IndexView.Parent);
+			Assert.True(form.StatusBar.Controls.Count >= 2, "status bar boxes");	// position box and scale box
 
 			int mapid = GIS.Maps.OpenMapSource(shp, new MapOpenOptions());
-			Assert.True(mapid >= 0);
+			Assert.True(mapid >= 0, "map opened");
 			GIS.Maps.GetByMapID(mapid).Pinned = true;
 			GIS.AddRecentFile(shp);
 			form.Close();
-			Assert.True(File.Exists(IniFile));
+			Assert.True(File.Exists(IniFile), IniFile);
 
 			// the next start reads them back
 			GrmMainForm next = new GrmMainForm();

@@ -185,21 +185,26 @@ namespace AlnoRex.Tests
 			Assert.Equal(new Size(0, 0), GeoBigImageEx.GetSizeOfLargeTiff(notTiff));
 		}
 
-		// Job C17: Edit > Screen Shot > Save as image file writes the map view's pixels as PNG and
-		// a .pgw whose origin and pixel size (degrees) are the view's corners.
+		// Job C17: Edit > Screen Shot > Save as image file writes the active map view's pixels as
+		// PNG and a .pgw whose origin and pixel size (degrees) are the view's corners. The view is
+		// a shown one of its own, which becomes the active view until it is disposed.
 		[Fact]
 		public void ScreenShotPngHasTheViewsWorldFile()
 		{
-			Form main = GrmMainForm.MainForm;
-			MapView view = MapView.ActiveMapView;
-			main.Show();
-			for (int i = 0; i < 10; i++)
+			using (Form host = new Form())
 			{
-				Application.DoEvents();
-				System.Threading.Thread.Sleep(30);
-			}
-			try
-			{
+				host.ClientSize = new Size(320, 240);
+				MapView view = new MapView();
+				view.Dock = DockStyle.Fill;
+				host.Controls.Add(view);
+				host.Show();
+				for (int i = 0; i < 10; i++)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(30);
+				}
+				Assert.Same(view, MapView.ActiveMapView);
+
 				string png = Path.Combine(m_dir, "shot.png");
 				AnswerSaveDialogs(png);
 				MenuStrip menu = new MenuStrip();
@@ -221,17 +226,14 @@ namespace AlnoRex.Tests
 				PointF ul = view.ScreenToSystem(0, 0);
 				PointF lr = view.ScreenToSystem(size.Width, size.Height);
 				Assert.Equal(6, pgw.Length);
-				Assert.Equal((lr.X - ul.X) / 3600.0 / size.Width, pgw[0], 7);
+				// The program divides in float: the spans agree to a few float steps of 140 degrees.
+				Assert.Equal((lr.X - ul.X) / 3600.0, pgw[0] * size.Width, 4e-5);
 				Assert.Equal(0.0, pgw[1]);
 				Assert.Equal(0.0, pgw[2]);
-				Assert.Equal((lr.Y - ul.Y) / 3600.0 / size.Height, pgw[3], 7);
+				Assert.Equal((lr.Y - ul.Y) / 3600.0, pgw[3] * size.Height, 4e-5);
 				Assert.True(pgw[3] < 0);
 				Assert.Equal(ul.X / 3600.0, pgw[4], 4);
 				Assert.Equal(ul.Y / 3600.0, pgw[5], 4);
-			}
-			finally
-			{
-				main.Hide();
 			}
 		}
 

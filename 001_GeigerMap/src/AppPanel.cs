@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 
 using AlnoRex;
-using AlnoRex.GIS;
 using AlnoRex.Markers;
 
 namespace GeigerMap

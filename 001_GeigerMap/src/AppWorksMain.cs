@@ -2,11 +2,9 @@ using System.Windows.Forms;
 using System.Xml.XPath;
 
 using AlnoRex;
-using AlnoRex.GIS;
 using AlnoRex.Plugins;
 using AlnoRex.StdCtrls;
 using AlnoRex.Markers;
-using AlnoRex.Renderers;
 
 namespace GeigerMap
 {

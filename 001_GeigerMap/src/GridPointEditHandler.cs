@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using AlnoRex;
-using AlnoRex.Renderers;
 using AlnoRex.Markers;
 
 namespace GeigerMap

@@ -183,9 +183,8 @@ namespace AlnoRex
                 JStStorage storage = (JStStorage)iter.Value;
                 if (first)
                 {
-                    // This assigns the storage's own array, not a copy; JoinRect on later storages
-                    // then replaces the reference.
-                    this.m_mapBounds = storage.Bounds;
+                    // A copy: JoinRect widens its first array in place.
+                    this.m_mapBounds = (double[])storage.Bounds.Clone();
                     first = false;
                 }
                 else

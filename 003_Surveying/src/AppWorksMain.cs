@@ -6,14 +6,11 @@ using System.Collections;
 using AlnoRex;
 using AlnoRex.Plugins;
 using AlnoRex.StdCtrls;
-using AlnoRex.BandSkin; 
 using AlnoRex.Coordinate;
-using AlnoRex.Symbol;
 using AlnoRex.DataConvert.Shape;
 using Microsoft.Office.Interop; 
 using Microsoft.Office.Interop.Excel;
 using System.IO;
-using AlnoRex.SkinCrtl;
 
 namespace Surveying
 {
@@ -654,7 +651,7 @@ namespace Surveying
       {
         SurveyPoint spt = new SurveyPoint();
         // Points with a nonzero Z are rejected.
-        if (sp.Z != 0)
+        if (sp is ShpPointZ && ((ShpPointZ)sp).Z != 0)
         {
           sr.Close();
           msg = IsJp ? "このバージョンでは高度の変動は設定できません。" : "This version cannot set the elevation number.";

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-using AlnoRex.GIS;
+using static AlnoRex.GIS;
 
 namespace Surveying
 {

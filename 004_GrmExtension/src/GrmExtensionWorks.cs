@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using AlnoRex;
 using AlnoRex.Plugins;
 using AlnoRex.StdCtrls;
+using CtrlHelpers = AlnoRex.CtrlHelpers;
 
 namespace GrmExtension
 {

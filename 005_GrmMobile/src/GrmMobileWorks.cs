@@ -106,10 +106,10 @@ namespace GrmMobile
 			GrmMainForm frmMain = GrmMainForm.MainForm;
 			if (frmMain != null)
 			{
-				ToolStripMenuItem menuFile = CtrlHelpers.Menu.FindMenu(frmMain.MainMenu, isJp ? "ファイル(&F)" : "File(&F)", false);
+				ToolStripMenuItem menuFile = AlnoRex.CtrlHelpers.Menu.FindMenu(frmMain.MainMenu, isJp ? "ファイル(&F)" : "File(&F)", false);
 				if (menuFile != null)
 				{
-					ToolStripMenuItem menuExport = CtrlHelpers.Menu.FindMenu(menuFile, isJp ? "エクスポート(&E)" : "Export(&E)", false);
+					ToolStripMenuItem menuExport = AlnoRex.CtrlHelpers.Menu.FindMenu(menuFile, isJp ? "エクスポート(&E)" : "Export(&E)", false);
 					if (menuExport == null)
 					{
                         menuExport = new ToolStripMenuItem(isJp ? "エクスポート(&E)" : "Export(&E)");
@@ -1055,7 +1055,7 @@ namespace GrmMobile
 		}
 
         //waitingのイベント
-		void GpsLocationChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)
+		void GpsLocationChanged(object sender, GeoPositionChangedEventArgs<System.Device.Location.GeoCoordinate> e)
 		{
 		}//GpsLocationChanged
 

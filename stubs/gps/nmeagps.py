@@ -24,9 +24,13 @@ line drops bytes no one takes, so opening the port never yields a backlog of old
 Usage: python3 nmeagps.py [--dev /dev/ttyUSB0] [--lat 35.681] [--lon 139.767] [--alt 40] [--speed 4]
                           [--heading 45] [--interval 1] [-v]
   --dev defaults to /dev/ttyUSB0 when /dev is writable (root), else /tmp/ttyGPS0. The port scan of the GPS
-  settings dialog lists only /dev/tty* names (Mono's SerialPort.GetPortNames), so use a /dev/ttyUSB<n> name
-  there; any path works where the program is given the name directly. -v prints each burst.
-  Runs until stopped (SIGTERM/SIGINT); then socat is stopped and DEV removed.
+  settings dialog lists only /dev/tty* names (Mono's SerialPort.GetPortNames) and the dialog picks only from
+  that list (the saved GpsComPortName preselects its entry), so use a /dev/ttyUSB<n> name for the program;
+  any path works for GPS.SetConnection called directly. -v prints each burst.
+  Prints "GPS on DEV (/dev/pts/N)" once the port is there; runs until stopped (SIGTERM/SIGINT), then stops
+  socat and removes DEV.
+  Mono's SerialPort.Open throws on a pty (it has no modem lines): run the program with ptymodem.c's library
+  preloaded, LD_PRELOAD=<path>/libptymodem.so (see ptymodem.c).
 """
 import argparse
 import math

@@ -38,12 +38,12 @@ from xml.sax.saxutils import escape
 MAXZOOM = 17
 VERBOSE = False
 
-# name, title, extent (minlon, minlat, maxlon, maxlat), styles; listed top-most first (the program
-# requests its checked layers in reverse of this order, so the first listed is drawn last)
+# name, title, extent (minlon, minlat, maxlon, maxlat), styles; the base first: the program asks
+# for its checked layers in this order, and GetMap draws the first listed at the bottom.
 LAYERS = [
-    ("places", "Places", (127.0, 26.0, 146.0, 44.0), ["default"]),
-    ("graticule", "Graticule", (120.0, 20.0, 155.0, 50.0), ["default", "red"]),
     ("relief", "Relief cells", (122.0, 24.0, 146.0, 46.0), ["default", "gray"]),
+    ("graticule", "Graticule", (120.0, 20.0, 155.0, 50.0), ["default", "red"]),
+    ("places", "Places", (127.0, 26.0, 146.0, 44.0), ["default"]),
 ]
 PLACES = [(139.767, 35.681), (135.502, 34.694), (141.354, 43.062), (130.402, 33.590),
           (127.681, 26.212), (140.872, 38.268)]
@@ -53,8 +53,7 @@ FORMATS = ["image/png", "image/bmp"]
 FONT = {"0": "111101101101111", "1": "010110010010111", "2": "111001111100111",
         "3": "111001111001111", "4": "101101111001001", "5": "111100111001111",
         "6": "111100111101111", "7": "111001001001001", "8": "111101111101111",
-        "9": "111101111001111", "/": "001001010100100", ".": "000000000000010",
-        "-": "000000111000000"}
+        "9": "111101111001111", "/": "001001010100100"}
 
 
 class WmsError(Exception):

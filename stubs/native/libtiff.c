@@ -61,15 +61,15 @@ int GetGeoTiffFrame(const unsigned char *filename, short *coord, double *points)
 int OpenTiffFile(const unsigned char *filename)
 {
 	char path[4096];
-	if (m_tif != NULL) TIFFClose(m_tif);
-	m_tif = TIFFOpen(path_of(filename, path, sizeof(path)), "r");
+	if (m_tif != NULL) XTIFFClose(m_tif);
+	m_tif = XTIFFOpen(path_of(filename, path, sizeof(path)), "r");
 	m_strip = 0;
 	return m_tif != NULL;
 }
 
 void CloseTiffFile(void)
 {
-	if (m_tif != NULL) TIFFClose(m_tif);
+	if (m_tif != NULL) XTIFFClose(m_tif);
 	m_tif = NULL;
 }
 

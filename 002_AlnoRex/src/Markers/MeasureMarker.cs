@@ -134,7 +134,7 @@ namespace AlnoRex.Markers
             }
             bool isJp = GIS.IsLangJp;
             //面積・延長表示
-            string sStr = (isJp?"面積:" : "Area:") + (area < 10000000.0 ? String.Format("{0:F1}[㎡]", area) : String.Format("{0:F1}[k㎡]", area / 10000000.0));
+            string sStr = (isJp?"面積:" : "Area:") + (area < 10000000.0 ? String.Format("{0:F1}[㎡]", area) : String.Format("{0:F1}[k㎡]", area / 1000000.0));
             string dStr = (isJp ?"延長:" : "Dist:") + (line < 1000.0 ? String.Format("{0:F1}[m]", line) : String.Format("{0:F1}[km]", line / 1000.0));
             Font font = new Font(GIS.Localizer.CurrentFontName, 9);
             StringFormat format = new StringFormat();

@@ -26,7 +26,7 @@ namespace MiroNor.TerrainView
             // The main application form becomes the owner, and the window opens at the size of the
             // active map view.
             this.Owner = AlnoRex.GIS.AppMainForm;
-            MapView mv = MapView.ActiveMapView;
+            AlnoRex.MapView mv = AlnoRex.MapView.ActiveMapView;
             if (mv != null)
             {
                 this.Width = mv.Width;
@@ -36,7 +36,7 @@ namespace MiroNor.TerrainView
         private void Form_Load(object sender, EventArgs e)
         {
             // ActiveMapView is used without a null check here, though the constructor checks it.
-            MapView mv = MapView.ActiveMapView;
+            AlnoRex.MapView mv = AlnoRex.MapView.ActiveMapView;
             // 地図の視点に合わせて初期設定する
             AlnoRex.ViewArea va = mv.ViewArea;
             TerrainView tv = TerrainView.ActiveView;

@@ -8,6 +8,11 @@ namespace AlnoRex.DataConvert.GPS
 	public class GpsPoint
 	{
 		/// <summary>
+		/// Fix quality of a position (NMEA GGA quality 0, 1, 2).
+		/// </summary>
+		public enum GpsMode : byte { Invalid = 0, Single = 1, DGPS = 2 }
+
+		/// <summary>
 		/// Kept in UTC; SysTime converts it to local time when read.
 		/// </summary>
 		public DateTime UtcTime;//For time

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Microsoft.Xna.Framework.Graphics;
+using AlnoRex;
 using AlnoRex.DataConvert.DEM;
 using Microsoft.Xna.Framework;
 using AlnoRex.Coordinate;
@@ -13,7 +14,7 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Collections;
 
-namespace AlnoRex.TerrainView {
+namespace MiroNor.TerrainView {
   internal class TerrainTile
   {
     static Dictionary<int, short[]> m_indices = new Dictionary<int, short[]>();
@@ -548,7 +549,7 @@ namespace AlnoRex.TerrainView {
 
     //テクスチャ作成
     private Bitmap Make2DViewImage(TerrainTile tile) {
-      var VE = MapView.ActiveMapView;
+      var VE = AlnoRex.MapView.ActiveMapView;
       var rndr = VE.Renderer;
       int ImgSize = 512;
 

@@ -14,14 +14,11 @@ using AlnoRex.MapView3D;
 using AlnoRex;
 using AlnoRex.DataConvert;
 using AlnoRex.DataConvert.DEM;
-using AlnoRex.MapDataStructs.VO;
-using AlnoRex.MapDataStructs.XY;
-using AlnoRex.MapDataStructs;
 using Color = Microsoft.Xna.Framework.Color;
 using Point = System.Drawing.Point;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
-namespace AlnoRex.TerrainView
+namespace MiroNor.TerrainView
 {
     public class TerrainView : AlnoRex.MapView3D.GraphicsDeviceControl
     {
@@ -47,7 +44,7 @@ namespace AlnoRex.TerrainView
             // X and Y are angles in degrees, and Z is the camera reach, starting at 100.
             m_cameraAngle = new Vector3(0, 45, 100);
 
-            MapView mapView = MapView.ActiveMapView;
+            AlnoRex.MapView mapView = AlnoRex.MapView.ActiveMapView;
             if (mapView != null)
             {
                 this.ShowPositionBox = mapView.ShowPositionBox;
@@ -921,14 +918,14 @@ namespace AlnoRex.TerrainView
             // カメラの中心を軸にして
             double clat = 0, clon = 0, amsl = 0;
             Vector3 cp = VirtualEarth.LatLonToWorld(m_cameraTargetLon, m_cameraTargetLat, m_cameraTargetHeight);
-            VirtualEarth.WorldToLatLon(cp, ref clat, ref clon, ref amsl);
+            VirtualEarth.WorldToLatLon(cp, ref clon, ref clat, ref amsl);
             // Converted to arc-seconds, the unit EarthGrid and the grid bounds use.
             clat *= 3600;
             clon *= 3600;
 
             // 視野角と標高で、まずはこのタイルが引っかかるかどうかを決める
             EarthGrid.GridTypes tileType = EarthGrid.GridTypes.GridMinute;
-            string mainTileID = EarthGrid.GetGridID(tileType, clat, clon);
+            string mainTileID = EarthGrid.GetGridID(tileType, clon, clat);
             {
                 // With no grid ID the method returns before rendering, so the existing tiles and
                 // the memory text stay as they were.
