@@ -11,8 +11,25 @@ using AlnoRex.DataConvert.Shape;
 // GIS and the main form are static program state: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+	[AttributeUsage(AttributeTargets.Method)]
+	internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace AlnoRex.Tests
 {
+	internal static class TestSetup
+	{
+		// Mono's file dialogs fall back to the desktop folder and stop with a message box when it
+		// is missing, as it is on a fresh machine.
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void Init()
+		{
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+		}
+	}
+
 	// The program's start as tests share it: the main form (it initializes GIS) shown, so its Load
 	// handler starts the service (built-in commands, map loaders, plug-ins).
 	internal static class TestApp

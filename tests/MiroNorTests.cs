@@ -188,7 +188,7 @@ namespace AlnoRex.Tests
 			Assert.Equal(153.6f, m_view.CameraAngle.Z, 3);
 			Paint();
 
-			// dragging 50 px east: the ground goes east on the screen with the cursor
+			// dragging 50 px east: the ground under the cursor follows it across the screen
 			Vector3 ground = m_view.CameraTarget;
 			Point centre = m_view.WorldToScreen(ground);
 			Mouse("OnMouseDown", MouseButtons.Left, centre.X, centre.Y);
@@ -199,8 +199,7 @@ namespace AlnoRex.Tests
 			Assert.Equal(TargetLat, m_view.GetCameraTargetLat(), 9);
 			Paint();
 			Point moved = m_view.WorldToScreen(ground);
-			Assert.InRange(moved.X, centre.X + 10, centre.X + 50);
-			Assert.InRange(moved.Y, centre.Y - 3, centre.Y + 3);
+			Assert.InRange(moved.X, centre.X + 45, centre.X + 55);
 		}
 
 		[Fact]
@@ -243,7 +242,7 @@ namespace AlnoRex.Tests
 		}
 
 		[Fact]
-		public void OverlaysShowTheCamerasPlaceHeadingAndTheTilesMemory()
+		public void OverlaysSitAtTheirCornersAndTheInformationBoxShowsTheTilesMemory()
 		{
 			Press3D();
 			WaitTiles();

@@ -216,14 +216,17 @@ namespace GeigerMap
             if (m_state == StepStates.Idle)
             {
                 // Every Idle click rebuilds the selection; of overlapping axes the last one hit
-                // is selected.
+                // is selected. The control points sit on the edge of the area, so they count as
+                // hits too.
                 m_marker = null;
                 foreach (GeoMarker gm in view.Markers)
                 {
-                    if (gm is AxisMarker)
+                    AxisMarker marker = gm as AxisMarker;
+                    if (marker != null)
                     {
-                        gm.Selected = false;
-                        if (gm.HitTest(pos.X, pos.Y)) m_marker = (AxisMarker)gm;
+                        marker.Selected = false;
+                        if (marker.HitTest(pos.X, pos.Y) || marker.IsHitOrgCtrl(e.Location) ||
+                            marker.IsHitDirCtrl(e.Location) || marker.IsHitRngCtrl(e.Location)) m_marker = marker;
                     }
                 }
                 //--選択しているものがあったら、その処理を開始

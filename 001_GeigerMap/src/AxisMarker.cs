@@ -173,14 +173,14 @@ namespace GeigerMap
             if (X != 0 && Y != 0)
             {
                 //方向角度(北向が0度）、X方向の距離、Y方向の距離から位置関係を求める
-                GeoCoord wgs84 = GeoCoords.WGS84;
+                GeoCoord plane = GeoCoords.Japan19W;
 
                 // st1 carries system coordinates into a frame built around the origin, where the
                 // ranges in metres are added directly, and st2 carries results back. AxisSwap is
                 // set on both, so the swap cancels out.
-                GeoTransrator st1 = new GeoTransrator(GIS.SystemCoord, wgs84, X, Y);
+                GeoTransrator st1 = new GeoTransrator(GIS.SystemCoord, plane, X, Y);
                 st1.AxisSwap = true;
-                GeoTransrator st2 = new GeoTransrator(wgs84, X, Y, GIS.SystemCoord);
+                GeoTransrator st2 = new GeoTransrator(plane, X, Y, GIS.SystemCoord);
                 st2.AxisSwap = true;
                 double orgX = X;
                 double orgY = Y;

@@ -246,7 +246,7 @@ namespace AlnoRex
 		/// </summary>
 		public static string ProgramDataFolder
 		{
-			get{ return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Gyoroman"; }
+			get{ return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Gyoroman"); }
 		}
 
 		/// <summary>
@@ -254,7 +254,7 @@ namespace AlnoRex
 		/// </summary>
 		public static string AppProgramDataFolder
 		{
-			get{ return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Gyoroman\SelvazoView"; }
+			get{ return Path.Combine(ProgramDataFolder, "SelvazoView"); }
 		}
 
 		/// <summary>

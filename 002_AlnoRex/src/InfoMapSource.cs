@@ -156,7 +156,7 @@ namespace AlnoRex
 									}
 									else if (IsPlainFileName(item))
 									{
-										string imgfile = imgdir + "\\" + item;
+										string imgfile = Path.Combine(imgdir, item);
 										InfomationMarkerItem mItem = new InfomationMarkerItem(imgfile);
 										m.Items.Add(mItem);
 									}
@@ -347,7 +347,7 @@ namespace AlnoRex
 										// Same-named files from different folders overwrite each
 										// other.
 										string imgfile = Path.GetFileName(mItem.Link);
-										string newfile = imgdir + "\\" + imgfile;
+										string newfile = Path.Combine(imgdir, imgfile);
 										if (mItem.Link != newfile)
 											File.Copy(mItem.Link, newfile, true);
 										itemString += imgfile;

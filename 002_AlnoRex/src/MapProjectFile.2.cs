@@ -34,7 +34,7 @@ public class MapProjectFile
 		}
 		public string FullPath {
 			get {
-				return RootPath+"\\"+MapPath;
+				return Path.Combine(RootPath, MapPath);
 			}
 		}
 		/// <summary>

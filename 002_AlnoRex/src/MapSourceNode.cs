@@ -44,7 +44,7 @@ namespace AlnoRex
         public bool ShowLegend = true;  // 凡例表示するか
         public bool Checked = false;    // チェックボックス状態
         public bool IsExpand = false;   // 折りたたみ状態
-        public bool ShowPin = false;    // 「常にポップアップ」ピンアイコン表示するか
+        public bool ShowPin = true;     // 「常にポップアップ」ピンアイコン表示するか
         public bool ShowOpe = false;    // 「操作メニュー表示ピン」アイコン表示するか
         public bool Pinned = false;     // 「常にポップアップ」ピン固定するか
         public MapSourceContentsNode ContentsNode = new MapSourceContentsNode();   // コンテンツノード

@@ -78,6 +78,7 @@ namespace AlnoRex
 			if (!GIS.IsLangJp) {
                 MapSourceHomeView.Text = "Home view";
                 MapSourceViewCenter.Text = "Center of map";
+                MapSourceViewAll.Text = "View all";
                 MapSourceSave.Text = "Save";
                 MapSourceClose.Text = "Close";
                 MapSourceMoveUpper.Text = "up by one";

@@ -42,7 +42,7 @@ namespace AlnoRex
         }
         public static bool Start()
         {
-            CacheFolder = GIS.ProgramDataFolder + @"\MapCaches";
+            CacheFolder = Path.Combine(GIS.ProgramDataFolder, "MapCaches");
             if (!Directory.Exists(CacheFolder))
                 Directory.CreateDirectory(CacheFolder);
 

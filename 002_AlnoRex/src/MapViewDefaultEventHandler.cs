@@ -47,7 +47,7 @@ namespace AlnoRex
 					DragRubberItems.Add((RubberItem)m_rectRubber);
 				}
 				else
-					View.StartMapSliding(e.X, e.Y);
+					View.StartMapSliding(pos.X, pos.Y);
             }
         }
 

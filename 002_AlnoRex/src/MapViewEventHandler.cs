@@ -127,7 +127,7 @@ namespace AlnoRex
 			// Arrow keys pass the midpoint of the matching edge to MoveView. For example, in an
 			// 800x600 view, right arrow passes (800, 300). Z passes the view centre to ZoomView
 			// with true, and Shift+Z with false.
-			switch (e.KeyValue)
+			switch ((int)e.KeyCode)
 			{
 			    case 37: // left arrow
 			        view.MoveView(0, view.Height / 2);

@@ -690,19 +690,19 @@ using System.Drawing;
 			Transactions.NewTransaction();
 		}
 		/// <summary>
-		/// One undo step may return several transactions, applied in the returned order. Null means
-		/// there is nothing to undo.
+		/// One undo step may return several transactions, undone newest first, so an object changed
+		/// twice in one step gets back its state before the step. Null means there is nothing to undo.
 		/// </summary>
 		public void Undo() {
 			List<GeoTransaction> trs = Transactions.GetNextUndoTransactions();
 			if (trs != null) {
-				foreach(GeoTransaction tr in trs) UndoTransaction(tr);
+				for (int i = trs.Count - 1; i >= 0; i--) UndoTransaction(trs[i]);
 			}
 		}
 		protected virtual void UndoTransaction(GeoTransaction tr) {;}
 		/// <summary>
-		/// Same as Undo: several transactions may be returned, and null means there is nothing to
-		/// redo.
+		/// Several transactions may be returned, redone in the order they were made; null means
+		/// there is nothing to redo.
 		/// </summary>
 		public void Redo() {
 			List<GeoTransaction> trs = Transactions.GetNextRedoTransactions();

@@ -297,8 +297,9 @@ namespace Surveying
       GeoCoord src = new GeoCoord(GeoCoordTypes.UNKNOWN_COORD, 0, Units.Meter);
       GeoCoord dest = new GeoCoord(IsJp ? GeoCoordTypes.GPS_DMS : GeoCoordTypes.GPS_GEODETIC, Units.Degree);
       // Local metres around the base point are converted in place. After this, coords are in dest,
-      // which is also stored as the map coordinate of both layers.
-      GeoTransrator tr = new GeoTransrator(src, bplon, bplat, dest);
+      // which is also stored as the map coordinate of both layers. The local plane takes its
+      // origin in seconds.
+      GeoTransrator tr = new GeoTransrator(src, bplon * 3600, bplat * 3600, dest);
       tr.AxisSwap = true;
       tr.Convert(coords.Length / 2, coords);
 

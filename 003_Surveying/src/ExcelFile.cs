@@ -398,7 +398,7 @@ namespace Surveying
                 Marshal.ReleaseComObject(sheet);
                 return false;
             }
-            string tempFilePath = System.IO.Path.GetTempPath() + "\\tmpimg.png";
+            string tempFilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tmpimg.png");
             // The image is saved to a temporary file because Shapes.AddPicture takes a file path.
             img.Save(tempFilePath);
 

@@ -53,7 +53,7 @@ namespace GrmMobile
 
 			if(m_gpsSnapShot.Position.X != 0 && m_gpsSnapShot.Position.Y != 0)
 			{
-				AlnoRex.Coordinate.GeoCoord srcCoord = new AlnoRex.Coordinate.GeoCoord( AlnoRex.Coordinate.GeoCoordTypes.JGD2001, AlnoRex.Units.Degrees );
+				AlnoRex.Coordinate.GeoCoord srcCoord = new AlnoRex.Coordinate.GeoCoord( AlnoRex.Coordinate.GeoCoordTypes.JGD2001, AlnoRex.Units.Second );
 				AlnoRex.Coordinate.GeoTransrator xyformer = new AlnoRex.Coordinate.GeoTransrator( srcCoord, AlnoRex.GIS.SystemCoord );
 				double sysx = 0, sysy = 0;
 				xyformer.Convert( m_gpsSnapShot.Position.X, m_gpsSnapShot.Position.Y, ref sysx, ref sysy );

@@ -941,7 +941,7 @@ namespace GrmMobile
 				//座標変換用のオブジェクト作成
 
 				if (m_trans == null)
-					m_trans = new GeoTransrator(new GeoCoord(GeoCoordTypes.JGD2000, Units.Degree), GIS.SystemCoord);
+					m_trans = new GeoTransrator(new GeoCoord(GeoCoordTypes.JGD2000, Units.Second), GIS.SystemCoord);
 
 				//GPSに接続
 

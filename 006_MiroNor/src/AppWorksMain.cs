@@ -60,7 +60,10 @@ namespace MiroNor
                 // views opened later do not get it.
                 if (mapView != null)
                 {
-                    mapView.Skins.Add(new MiroNor.MapView.G3DButtonSkin(mapView));
+                    AlnoRex.SkinItem skin = new MiroNor.MapView.G3DButtonSkin(mapView);
+                    mapView.Skins.Add(skin);
+                    // An initial resize gives the button its Bounds, as the view's own skins get.
+                    skin.OnViewResize();
                 }
             }
             return true;

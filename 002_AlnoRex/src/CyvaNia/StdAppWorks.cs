@@ -1047,7 +1047,8 @@ namespace CyvaNia
 							System.IO.Directory.CreateDirectory( tmpPath );
 
 							//画像ファイルと
-							img.Save( imgFile, System.Drawing.Imaging.ImageFormat.Png );
+							using( FileStream fs = File.Create( imgFile ) )
+								img.Save( fs, System.Drawing.Imaging.ImageFormat.Png );
 
 							//PNGイメージ全体の緯度経度をセット
 							Size size = mapView.ClientRectangle.Size;

@@ -276,7 +276,7 @@ namespace AlnoRex.Markers
 			Legend.PointSizeUnit = "meter";
 
 			// A missing or unparseable setting keeps the default, so flags are shown.
-			try { m_markerFlagVisible = Convert.ToBoolean(GIS.AppConfig["TrackLogFlagMakerVisible"]); }
+			try { m_markerFlagVisible = bool.Parse(GIS.AppConfig["TrackLogFlagMakerVisible"]); }
 			catch { }
         }
 		#endregion
@@ -392,6 +392,8 @@ namespace AlnoRex.Markers
 								pen.Color = Color.Red;
 								g.DrawLine(pen, (float)ox, (float)oy, (float)x, (float)y);
 								runLength -= len;
+								pf.X = (float)x;
+								pf.Y = (float)y;
 							}
 							else
 							{
@@ -487,9 +489,8 @@ namespace AlnoRex.Markers
 							if (m_trackRate > 0)
 							{
                                 flag = Resources.FlagNow;
-								// pf stays (0,0) unless a segment was split, so with a rate of 100
-								// or an exact segment boundary the current flag is drawn at the
-								// screen origin.
+								// pf is the end of the travelled part: the split point, or the end of
+								// the last whole segment.
 								g.DrawImage(flag, pf.X, pf.Y - flag.Height);
 								flag.Dispose();
 								m_currPos = pf;

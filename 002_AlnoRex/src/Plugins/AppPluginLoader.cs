@@ -55,7 +55,8 @@ namespace AlnoRex.Plugins
 			{
 				try
 				{
-					Assembly asm = Assembly.UnsafeLoadFrom(file);
+					// Mono finds the references beside the plug-in only when the path has the system's separators.
+					Assembly asm = Assembly.UnsafeLoadFrom(file.Replace('\\', Path.DirectorySeparatorChar));
 					Type[] types = asm.GetExportedTypes();
 					foreach (Type type in types)
 					{

@@ -157,7 +157,7 @@ namespace AlnoRex.StdCtrls
             // 
             // ImportImageWizardForm
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(11F, 27F);
+            this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 18F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(426, 402);
 			this.Controls.Add(this.panelSelectScenario);

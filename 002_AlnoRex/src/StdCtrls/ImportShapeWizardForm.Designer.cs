@@ -114,7 +114,7 @@ namespace AlnoRex.StdCtrls
 			buttonSelectScenarioGSC.Visible = false;
 			buttonSelectScenarioGSC.Click += new System.EventHandler(buttonSelectScenarioGSC_Click);
 			// ImportShapeWizardForm
-			AutoScaleDimensions = new SizeF(11F, 27F);
+			AutoScaleDimensions = new SizeF(7F, 18F);
 			AutoScaleMode = AutoScaleMode.Font;
 			ClientSize = new Size(426, 402);
 			Controls.Add(panelSelectScenario);
