@@ -33,9 +33,11 @@ namespace AlnoRex.Tests
 		public GrmExtensionTests()
 		{
 			Directory.CreateDirectory(m_dir);
-			if (GrmMainForm.MainForm == null || GrmMainForm.MainForm.IsDisposed) new GrmMainForm();
-			m_view = MapView.ActiveMapView;
-			m_view.Size = new Size(400, 300);
+			GrmMainForm form = TestApp.Start();
+			form.ClientSize = new Size(1000, 700);
+			Application.DoEvents();
+			m_view = form.MapView;
+			MapView.ActiveMapView = m_view;
 			m_wasExtension = GIS.IsExtension;
 			GIS.IsExtension = true;
 		}

@@ -41,6 +41,8 @@ namespace AlnoRex.Tests
 			Application.DoEvents();
 			m_view = m_form.MapView;
 			m_mapSet = m_form.MapSourceView;
+			m_form.PanelContainer.ShowControl(GIS.IsLangJp ? "地図セット" : "MapSet");	// a plug-in's panel may be in front
+			Application.DoEvents();
 			m_view.ClearMapSource();
 			MapView.ActiveMapView = m_view;
 			m_view.EventHandler = null;

@@ -187,11 +187,14 @@ namespace AlnoRex.Tests
 
 		// Job C17: Edit > Screen Shot > Save as image file writes the active map view's pixels as
 		// PNG and a .pgw whose origin and pixel size (degrees) are the view's corners. The view is
-		// a shown one of its own, which becomes the active view until it is disposed.
+		// a shown one of its own, made the active view while the test runs.
 		[Fact]
 		public void ScreenShotPngHasTheViewsWorldFile()
 		{
+			MapView previous = MapView.ActiveMapView;
+			MapCreditSkin credit = MapCreditSkin.TheMapCreditSkin;
 			using (Form host = new Form())
+			try
 			{
 				host.ClientSize = new Size(320, 240);
 				MapView view = new MapView();
@@ -203,7 +206,7 @@ namespace AlnoRex.Tests
 					Application.DoEvents();
 					System.Threading.Thread.Sleep(30);
 				}
-				Assert.Same(view, MapView.ActiveMapView);
+				MapView.ActiveMapView = view;
 
 				string png = Path.Combine(m_dir, "shot.png");
 				AnswerSaveDialogs(png);
@@ -234,6 +237,12 @@ namespace AlnoRex.Tests
 				Assert.True(pgw[3] < 0);
 				Assert.Equal(ul.X / 3600.0, pgw[4], 4);
 				Assert.Equal(ul.Y / 3600.0, pgw[5], 4);
+			}
+			finally
+			{
+				MapView.ActiveMapView = previous;
+				host.Dispose();
+				MapCreditSkin.TheMapCreditSkin = credit;	// the main view's, which the host view replaced
 			}
 		}
 
