@@ -93,6 +93,10 @@ namespace AlnoRex.Tests
 				if (GrmMainForm.MainForm == null)
 					new GrmMainForm();
 			}
+			// The main view and its credit skin (a view another test made and disposed takes the
+			// shared credit skin with it).
+			MapView.ActiveMapView = GrmMainForm.MainForm.MapView;
+			MapCreditSkin.TheMapCreditSkin = MapView.ActiveMapView.Skins.OfType<MapCreditSkin>().First();
 			// Tiles are cached under the tests' own folder.
 			if (!MapTileLoader.IsAlive)
 				Assert.True(MapTileLoader.Start());
