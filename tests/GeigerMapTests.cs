@@ -9,6 +9,7 @@ using AlnoRex;
 using AlnoRex.Coordinate;
 using AlnoRex.DataConvert.Shape;
 using AlnoRex.StdCtrls;
+using AlnoRex.Tests;
 using Xunit;
 
 namespace GeigerMap.Tests
@@ -28,7 +29,7 @@ namespace GeigerMap.Tests
 		public GeigerMapTests()
 		{
 			Directory.CreateDirectory(m_dir);
-			if (GrmMainForm.MainForm == null || GrmMainForm.MainForm.IsDisposed) new GrmMainForm();
+			TestApp.Start();
 			m_panel = new AppPanel();
 			m_view = MapView.ActiveMapView;
 			m_view.EventHandler = null;

@@ -32,10 +32,8 @@ namespace AlnoRex.Tests
 
 		public MiroNorTests()
 		{
-			if (GrmMainForm.MainForm == null || GrmMainForm.MainForm.IsDisposed) new GrmMainForm();
 			// the terrain view makes its graphics device when it is first shown inside the form
-			GrmMainForm.MainForm.Show();
-			Application.DoEvents();
+			TestApp.Start();
 			m_map = MapView.ActiveMapView;
 			m_gdx = WriteGdx();
 			Assert.True(new AppWorksMain().Initialize());

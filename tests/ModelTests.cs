@@ -191,12 +191,8 @@ namespace AlnoRex.Tests
 		public SearchConditionTests()
 		{
 			Directory.CreateDirectory(m_dir);
-			lock (typeof(GIS))
-			{
-				// The attribute search reports its progress to the main form.
-				if (GrmMainForm.MainForm == null)
-					new GrmMainForm();
-			}
+			// The attribute search reports its progress to the main form.
+			TestApp.Start();
 
 			// "a": a square with a square hole (rings clockwise, hole counter-clockwise);
 			// "b": a square beside it. JGD2000 degrees near Tokyo.

@@ -23,12 +23,8 @@ namespace AlnoRex.Tests
 		public NativeTests()
 		{
 			Directory.CreateDirectory(m_dir);
-			lock (typeof(GIS))
-			{
-				// The main form initializes GIS and holds the active map view.
-				if (GrmMainForm.MainForm == null)
-					new GrmMainForm();
-			}
+			// The main form initializes GIS and holds the active map view.
+			TestApp.Start();
 		}
 
 		public void Dispose()

@@ -87,12 +87,8 @@ namespace AlnoRex.Tests
 		public NetMapTests(MapServerFixture server)
 		{
 			m_dir = server.CacheDir;
-			lock (typeof(GIS))
-			{
-				// The main form initializes GIS and holds the active map view.
-				if (GrmMainForm.MainForm == null)
-					new GrmMainForm();
-			}
+			// The main form initializes GIS and holds the active map view.
+			TestApp.Start();
 			// The main view and its credit skin (a view another test made and disposed takes the
 			// shared credit skin with it).
 			MapView.ActiveMapView = GrmMainForm.MainForm.MapView;

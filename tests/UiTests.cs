@@ -31,12 +31,8 @@ namespace AlnoRex.Tests
 		public UiTests()
 		{
 			Directory.CreateDirectory(m_dir);
-			lock (typeof(GIS))
-			{
-				// The main form initializes GIS and holds the active map view.
-				if (GrmMainForm.MainForm == null)
-					new GrmMainForm();
-			}
+			// The main form initializes GIS and holds the active map view.
+			TestApp.Start();
 		}
 
 		public void Dispose()
