@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -44,6 +46,99 @@ namespace AlnoRex.Tests
 				Application.DoEvents();
 			}
 			return form;
+		}
+	}
+
+	// Modal dialogs answered from a timer inside their modal loops, as a user answers them, and
+	// the menu items the tests click.
+	internal static class Dialogs
+	{
+		// What an answer threw (its form is then closed); tests assert it stays null.
+		public static Exception Error = null;
+		private static readonly List<Timer> s_pending = new List<Timer>();
+
+		// A test's start: no error yet, and no answer left waiting from an earlier test.
+		public static void Reset()
+		{
+			Error = null;
+			foreach (Timer t in s_pending) t.Dispose();
+			s_pending.Clear();
+		}
+
+		// act runs once on the newest shown form that matches. After 10 s without a match, the open
+		// modal forms are closed one by one, so a test fails instead of hanging.
+		public static Timer Answer(Func<Form, bool> match, Action<Form> act)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			int ticks = 0;
+			timer.Tick += delegate {
+				Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && match(f));
+				if (form == null)
+				{
+					if (++ticks < 200) return;
+					Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+					if (modal != null)
+					{
+						Error = new TimeoutException("unanswered " + modal.GetType().FullName);
+						modal.Close();
+						return;
+					}
+					timer.Stop();
+					timer.Dispose();
+					return;
+				}
+				timer.Stop();
+				timer.Dispose();
+				try { act(form); }
+				catch (Exception ex) { Error = ex; form.Close(); }
+			};
+			timer.Start();
+			s_pending.Add(timer);
+			return timer;
+		}
+
+		public static Timer Answer<T>(Action<T> act) where T : Form
+		{
+			return Answer(f => f is T, f => act((T)f));
+		}
+
+		// Mono's message box: its text, then Yes (its accept button) or No/OK.
+		public static Timer AnswerMessageBox(bool yes, Action<string> text = null)
+		{
+			return Answer(f => f.GetType().Name == "MessageBoxForm", f => {
+				if (text != null) text((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
+				Button button = (Button)(yes ? f.AcceptButton : (f.CancelButton ?? f.AcceptButton));
+				button.PerformClick();
+			});
+		}
+
+		// Mono's file dialog: a path in its file name box (its editable combo box) and its accept
+		// button, or its cancel button for no path.
+		public static void AnswerFileDialog(string path, Action next = null)
+		{
+			Answer(f => f.GetType().Name == "DialogForm", f => {
+				if (path == null) { ((Button)f.CancelButton).PerformClick(); return; }
+				All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+				if (next != null) next();
+				((Button)f.AcceptButton).PerformClick();
+			});
+		}
+
+		public static IEnumerable<Control> All(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				yield return c;
+				foreach (Control d in All(c)) yield return d;
+			}
+		}
+
+		// A menu item by its caption in the running language.
+		public static ToolStripMenuItem Item(ToolStripItemCollection items, string jp, string en)
+		{
+			string text = GIS.IsLangJp ? jp : en;
+			return items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
 		}
 	}
 

@@ -20,6 +20,7 @@ using AlnoRex.DataConvert.Shape;
 using AlnoRex.Markers;
 using AlnoRex.StdCtrls;
 using Xunit;
+using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
@@ -31,7 +32,6 @@ namespace AlnoRex.Tests
 		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "CommandTests_" + Guid.NewGuid().ToString("N"));
 		private readonly List<MapSource> m_maps = new List<MapSource>();
 		private readonly List<string> m_cleanup = new List<string>();
-		private static Exception s_dialogError = null;
 		private GrmMainForm m_form;
 		private MapView m_view;
 		private Size m_formSize = Size.Empty;
@@ -39,7 +39,7 @@ namespace AlnoRex.Tests
 		public CommandTests()
 		{
 			Directory.CreateDirectory(m_dir);
-			s_dialogError = null;
+			Dialogs.Reset();
 			Start();
 		}
 
@@ -75,12 +75,6 @@ namespace AlnoRex.Tests
 
 		#region helpers
 
-		private static ToolStripMenuItem Item(ToolStripItemCollection items, string jp, string en)
-		{
-			string text = GIS.IsLangJp ? jp : en;
-			return items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
-		}
-
 		private ToolStripMenuItem Menu(string jp, string en)
 		{
 			return Item(m_form.MainMenu.Items, jp, en);
@@ -104,63 +98,6 @@ namespace AlnoRex.Tests
 		private ToolStripMenuItem ScreenShotMenu(string jp, string en)
 		{
 			return Item(Item(Menu("編集(&E)", "Edit(&E)").DropDownItems, "スクリーンショット(&S)", "Screen Shot(&S)").DropDownItems, jp, en);
-		}
-
-		// act runs once on the next shown form that matches, from inside its modal loop.
-		private static Timer Answer(Func<Form, bool> match, Action<Form> act)
-		{
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate {
-				Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && match(f));
-				if (form == null) return;
-				timer.Stop();
-				timer.Dispose();
-				try { act(form); }
-				catch (Exception ex) { s_dialogError = ex; form.Close(); }
-			};
-			timer.Start();
-			return timer;
-		}
-
-		private static void Answer<T>(Action<T> act) where T : Form
-		{
-			Answer(f => f is T, f => act((T)f));
-		}
-
-		private static bool IsMessageBox(Form f)
-		{
-			return f.GetType().Name == "MessageBoxForm";
-		}
-
-		// The message box's text, then a press on Yes (its accept button) or No/OK.
-		private static Timer AnswerMessageBox(bool yes, Action<string> text = null)
-		{
-			return Answer(IsMessageBox, f => {
-				if (text != null) text((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
-				Button button = (Button)(yes ? f.AcceptButton : (f.CancelButton ?? f.AcceptButton));
-				button.PerformClick();
-			});
-		}
-
-		// Mono's file dialog: the file name box is its editable combo box; the accept button saves.
-		private static void AnswerFileDialog(string path, Action next = null)
-		{
-			Answer(f => f.GetType().Name == "DialogForm", f => {
-				ComboBox name = All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-				name.Text = path;
-				if (next != null) next();
-				((Button)f.AcceptButton).PerformClick();
-			});
-		}
-
-		private static IEnumerable<Control> All(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				yield return c;
-				foreach (Control d in All(c)) yield return d;
-			}
 		}
 
 		private static T Field<T>(object o, string name)
@@ -263,7 +200,7 @@ namespace AlnoRex.Tests
 			string question = null;
 			AnswerFileDialog(kmz, () => AnswerMessageBox(false, t => question = t));
 			ScreenShotMenu("KMZ形式で保存(&K)", "Save screen shot as kmz file(&K)").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Contains(GIS.IsLangJp ? "保存したkmzファイルを開きますか？" : "Open saved kmz file ?", question);
 
 			Size size = m_view.ClientRectangle.Size;
@@ -307,7 +244,7 @@ namespace AlnoRex.Tests
 				string question = null;
 				AnswerFileDialog(png, () => AnswerMessageBox(true, t => question = t));
 				ScreenShotMenu("画像ファイルに保存(&S)", "Save screen shot as image file(&S)").PerformClick();
-				Assert.Null(s_dialogError);
+				Assert.Null(Dialogs.Error);
 				Assert.Contains(GIS.IsLangJp ? "保存した画像を編集しますか？" : "Edit saved image file ?", question);
 				for (int i = 0; i < 100 && !File.Exists(args); i++)
 					System.Threading.Thread.Sleep(50);
@@ -348,7 +285,7 @@ namespace AlnoRex.Tests
 			string notice = null;
 			AnswerMessageBox(false, t => notice = t);
 			large().PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Contains(GIS.IsLangJp ? "次回起動時" : "next start up", notice);
 			Assert.Equal("True", GIS.AppConfig["DispLargeButton"]);
 			Assert.False(GIS.IsTabletPC);	// only from the next start
@@ -531,7 +468,7 @@ namespace AlnoRex.Tests
 			Look(0, 0, 5000);
 			AnswerPointSpecify("35'41'30", "139.7625");
 			JumpMenu("座標を指定してジャンプ(&A)", "Jump by designating coordinates(&A)").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			Assert.Equal(139.7625 * 3600, m_view.ViewArea.X, 0.05);
 			Assert.Equal((35 + 41 / 60.0 + 30 / 3600.0) * 3600, m_view.ViewArea.Y, 0.05);
@@ -552,7 +489,7 @@ namespace AlnoRex.Tests
 				Answer<PointSpecifyForm>(d => d.Close());
 			}));
 			JumpMenu("座標を指定してジャンプ(&A)", "Jump by designating coordinates(&A)").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Contains(GIS.IsLangJp ? "座標の指定が誤っています。" : "Designated coordinates are incorrect.", message);
 			Assert.Equal(500000, m_view.ViewArea.X);
 			Assert.Equal(128000, m_view.ViewArea.Y);
@@ -589,7 +526,7 @@ namespace AlnoRex.Tests
 					((Button)f.Controls["buttonOK"]).PerformClick();
 				});
 				JumpMenu("登録した場所の整理(&S)", "Organize registered views(&S)").PerformClick();
-				Assert.Null(s_dialogError);
+				Assert.Null(Dialogs.Error);
 
 				Assert.Equal(new[] { "Alpha", "Beta" }, listed);
 				Assert.Equal(new[] { "Gamma,4,5,6", home + ",502920,128520,2500" }.OrderBy(s => s).ToArray(), Places(GIS.AppConfig["JumpPlaces"]));
@@ -657,7 +594,7 @@ namespace AlnoRex.Tests
 			PointF c1 = m_view.ScreenToSystem(p1.X, p1.Y);
 			AnswerImagePosition(139.710, 35.711);
 			handler.OnClick(m_view, Mouse(p1));
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			double dx = 139.710 - c1.X / 3600.0, dy = 35.711 - c1.Y / 3600.0;
 			double[] moved = new GeoBigImageEx(png).MapArea;
 			for (int i = 0; i < 4; i++)
@@ -672,7 +609,7 @@ namespace AlnoRex.Tests
 			PointF c2 = m_view.ScreenToSystem(p2.X, p2.Y);
 			AnswerImagePosition(139.716, 35.707);
 			handler.OnClick(m_view, Mouse(p2));
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			double kx = (139.716 - 139.710) / (c2.X / 3600.0 - 139.710);
 			double ky = (35.707 - 35.711) / (c2.Y / 3600.0 - 35.711);
 			double[] after = new GeoBigImageEx(png).MapArea;
@@ -695,7 +632,7 @@ namespace AlnoRex.Tests
 			string message = null;
 			AnswerMessageBox(false, t => message = t);
 			m_view.EventHandler.OnClick(m_view, Mouse(Screen(139.701 * 3600, 35.701 * 3600)));
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Contains(GIS.IsLangJp ? "画像レイヤを選択" : "Select image layer", message);
 			Assert.IsType<ImageOperationHandler>(m_view.EventHandler);
 		}
@@ -941,7 +878,7 @@ namespace AlnoRex.Tests
 			string notice = null;
 			AnswerMessageBox(false, t => notice = t);
 			itemOff.PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Contains(GIS.IsLangJp ? "次回起動時" : "next start up", notice);
 			Assert.True(itemOff.Checked);
 			Assert.True(File.Exists(Path.Combine(off, "PlugInEnable")));
@@ -972,7 +909,7 @@ namespace AlnoRex.Tests
 				f.Close();
 			});
 			Item(Menu("ヘルプ(&H)", "Help(&H)").DropDownItems, "バージョン情報(&V)", "Version information(&V)").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Equal("Version " + GIS.Version.Replace("V", ""), version);
 			Assert.Equal(GIS.IsLangJp ? "バージョン情報" : "Version information.", caption);
 			Assert.Empty(Application.OpenForms.OfType<VersionInfoForm>());

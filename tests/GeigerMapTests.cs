@@ -11,6 +11,7 @@ using AlnoRex.DataConvert.Shape;
 using AlnoRex.StdCtrls;
 using AlnoRex.Tests;
 using Xunit;
+using static AlnoRex.Tests.Dialogs;
 
 namespace GeigerMap.Tests
 {
@@ -24,11 +25,11 @@ namespace GeigerMap.Tests
 		private readonly AppPanel m_panel;
 		private readonly MapView m_view;
 		private readonly int m_baseMap;
-		private static Exception s_dialogError = null;
 
 		public GeigerMapTests()
 		{
 			Directory.CreateDirectory(m_dir);
+			Dialogs.Reset();
 			TestApp.Start();
 			m_panel = new AppPanel();
 			m_view = MapView.ActiveMapView;
@@ -133,35 +134,9 @@ namespace GeigerMap.Tests
 			return axis.GridToScreen(m_view.Renderer, gx, gy);
 		}
 
-		private static void Answer(Func<Form, bool> match, Action<Form> act)
-		{
-			s_dialogError = null;
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate {
-				Form form = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Visible && match(f));
-				if (form == null) return;
-				timer.Stop();
-				timer.Dispose();
-				try { act(form); }
-				catch (Exception ex) { s_dialogError = ex; form.Close(); }
-			};
-			timer.Start();
-		}
-
 		private static void AnswerMessage(string caption, DialogResult result)
 		{
 			Answer(f => f.Text == caption, f => f.DialogResult = result);
-		}
-
-		// The file dialog: the name typed into its file name box, then its open/save button.
-		private static void AnswerFile(string path)
-		{
-			Answer(f => f.AcceptButton != null && f.Controls.OfType<ComboBox>().Any(c => c.GetType() == typeof(ComboBox)), f => {
-				ComboBox name = f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
-				name.Text = path;
-				f.AcceptButton.PerformClick();
-			});
 		}
 
 		// G1: the open button reads the axes with their grids and points and centres the view on them.
@@ -172,9 +147,9 @@ namespace GeigerMap.Tests
 				new double[] { 0, 0, 50, 30, 10, 10 }, new string[] { "1A", "2B" },
 				new double[] { -40, -20, 30, 20, 5, 5 }, new string[0]);
 
-			AnswerFile(path);
+			AnswerFileDialog(path);
 			Press("buttonOpen");
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			AxisMarker axis = m_view.Markers.OfType<AxisMarker>().Single();
 			Assert.Equal(path, axis.FileName);
@@ -271,7 +246,7 @@ namespace GeigerMap.Tests
 
 			AnswerMessage("削除", DialogResult.OK);
 			PressGuide("削除");
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Empty(axis.Grids);
 		}
 
@@ -315,9 +290,9 @@ namespace GeigerMap.Tests
 			MouseClick(Screen(axis, 40, 0), MouseButtons.Right);	// on a node without a point: only picks the axis to save
 
 			string saved = Path.Combine(m_dir, "saved.xml");
-			AnswerFile(saved);
+			AnswerFileDialog(saved);
 			PressGuide("保存");
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Equal(saved, axis.FileName);
 
 			AxisMarker back = new AxisMarker();
@@ -376,7 +351,7 @@ namespace GeigerMap.Tests
 			Show(WriteAxes("b.xml", 140.47, 37.76));
 			AnswerMessage("閉じる", DialogResult.Yes);
 			Press("buttonClose");
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Empty(m_view.Markers);
 		}
 
@@ -410,16 +385,16 @@ namespace GeigerMap.Tests
 			AxisMarker open = Show(path);
 			double x = m_view.ViewArea.X = m_view.ViewArea.X + 100;
 
-			AnswerFile(path);
+			AnswerFileDialog(path);
 			Press("buttonOpen");
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Same(open, m_view.Markers.Single());
 
 			string other = Path.Combine(m_dir, "other.xml");
 			File.WriteAllText(other, "<?xml version=\"1.0\"?><Grids/>");
-			AnswerFile(other);
+			AnswerFileDialog(other);
 			Press("buttonOpen");
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Same(open, m_view.Markers.Single());
 			Assert.Equal(x, m_view.ViewArea.X);
 		}
@@ -520,7 +495,7 @@ namespace GeigerMap.Tests
 			AxisMarker axis = Show(path);
 			Answer(f => f.AcceptButton != null, f => f.DialogResult = DialogResult.Cancel);
 			Assert.False(axis.Save());
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Equal(path, axis.FileName);
 			Assert.Equal(new[] { path }, Directory.GetFiles(m_dir));
 		}
@@ -532,7 +507,7 @@ namespace GeigerMap.Tests
 			AxisMarker axis = Show(WriteAxes("a.xml", 140.48, 37.75));
 			AnswerMessage("閉じる", DialogResult.No);
 			Press("buttonClose");
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Same(axis, m_view.Markers.Single());
 		}
 	}

@@ -16,6 +16,7 @@ using AlnoRex.DataConvert.GPS;
 using AlnoRex.DataConvert.Shape;
 using AlnoRex.StdCtrls;
 using GrmMobile;
+using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
@@ -33,12 +34,12 @@ namespace AlnoRex.Tests
 		private readonly List<MapSource> m_hidden = new List<MapSource>();
 		private Process m_gps = null;
 		private string m_dev = null;
-		private static Exception s_dialogError = null;
 		private readonly System.Windows.Forms.Timer m_closer = new System.Windows.Forms.Timer();
 
 		public GrmMobileTests()
 		{
 			Directory.CreateDirectory(m_dir);
+			Dialogs.Reset();
 			TestApp.Start();
 			m_view = MapView.ActiveMapView;
 			m_view.Size = new Size(400, 300);
@@ -98,7 +99,7 @@ namespace AlnoRex.Tests
 		{
 			typeof(GrmMobileWorks).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(m_works, new object[] { sender, EventArgs.Empty });
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 		}
 
 		// The receiver stand-in on a /dev/ttyUSB<n> link (the names the port scan lists).
@@ -122,23 +123,6 @@ namespace AlnoRex.Tests
 			Process.Start("kill", "-TERM " + m_gps.Id).WaitForExit();
 			m_gps.WaitForExit(5000);
 			m_gps = null;
-		}
-
-		// act runs on the next shown dialog of type T, from inside its modal loop.
-		private static void Answer<T>(Action<T> act) where T : Form
-		{
-			s_dialogError = null;
-			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate {
-				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-				if (form == null) return;
-				timer.Stop();
-				timer.Dispose();
-				try { act(form); }
-				catch (Exception ex) { s_dialogError = ex; form.Close(); }
-			};
-			timer.Start();
 		}
 
 		private static Control Ctrl(Form form, string name)
@@ -391,7 +375,7 @@ namespace AlnoRex.Tests
 			});
 			Rectangle box = skin.Bounds;
 			skin.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, box.X + box.Width / 10 + 2, box.Y + box.Height / 2 + 2, 0));
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.False(skin.IsGpsCheckPointCalibrating);
 		}
 

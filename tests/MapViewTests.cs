@@ -15,6 +15,7 @@ using AlnoRex.Database;
 using AlnoRex.DataConvert.Shape;
 using AlnoRex.StdCtrls;
 using Xunit;
+using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
@@ -27,8 +28,6 @@ namespace AlnoRex.Tests
 		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "MapViewTests_" + Guid.NewGuid().ToString("N"));
 		private readonly List<MapSource> m_maps = new List<MapSource>();
 		private readonly string m_recentFiles;
-		private static Exception s_dialogError = null;
-		private static readonly List<Timer> s_answers = new List<Timer>();
 		private GrmMainForm m_form;
 		private MapView m_view;
 		private MapSourceView m_mapSet;
@@ -36,6 +35,7 @@ namespace AlnoRex.Tests
 		public MapViewTests()
 		{
 			Directory.CreateDirectory(m_dir);
+			Dialogs.Reset();
 			m_form = TestApp.Start();
 			m_form.ClientSize = new Size(1000, 700);
 			Application.DoEvents();
@@ -57,8 +57,7 @@ namespace AlnoRex.Tests
 		public void Dispose()
 		{
 			m_view.EventHandler = null;
-			foreach (Timer t in s_answers) t.Dispose();
-			s_answers.Clear();
+			Dialogs.Reset();
 			foreach (Form f in Application.OpenForms.OfType<AttrSearchFormBase>().ToArray())
 				f.Close();
 			foreach (MapSource ms in m_maps)
@@ -72,12 +71,6 @@ namespace AlnoRex.Tests
 		}
 
 		#region helpers
-
-		private static ToolStripMenuItem Item(ToolStripItemCollection items, string jp, string en)
-		{
-			string text = GIS.IsLangJp ? jp : en;
-			return items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
-		}
 
 		private ToolStripMenuItem FileMenu(string jp, string en)
 		{
@@ -118,57 +111,6 @@ namespace AlnoRex.Tests
 		private static T Field<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-		}
-
-		private static IEnumerable<Control> All(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				yield return c;
-				foreach (Control d in All(c)) yield return d;
-			}
-		}
-
-		// act runs once on the next shown form that matches, from inside its modal loop.
-		private static void Answer(Func<Form, bool> match, Action<Form> act)
-		{
-			s_dialogError = null;
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate {
-				Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && match(f));
-				if (form == null) return;
-				timer.Stop();
-				timer.Dispose();
-				try { act(form); }
-				catch (Exception ex) { s_dialogError = ex; form.Close(); }
-			};
-			timer.Start();
-			s_answers.Add(timer);
-		}
-
-		private static void Answer<T>(Action<T> act) where T : Form
-		{
-			Answer(f => f is T, f => act((T)f));
-		}
-
-		// Mono's message box: Yes is its accept button, No its cancel button.
-		private static void AnswerMessageBox(bool yes, Action<string> text)
-		{
-			Answer(f => f.GetType().Name == "MessageBoxForm", f => {
-				text((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
-				((Button)(yes ? f.AcceptButton : f.CancelButton)).PerformClick();
-			});
-		}
-
-		// Mono's file dialog: a path in its file name box and its accept button, or its cancel.
-		private static void AnswerFileDialog(string path)
-		{
-			Answer(f => f.GetType().Name == "DialogForm", f => {
-				if (path == null) { ((Button)f.CancelButton).PerformClick(); return; }
-				All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-				((Button)f.AcceptButton).PerformClick();
-			});
 		}
 
 		// A shapefile in JGD2000 degrees with its .gmi, opened as the program opens a file and
@@ -576,7 +518,7 @@ namespace AlnoRex.Tests
 				((Button)f.Controls.Find("buttonOK", true).Single()).PerformClick();
 			});
 			ClickNode(1, MapSourceNode.HitPlaces.NodeLegend);
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Equal(3, lower.Layers.GetLayer(1).GetLegendByIndex(0).PenWidth);
 			Assert.Equal(3, new GmiFile(lower.MapFile).Legend.PenWidth);
 		}
@@ -592,7 +534,7 @@ namespace AlnoRex.Tests
 				((Button)f.Controls.Find("buttonCancel", true).Single()).PerformClick();
 			});
 			ClickNode(0, MapSourceNode.HitPlaces.NodeLegend);
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.NotEqual(5, map.Layers.GetLayer(1).GetLegendByIndex(0).PenWidth);
 			Assert.NotEqual(5, new GmiFile(map.MapFile).Legend.PenWidth);
 		}
@@ -672,7 +614,7 @@ namespace AlnoRex.Tests
 			string question = null;
 			AnswerMessageBox(false, t => question = t);
 			MapMenu(0, "MapSourceClose").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Equal(GIS.IsLangJp ? "地図データは変更されています。保存しますか？" : "Map data was modified. Do you want to save it?", question);
 			Assert.Null(GIS.Maps.GetByMapID(map.MapID));
 			Assert.Equal(MapSourceNode.HitPlaces.NotHit, NodeHit(NodePart(0, MapSourceNode.HitPlaces.NodeText)));
@@ -687,7 +629,7 @@ namespace AlnoRex.Tests
 			map.DeleteGeoObject(FirstObject(map));
 			AnswerMessageBox(true, t => AnswerFileDialog(null));
 			MapMenu(0, "MapSourceClose").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Same(map, GIS.Maps.GetByMapID(map.MapID));
 			Assert.True(map.MapState.IsEdited);
 		}
@@ -712,7 +654,7 @@ namespace AlnoRex.Tests
 				((Button)f.Controls.Find("buttonSelectCoordTokyoDatum", true).Single()).PerformClick();
 			});
 			MapMenu(0, "MapSourceChangeCoord").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Equal(GeoCoordTypes.TokyoDatum, new GmiFile(map.MapFile).MapCoord.Coord);
 
 			// the Tokyo datum lies about 12" north-west of JGD2000 here
@@ -765,7 +707,7 @@ namespace AlnoRex.Tests
 				string path = Path.Combine(m_dir, "new.shp");
 				AnswerFileDialog(path);
 				MapMenu(0, "MapSourceSave").PerformClick();
-				Assert.Null(s_dialogError);
+				Assert.Null(Dialogs.Error);
 				Assert.True(File.Exists(path));
 				Assert.Equal(path, created.MapFile);
 				Assert.False(created.MapState.IsNewFile || created.MapState.IsEdited);
@@ -838,7 +780,7 @@ namespace AlnoRex.Tests
 				((Button)f.Controls.Find("buttonOK", true).Single()).PerformClick();
 			});
 			((Button)form.Controls.Find("buttonExportCSV", true).Single()).PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			return File.ReadAllText(csv + ".csv", GIS.Localizer.CurrentEncoding);
 		}
 

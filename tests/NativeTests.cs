@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using AlnoRex;
 using AlnoRex.StdCtrls;
 using Xunit;
+using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
@@ -240,12 +241,6 @@ namespace AlnoRex.Tests
 				host.Dispose();
 				MapCreditSkin.TheMapCreditSkin = credit;	// the main view's, which the host view replaced
 			}
-		}
-
-		private static ToolStripMenuItem Item(ToolStripItemCollection items, string jp, string en)
-		{
-			string text = GIS.IsLangJp ? jp : en;
-			return items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
 		}
 
 		// From inside their modal loops: types path into the save dialog and saves, then answers

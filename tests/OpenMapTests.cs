@@ -16,6 +16,7 @@ using AlnoRex.DataConvert.ZaldaVio;
 using AlnoRex.Markers;
 using AlnoRex.StdCtrls;
 using Xunit;
+using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
@@ -27,11 +28,11 @@ namespace AlnoRex.Tests
 		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "OpenMapTests_" + Guid.NewGuid().ToString("N"));
 		private readonly GrmMainForm m_form;
 		private readonly HashSet<int> m_before = new HashSet<int>();
-		private static Exception s_dialogError = null;
 
 		public OpenMapTests()
 		{
 			Directory.CreateDirectory(m_dir);
+			Dialogs.Reset();
 			m_form = TestApp.Start();
 			m_form.ClientSize = new Size(1000, 700);
 			Application.DoEvents();
@@ -69,45 +70,6 @@ namespace AlnoRex.Tests
 		{
 			DragEventArgs e = new DragEventArgs(new DataObject(DataFormats.FileDrop, files), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
 			typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(m_form, new object[] { e });
-		}
-
-		// act runs on the next shown form that matches, from inside its modal loop. After 10 s
-		// without a match, the open modal forms are closed one by one, so a test fails instead of
-		// hanging.
-		private static Timer Answer(Func<Form, bool> match, Action<Form> act)
-		{
-			s_dialogError = null;
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			int ticks = 0;
-			timer.Tick += delegate {
-				Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && match(f));
-				if (form == null)
-				{
-					if (++ticks < 200) return;
-					Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
-					if (modal != null)
-					{
-						s_dialogError = new TimeoutException("unanswered " + modal.GetType().FullName);
-						modal.Close();
-						return;
-					}
-					timer.Stop();
-					timer.Dispose();
-					return;
-				}
-				timer.Stop();
-				timer.Dispose();
-				try { act(form); }
-				catch (Exception ex) { s_dialogError = ex; form.Close(); }
-			};
-			timer.Start();
-			return timer;
-		}
-
-		private static Timer Answer<T>(Action<T> act) where T : Form
-		{
-			return Answer(f => f is T, f => act((T)f));
 		}
 
 		private static void Click(Control parent, string name)
@@ -317,7 +279,7 @@ namespace AlnoRex.Tests
 				Click(f, "buttonSelectCoordJGD2000");
 			});
 			Drop(shp);
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			Assert.IsType<ShpMapSource>(Opened().Single());
 			Assert.Equal(GeoCoordTypes.WorldJGD2000, new GmiFile(shp).MapCoord.Coord);
@@ -330,7 +292,7 @@ namespace AlnoRex.Tests
 
 			Answer<ImportShapeWizardForm>(f => Click(f, "buttonCancel"));
 			Drop(shp);
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			Assert.Empty(Opened());
 			Assert.False(GmiFile.IsExistGmiFile(shp));
@@ -501,7 +463,7 @@ namespace AlnoRex.Tests
 			ContextMenuStrip menu = InfomationMarker.GetContextMenu();
 			menu.Tag = place;
 			menu.Items[1].PerformClick();	// Delete file
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			Assert.Empty(place.Items);
 
 			SkinItem memo = view.Skins.OfType<MemoSkin>().Single();
@@ -548,7 +510,7 @@ namespace AlnoRex.Tests
 				open.PerformClick();
 			});
 			menu.Items[0].PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			List<InfomationMarker> placed = map.Markers.OfType<InfomationMarker>().Skip(1).ToList();
 			Assert.Equal(new[] { 2, 1 }, placed.Select(m => m.Items.Count).ToArray());
@@ -667,7 +629,7 @@ namespace AlnoRex.Tests
 				Click(f, "buttonSelectCoordJGD2000");
 			});
 			Drop(png);
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			Assert.IsType<ImgMapSource>(Opened().Single());
 			Assert.True(File.Exists(png + ".gi4"));
@@ -688,7 +650,7 @@ namespace AlnoRex.Tests
 
 			Answer<ImportImageWizardForm>(f => Click(f, "buttonSelectScenarioAnyDo"));
 			Drop(png);
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			double[] b = Opened().Single().MapBounds;
 			Assert.InRange(b[0], cx - 500.5, cx - 499.5);

@@ -15,6 +15,7 @@ using AlnoRex.DataConvert.KML;
 using AlnoRex.DataConvert.Shape;
 using AlnoRex.StdCtrls;
 using Xunit;
+using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
@@ -26,11 +27,11 @@ namespace AlnoRex.Tests
 		private const string KmlNs = "http://www.opengis.net/kml/2.2";
 		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "UiTests_" + Guid.NewGuid().ToString("N"));
 		private readonly List<MapSource> m_maps = new List<MapSource>();
-		private static Exception s_dialogError = null;
 
 		public UiTests()
 		{
 			Directory.CreateDirectory(m_dir);
+			Dialogs.Reset();
 			// The main form initializes GIS and holds the active map view.
 			TestApp.Start();
 		}
@@ -44,35 +45,11 @@ namespace AlnoRex.Tests
 			Directory.Delete(m_dir, true);
 		}
 
-		// The menus as StdAppWorks builds them; captions follow the running language.
-		private static ToolStripMenuItem Item(ToolStripItemCollection items, string jp, string en)
-		{
-			string text = GIS.IsLangJp ? jp : en;
-			return items.OfType<ToolStripMenuItem>().First(i => i.Text == text);
-		}
-
 		private static MenuStrip BuildMenu()
 		{
 			MenuStrip menu = new MenuStrip();
 			new CyvaNia.StdAppWorks().InitializeMenu(menu);
 			return menu;
-		}
-
-		// act runs on the next shown dialog of type T, from inside its modal loop.
-		private static void Answer<T>(Action<T> act) where T : Form
-		{
-			s_dialogError = null;
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate {
-				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-				if (form == null) return;
-				timer.Stop();
-				timer.Dispose();
-				try { act(form); }
-				catch (Exception ex) { s_dialogError = ex; form.Close(); }
-			};
-			timer.Start();
 		}
 
 		// Polygons in JGD2000 degrees with NAME and AREA attributes. Each ring is x,y pairs and a
@@ -129,7 +106,7 @@ namespace AlnoRex.Tests
 
 			Answer<RegistJumpPlaceForm>(f => { f.PlaceName = "Office"; f.AcceptButton.PerformClick(); });
 			Item(jump.DropDownItems, "現在の表示場所を登録(&R)", "Register the current view(&R)").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			Assert.Equal("Office,502920,128520,2500", GIS.AppConfig["JumpPlaces"]);
 			ToolStripMenuItem office = (ToolStripMenuItem)places.DropDownItems.Cast<ToolStripItem>().Single();
@@ -151,7 +128,7 @@ namespace AlnoRex.Tests
 
 			Answer<RegistJumpPlaceForm>(f => { f.PlaceName = "Office"; f.CancelButton.PerformClick(); });
 			Item(jump.DropDownItems, "現在の表示場所を登録(&R)", "Register the current view(&R)").PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 
 			Assert.Equal("Home,1,2,3", GIS.AppConfig["JumpPlaces"]);
 			Assert.Single(Item(jump.DropDownItems, "登録した場所へジャンプ(&P)", "Jump to registered view(&P)").DropDownItems.Cast<ToolStripItem>());
@@ -216,7 +193,7 @@ namespace AlnoRex.Tests
 				.Single(i => i.Text == (GIS.IsLangJp ? "KML形式で保存する" : "Save as kml file"));
 			Answer<KmlExportForm>(f => { f.Controls["textBoxFile"].Text = kmlFile; f.AcceptButton.PerformClick(); });
 			save.PerformClick();
-			Assert.Null(s_dialogError);
+			Assert.Null(Dialogs.Error);
 			XmlDocument doc = new XmlDocument();
 			doc.Load(kmlFile);
 			return doc;
