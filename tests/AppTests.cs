@@ -143,7 +143,7 @@ namespace AlnoRex.Tests
 	}
 
 	// Job C1: the program's start builds the main window; closing it saves AlnoRex.ini and the
-	// next start reads the pinned maps and recent files back.
+	// next start reads the pinned maps, recent files and shown maps back.
 	public class AppTests
 	{
 		private static string IniFile
@@ -183,6 +183,8 @@ namespace AlnoRex.Tests
 			int mapid = GIS.Maps.OpenMapSource(shp, new MapOpenOptions());
 			Assert.True(mapid >= 0, "map opened");
 			GIS.Maps.GetByMapID(mapid).Pinned = true;
+			form.MapView.BindMapSource(mapid);
+			GIS.AppConfig.Update("AutoRestoreMaps", "true");
 			GIS.AddRecentFile(shp);
 			form.Close();
 			Assert.True(File.Exists(IniFile), IniFile);
@@ -193,7 +195,8 @@ namespace AlnoRex.Tests
 			Assert.Equal(shp, GIS.RecentMapFiles[0]);
 			next.Show();
 			Application.DoEvents();
-			Assert.Contains(Enumerable.Range(0, GIS.Maps.Count).Select(i => GIS.Maps[i].MapFile), f => f == shp);
+			// open once, though it is both pinned and among the restored maps
+			Assert.Single(Enumerable.Range(0, GIS.Maps.Count).Select(i => GIS.Maps[i].MapFile), f => f == shp);
 		}
 	}
 }

@@ -207,14 +207,16 @@ namespace GeigerMap.Tests
 
 		// G3: the grid handler adds a grid where the axis is clicked, drags its range corner and
 		// deletes it after the question is confirmed; a double click opens its property form.
+		// The grid is added inside the second axis; the first, turned north, does not reach the click.
 		[Fact]
 		public void GridHandlerAddsResizesShowsAndDeletesGrid()
 		{
+			Show(WriteAxes("north.xml", 140.47, 37.76));
 			AxisMarker axis = Show(WriteAxes("axes.xml", 140.48, 37.75));
 			Press("buttonEditGrid");
 			Assert.IsType<GridMarkerEditHandler>(m_view.EventHandler);
 
-			Point at = Screen(axis, 30.4, 19.6);
+			Point at = Screen(axis, 150.4, 19.6);
 			PressGuide("追加");
 			DrawRubber(at);
 			MouseClick(at);

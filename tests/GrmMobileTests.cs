@@ -201,6 +201,7 @@ namespace AlnoRex.Tests
 			PointF deg = ViewDegrees();
 			Assert.Equal(Lon, deg.X, 4);
 			Assert.Equal(Lat, deg.Y, 4);
+			Assert.Equal(40, m_view.Skins.OfType<PositionBoxSkin>().Single().GpsHeight, 1);	// the sensor's altitude
 
 			GpsSatSkin sat = m_view.Skins.OfType<GpsSatSkin>().Single();
 			Assert.True(sat.Visible);
@@ -288,9 +289,9 @@ namespace AlnoRex.Tests
 			{
 				using (Graphics g = Graphics.FromImage(bmp))
 					skin.DrawSkin(g);
-				int midX = (m_view.Width / 2 + goal.X) / 2;
-				int midY = (m_view.Height / 2 + goal.Y) / 2;
-				Assert.Equal(Color.Green.ToArgb(), bmp.GetPixel(midX, midY).ToArgb());
+				// a point of the line just short of the goal, clear of the position mark at the centre
+				int cx = m_view.Width / 2, cy = m_view.Height / 2, px = goal.X - 4;
+				Assert.Equal(Color.Green.ToArgb(), bmp.GetPixel(px, cy + (goal.Y - cy) * (px - cx) / (goal.X - cx)).ToArgb());
 			}
 			Assert.True(skin.Bounds.Width > 0);
 

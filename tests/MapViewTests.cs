@@ -383,6 +383,11 @@ namespace AlnoRex.Tests
 		{
 			SkinItem zoomUp = m_view.FindSkin(typeof(ZoomUpButtonSkin)), zoomOut = m_view.FindSkin(typeof(ZoomOutButtonSkin));
 			Point up = new Point(zoomUp.Bounds.X + 20, zoomUp.Bounds.Y + 20);
+			using (Bitmap bmp = new Bitmap(m_view.Width, m_view.Height))
+			{
+				DrawSkin(zoomUp, bmp);
+				Assert.NotEqual(Color.White.ToArgb(), bmp.GetPixel(up.X, up.Y).ToArgb());	// the button can be seen
+			}
 			Click(m_view, MouseButtons.Left, up.X, up.Y);
 			Assert.Equal(5000, m_view.ViewArea.Scale);
 			Assert.Equal(503119, m_view.ViewArea.X, 1);

@@ -226,6 +226,8 @@ namespace AlnoRex.Tests
 		[Fact]
 		public void The2DButtonReturnsToTheMapAtTheCameraTarget()
 		{
+			m_map.ViewArea.Scale = 5000;
+			int width = m_map.Renderer.Width, height = m_map.Renderer.Height;
 			Press3D();
 			m_view.MoveCameraTarget(0.001, -0.002);
 			Paint();
@@ -236,6 +238,10 @@ namespace AlnoRex.Tests
 			Assert.False(m_view.Visible);
 			Assert.Equal((TargetLon + 0.001) * 3600, m_map.ViewArea.X, 6);
 			Assert.Equal((TargetLat - 0.002) * 3600, m_map.ViewArea.Y, 6);
+			// the tiles' textures are drawn through the map's renderer, which keeps its own size and scale
+			Assert.Equal(5000, m_map.ViewArea.Scale);
+			Assert.Equal(width, m_map.Renderer.Width);
+			Assert.Equal(height, m_map.Renderer.Height);
 			Assert.Empty(Tiles());
 		}
 
@@ -252,6 +258,16 @@ namespace AlnoRex.Tests
 			Assert.Equal(4, position.Bounds.Y);
 			int row = (int)(m_map.CreateGraphics().MeasureString("A", m_view.Font).Height + 0.5 + 4);
 			Assert.Equal(2 * 4 + 4 * row, position.Bounds.Height);
+			// clicking it opens the coordinate menu just under it; an item there changes the coordinate system
+			Click(typeof(PositionBoxSkin3D));
+			ContextMenuStrip menu = (ContextMenuStrip)typeof(PositionBoxSkin3D).GetField("m_menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(position);
+			Assert.True(menu.Visible);
+			Assert.Equal(m_view.PointToScreen(new Point(4, 4 + position.Bounds.Height)), menu.Bounds.Location);
+			menu.Close();
+			FieldInfo coord = typeof(PositionBoxSkin3D).GetField("m_coord", BindingFlags.NonPublic | BindingFlags.Instance);
+			ToolStripMenuItem item = menu.Items.OfType<ToolStripMenuItem>().First(i => i.Tag != coord.GetValue(position));
+			item.PerformClick();
+			Assert.Same(item.Tag, coord.GetValue(position));
 			// bearing mark at the top right
 			SkinItem3D bearing = m_view.FindSkin(typeof(BearingMarkSkin3D));
 			Assert.Equal(new Microsoft.Xna.Framework.Rectangle(m_view.Width - 48 - 4, 4, 48, 48), bearing.Bounds);

@@ -219,6 +219,9 @@ namespace AlnoRex.Tests
 				for (int k = z; k <= 18; k++)
 					Assert.Contains(string.Format("http://127.0.0.1:8765/tiles/{0}/{1}/{2}.png", k, TileX(139.767, k), TileY(35.681, k)), urls);
 				Assert.DoesNotContain(urls, u => u.StartsWith(string.Format("http://127.0.0.1:8765/tiles/{0}/", z - 1)));
+				int x = TileX(139.767, 18), y = TileY(35.681, 18);
+				using (Bitmap tile = WaitTile("LocalTiles", 18, x, y))	// the deepest listed zoom is served
+					Assert.Equal(TileColor(18, x, y).ToArgb(), tile.GetPixel(5, 5).ToArgb());
 			}
 			finally
 			{
@@ -243,18 +246,29 @@ namespace AlnoRex.Tests
 			Assert.Null(MapTileLoader.GetNetTileURL("LocalTmsTiles", 4, TileX(139.767, 4), TileY(35.681, 4)));	// below minzoom
 		}
 
-		// A zoom the server lacks answers 404: the tile is cached as a 1x1 clear image and not asked
+		// A tile the server lacks answers 404: the tile is cached as a 1x1 clear image and not asked
 		// for again.
 		[Fact]
-		public void MissingZoomIsCachedAsAnEmptyTile()
+		public void MissingTileIsCachedAsAnEmptyTile()
 		{
-			int z = 18, x = TileX(139.767, z), y = TileY(35.681, z);
-			using (Bitmap tile = WaitTile("LocalTiles", z, x, y))
+			MapTileLoader.SelectMap("LocalTiles");
+			MapInfo info = MapTileLoader.CurrentMap;
+			string format = info.Format;
+			info.Format = format.Replace("/tiles/", "/none/");	// a path the server doesn't serve
+			try
 			{
-				Assert.Equal(new Size(1, 1), tile.Size);
-				Assert.Equal(0, tile.GetPixel(0, 0).A);
+				int z = 12, x = TileX(139.767, z), y = TileY(35.681, z);
+				using (Bitmap tile = WaitTile("LocalTiles", z, x, y))
+				{
+					Assert.Equal(new Size(1, 1), tile.Size);
+					Assert.Equal(0, tile.GetPixel(0, 0).A);
+				}
+				Assert.True(File.Exists(Path.Combine(m_dir, "none", "12", x.ToString(), y + ".png")));
 			}
-			Assert.True(File.Exists(Path.Combine(m_dir, "tiles", "18", x.ToString(), y + ".png")));
+			finally
+			{
+				info.Format = format;
+			}
 		}
 
 		// {layer} maps ask for each NetMapInfos.csv layer whose bounds cover the tile and merge
@@ -306,6 +320,35 @@ namespace AlnoRex.Tests
 			Assert.Equal(150, ms.DefaultMapRect.Right, 6);
 			Assert.Equal(20, ms.DefaultMapRect.Top, 6);
 			Assert.Equal(50, ms.DefaultMapRect.Bottom, 6);
+
+			// As a user opens it: the map-set panel's menu, then the Legend dialog's style button.
+			MapSourceView mapSet = GrmMainForm.MainForm.MapSourceView;
+			System.Windows.Forms.ContextMenuStrip menu = (System.Windows.Forms.ContextMenuStrip)typeof(MapSourceView)
+				.GetField("contextMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mapSet);
+			menu.Show(mapSet, new Point(10, 10));
+			menu.Close();
+			System.Windows.Forms.ToolStripMenuItem remote = menu.Items.OfType<System.Windows.Forms.ToolStripMenuItem>().Single(i => i.Name == "miRemoteMap");
+			Assert.True(remote.Available);
+			remote.DropDownItems.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == "LocalWMS").PerformClick();
+			WmsMapSource map = Assert.IsType<WmsMapSource>(GIS.Maps.Current);
+			m_maps.Add(map);
+			Dialogs.Reset();
+			Dialogs.Answer<LegendPropForm>(f => {
+				Dialogs.Answer<LegendWmsLayer>(s => {
+					((System.Windows.Forms.ListBox)s.Controls.Find("listBoxStyles", true).Single()).SelectedIndex = 1;
+					((System.Windows.Forms.Button)s.Controls.Find("buttonOK", true).Single()).PerformClick();
+				});
+				System.Windows.Forms.Button style = (System.Windows.Forms.Button)f.Controls.Find("btnWmsLayer", true).Single();
+				Assert.True(style.Visible);
+				style.PerformClick();
+				f.Close();
+			});
+			LegendPropForm legend = new LegendPropForm();
+			legend.Layer = map.Layers.GetLayer(1);	// relief
+			legend.ShowDialog();
+			legend.Dispose();
+			Assert.Null(Dialogs.Error);
+			Assert.Equal("gray", GIS.WebMapService.FindMapServer("LocalWMS").Capability.LayerInfo.FindLayer("relief").SelectedStyle);
 		}
 
 		// A drawn remote map is the GetMap image of the drawn box: 1.1.1 sends it lon,lat and 1.3.0

@@ -283,6 +283,18 @@ namespace AlnoRex.Tests
 
 			Assert.IsType<ShpMapSource>(Opened().Single());
 			Assert.Equal(GeoCoordTypes.WorldJGD2000, new GmiFile(shp).MapCoord.Coord);
+
+			// a GPS target place: one wizard (a second would be cancelled), and its .gmi keeps the
+			// kind for the next open
+			string goal = WritePoints("goal.shp", new[] { "NAME" }, 139.702, 35.701, new[] { "Goal" });
+			Answer<ImportShapeWizardForm>(f => {
+				Click(f, "buttonLoadAsGpsTargetPlace");
+				Answer<ImportShapeWizardForm>(w => Click(w, "buttonCancel"));
+			});
+			Drop(goal);
+			Assert.Null(Dialogs.Error);
+			Assert.IsType<GtpMapSource>(Opened().Last());
+			Assert.Equal("GpsTargetPlace", new GmiFile(goal).Intention);
 		}
 
 		[Fact]
@@ -475,6 +487,10 @@ namespace AlnoRex.Tests
 			Assert.Equal(at.X, added.X, 3);
 			Assert.Equal(at.Y, added.Y, 3);
 			Assert.NotNull(map.GetGeoObject(added.ObjID));
+
+			// saved and reopened, the map holds just the saved places
+			map.Save(info);
+			Assert.Equal(2, map.Markers.Count);
 		}
 
 		// C7: photos picked from the place-information view are placed on a track where it was at

@@ -326,6 +326,7 @@ namespace GeigerMap
                             {
                                 m_axisMarker = (AxisMarker)gm;
                                 m_marker.BaseAxis = m_axisMarker;
+                                m_marker.SetBasePosByMapPoint(pos.X, pos.Y);
                                 m_axisMarker.Grids.Add(m_marker);
                                 break;
                             }

@@ -203,6 +203,8 @@ namespace AlnoRex
 		public override void Close()
 		{
 			base.Close();
+			foreach (GeoMarker marker in Markers) marker.Dispose();
+			Markers.Clear();
 		}
 
 		/// <summary>

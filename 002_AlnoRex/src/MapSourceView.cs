@@ -300,7 +300,6 @@ namespace AlnoRex
             this.miRemoteMap.Name = "miRemoteMap";
             this.miRemoteMap.Size = new System.Drawing.Size(346, 32);
             this.miRemoteMap.Text = "リモート地図を開く(&W)";
-            this.miRemoteMap.Visible = false;
             // 
             // NewMapFile
             // 

@@ -392,6 +392,15 @@ namespace AlnoRex
                 if (skin != null) skin.GpsHeightVisible = value;
             }
         }
+        /// <summary>位置ボックスに表示する GPS 標高</summary>
+        public double GpsHeight
+        {
+            set 
+            {
+                PositionBoxSkin skin = (PositionBoxSkin)FindSkin(typeof(PositionBoxSkin));
+                if (skin != null) skin.GpsHeight = value;
+            }
+        }
         /// <summary>センタカーソル</summary>
         public CenterCursors CenterCursor
 		{

@@ -108,7 +108,7 @@ namespace AlnoRex
     /// </summary>
     public class PositionBoxSkin : SkinItem {
         public bool GpsHeightVisible = false;
-        private double GpsHeight = 0.0;
+        public double GpsHeight = 0.0;
         private ContextMenuStrip m_positionMenu = null;
         /// <summary>
         /// The default is JGD2000, switched to WGS84 for non-Japanese UI.

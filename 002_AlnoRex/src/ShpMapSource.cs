@@ -130,6 +130,7 @@ namespace AlnoRex
                 fhGmi = new GmiFile(filename);
                 fhGmi.MapName = Path.GetFileNameWithoutExtension(filename);
                 fhGmi.MapCoord = coord;
+                if (options.UseSpecifiedIntention) fhGmi.Intention = options.Intention;
                 fhGmi.Save(filename);
                 return OpenStorage(filename, coord);
             }

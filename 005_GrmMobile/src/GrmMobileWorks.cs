@@ -1078,6 +1078,7 @@ namespace GrmMobile
                 if (point.X != 0 && point.Y != 0 && m_trans != null)
                 {
                     m_trans.Convert(ref point.X, ref point.Y);
+                    vw.GpsHeight = point.H;
                     if (m_gpsTracing)
                     {
                         Point pt = vw.SystemToScreen(point.X, point.Y);

@@ -10,7 +10,7 @@ Usage: python3 mapserver.py [PORT] [-v]      (binds 127.0.0.1, PORT defaults to 
                                 and the label "z/x/y" in a box at the top left.
   /tms/{z}/{x}/{y}.png          the same picture addressed TMS-style (y counted from the south).
   /layer/{name}/{z}/{x}/{y}.png one WMS layer (relief, graticule, places) drawn into the tile, RGBA.
-  Zooms outside 0..MAXZOOM (17), or x/y outside 0..2^z-1: 404.
+  Zooms outside 0..MAXZOOM (18, as WebMapDefs.xml names), or x/y outside 0..2^z-1: 404.
   Tile background (also at pixel (5,5), inside the label box):
       r = 128 + (x*37) % 128, g = 128 + (y*37) % 128, b = 128 + (z*23) % 128   (x, y in XYZ order)
 
@@ -35,7 +35,7 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs
 from xml.sax.saxutils import escape
 
-MAXZOOM = 17
+MAXZOOM = 18
 VERBOSE = False
 
 # name, title, extent (minlon, minlat, maxlon, maxlat), styles; the base first: the program asks

@@ -383,15 +383,13 @@ namespace CyvaNia
 							else if( shpiwfrm.SelectedImportStyle == ImportShapeWizardForm.ShapeImportStyles.LoadAsPlaceInformation )
 								gtyp = "PlaceInformation";
 							else
-							{
 								gtyp = "";
-								options.UseSpecifiedCoord = true;
-								options.MapCoord = shpiwfrm.SelectedSrcCoord;
-							}
 
-							// Writing the wizard choice back into options passes the intention on
-							// to the caller's options object. This holds only when the caller
-							// supplied that object.
+							// Writing the wizard choice back into options passes the coordinate
+							// system and the intention on to the map's Open, which keeps them in
+							// the .gmi, and to the caller's options object when it supplied one.
+							options.UseSpecifiedCoord = true;
+							options.MapCoord = shpiwfrm.SelectedSrcCoord;
 							options.UseSpecifiedIntention = true;
 							options.Intention = gtyp;
 

@@ -398,7 +398,7 @@ namespace AlnoRex.StdCtrls
 							if ( mapid >= 0 )	mapView.BindMapSource(mapid);
 						}
 						else if ( cmd == "Map") {
-							if ( File.Exists(param) ) {
+							if ( File.Exists(param) && GIS.Maps.GetByMapFile(param) == null ) {
 							int mapid = GIS.Maps.OpenMapSource(param, new MapOpenOptions());
 							if ( mapid >= 0 )	mapView.BindMapSource(mapid);
 							}

@@ -974,6 +974,7 @@ namespace AlnoRex.StdCtrls
 					if (msLayer != null && msLayer.Styles != null && msLayer.Styles.Count != 0)
 					{
 						m_wmsLayer = msLayer;
+						btnWmsLayer.Visible = true;
 					}
 				}
 			}

@@ -163,6 +163,7 @@ namespace MiroNor.TerrainView
                     m_menu.Items.Add(subItemKind);
                 }
             }
+            m_menu.Show(TerrainView.ActiveView, new System.Drawing.Point(Bounds.X, Bounds.Y + Bounds.Height));
         }
 
         /// <summary>

@@ -571,6 +571,8 @@ namespace MiroNor.TerrainView {
       // The renderer is shared, and its size and view area must stay as set here until GetImage
       // and GetViewBounds return, so all of it happens under one lock.
       lock(rndr) {
+        int w = rndr.Width, h = rndr.Height;
+        ViewArea va = rndr.ViewArea.Clone();
         rndr.Width = ImgSize;
         rndr.Height = ImgSize;
         rndr.ViewArea.X = centerX;
@@ -587,6 +589,9 @@ namespace MiroNor.TerrainView {
 
         img = rndr.GetImage();
         bnds = rndr.GetViewBounds();
+        rndr.Width = w;
+        rndr.Height = h;
+        rndr.ViewArea.Copy(va);
       }
 
       m_trFromSys.Convert(bnds.Length / 2, bnds);
