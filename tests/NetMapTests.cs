@@ -6,7 +6,9 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using AlnoRex;
 using AlnoRex.StdCtrls;
 using AlnoRex.WMS;
@@ -323,22 +325,21 @@ namespace AlnoRex.Tests
 
 			// As a user opens it: the map-set panel's menu, then the Legend dialog's style button.
 			MapSourceView mapSet = GrmMainForm.MainForm.MapSourceView;
-			System.Windows.Forms.ContextMenuStrip menu = (System.Windows.Forms.ContextMenuStrip)typeof(MapSourceView)
-				.GetField("contextMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mapSet);
+			ContextMenuStrip menu = (ContextMenuStrip)typeof(MapSourceView).GetField("contextMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mapSet);
 			menu.Show(mapSet, new Point(10, 10));
 			menu.Close();
-			System.Windows.Forms.ToolStripMenuItem remote = menu.Items.OfType<System.Windows.Forms.ToolStripMenuItem>().Single(i => i.Name == "miRemoteMap");
+			ToolStripMenuItem remote = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Name == "miRemoteMap");
 			Assert.True(remote.Available);
-			remote.DropDownItems.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == "LocalWMS").PerformClick();
+			remote.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "LocalWMS").PerformClick();
 			WmsMapSource map = Assert.IsType<WmsMapSource>(GIS.Maps.Current);
 			m_maps.Add(map);
 			Dialogs.Reset();
 			Dialogs.Answer<LegendPropForm>(f => {
 				Dialogs.Answer<LegendWmsLayer>(s => {
-					((System.Windows.Forms.ListBox)s.Controls.Find("listBoxStyles", true).Single()).SelectedIndex = 1;
-					((System.Windows.Forms.Button)s.Controls.Find("buttonOK", true).Single()).PerformClick();
+					((ListBox)s.Controls.Find("listBoxStyles", true).Single()).SelectedIndex = 1;
+					((Button)s.Controls.Find("buttonOK", true).Single()).PerformClick();
 				});
-				System.Windows.Forms.Button style = (System.Windows.Forms.Button)f.Controls.Find("btnWmsLayer", true).Single();
+				Button style = (Button)f.Controls.Find("btnWmsLayer", true).Single();
 				Assert.True(style.Visible);
 				style.PerformClick();
 				f.Close();

@@ -203,8 +203,6 @@ namespace AlnoRex
 		public override void Close()
 		{
 			base.Close();
-			foreach (GeoMarker marker in Markers) marker.Dispose();
-			Markers.Clear();
 		}
 
 		/// <summary>

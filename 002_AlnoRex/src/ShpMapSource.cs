@@ -246,6 +246,7 @@ namespace AlnoRex
 
             // 状態をクリアしておく
             MapState.Clear();
+            base.Close();
         }
 
         /// <summary>
