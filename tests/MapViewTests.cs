@@ -622,6 +622,7 @@ namespace AlnoRex.Tests
 			Assert.Null(Dialogs.Error);
 			Assert.Equal(GIS.IsLangJp ? "地図データは変更されています。保存しますか？" : "Map data was modified. Do you want to save it?", question);
 			Assert.Null(GIS.Maps.GetByMapID(map.MapID));
+			Assert.DoesNotContain(map.MapID, Bindings());
 			Assert.Equal(MapSourceNode.HitPlaces.NotHit, NodeHit(NodePart(0, MapSourceNode.HitPlaces.NodeText)));
 			Assert.Equal(size, new FileInfo(map.MapFile).Length);
 		}

@@ -243,6 +243,13 @@ namespace AlnoRex.Tests
 			Assert.Equal(width, m_map.Renderer.Width);
 			Assert.Equal(height, m_map.Renderer.Height);
 			Assert.Empty(Tiles());
+
+			// 3D and back again without moving: the map keeps its own projection, not the last tile's
+			m_map.Skins.OfType<MiroNor.MapView.G3DButtonSkin>().Single().OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+			Paint();
+			WaitTiles();
+			Click(typeof(G3DButtonSkin));
+			Assert.Equal(width / (double)m_map.Renderer.ScreenDPI * 0.0254 * 5000, m_map.Renderer.RealWidth, 3);
 		}
 
 		[Fact]

@@ -350,6 +350,23 @@ namespace AlnoRex.Tests
 			legend.Dispose();
 			Assert.Null(Dialogs.Error);
 			Assert.Equal("gray", GIS.WebMapService.FindMapServer("LocalWMS").Capability.LayerInfo.FindLayer("relief").SelectedStyle);
+
+			// Its saved home view comes back when it is opened again from another view.
+			string gmi = Path.Combine(GIS.ModulePath, "NetMap", "LocalWMS.gmi");
+			try
+			{
+				TokyoView(2500);
+				map.SaveHomeView();
+				GIS.Maps.CloseMapSourceByMapID(map.MapID);
+				TokyoView(100000);
+				remote.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "LocalWMS").PerformClick();
+				m_maps.Add(GIS.Maps.Current);
+				Assert.Equal(2500, GIS.Maps.Current.HomeView.Scale, 3);
+			}
+			finally
+			{
+				File.Delete(gmi);
+			}
 		}
 
 		// A drawn remote map is the GetMap image of the drawn box: 1.1.1 sends it lon,lat and 1.3.0

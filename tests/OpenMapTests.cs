@@ -488,9 +488,31 @@ namespace AlnoRex.Tests
 			Assert.Equal(at.Y, added.Y, 3);
 			Assert.NotNull(map.GetGeoObject(added.ObjID));
 
-			// saved and reopened, the map holds just the saved places
-			map.Save(info);
+			// saved from its node in the map-set panel (Save comes with the extension) and reopened,
+			// the map holds just the saved places, and a place opens at the first click
+			GIS.IsExtension = true;
+			try
+			{
+				m_form.PanelContainer.ShowControl(GIS.IsLangJp ? "地図セット" : "MapSet");	// a plug-in's panel may be in front
+				MapSourceView mapSet = m_form.MapSourceView;
+				mapSet.UpdateContents();
+				Control panel = mapSet.Controls.OfType<Panel>().Single();
+				MouseEventArgs right = new MouseEventArgs(MouseButtons.Right, 1, 3 * MapSourceNode.DefaultNodeHeight, MapSourceNode.DefaultNodeHeight / 2, 0);
+				typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { right });
+				typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { right });
+				ContextMenuStrip nodeMenu = (ContextMenuStrip)typeof(MapSourceView).GetField("contextMenuMapSource", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mapSet);
+				nodeMenu.Close();
+				AnswerFileDialog(info, () => AnswerMessageBox(true));	// overwrite it
+				nodeMenu.Items.OfType<ToolStripMenuItem>().Single(i => i.Name == "MapSourceSave").PerformClick();
+			}
+			finally
+			{
+				GIS.IsExtension = false;
+			}
+			Assert.Null(Dialogs.Error);
 			Assert.Equal(2, map.Markers.Count);
+			view.DefaultEventHandler.OnClick(view, new MouseEventArgs(MouseButtons.Left, 1, pt.X + 16, pt.Y - 16, 0));
+			Assert.Single(map.Markers.Cast<InfomationMarker>(), m => m.ShowInfo);
 		}
 
 		// C7: photos picked from the place-information view are placed on a track where it was at

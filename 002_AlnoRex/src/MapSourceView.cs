@@ -622,6 +622,7 @@ namespace AlnoRex
 					if (src.SaveUI() == DialogResult.Cancel) return;
 					GIS.AddRecentFile(src.MapFile);
 				}
+				MapView.ActiveMapView.Redraw();
 				UpdateContents();
 			}
 		}
@@ -644,6 +645,7 @@ namespace AlnoRex
 					}
 				}
 				GIS.Maps.CloseMapSourceByMapID(node.MapID);
+				foreach (MapView view in MapView.MapViews) view.RemoveMapSource(node.MapID);
 				MapView.ActiveMapView.Redraw();
 				UpdateContents();
 			}

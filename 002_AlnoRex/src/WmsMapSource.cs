@@ -55,6 +55,10 @@ namespace AlnoRex
             t.Convert(ref right, ref bottom);
             m_mapBounds = new double[] { left, top, right, bottom };
             
+            //Initial View
+            // The active view is the default home view, replaced below by one saved in the map's file.
+            HomeView.Copy(MapView.ActiveMapView.ViewArea);
+
 			// Legend and home view are read from a file in the NetMap folder named after the map;
 			// without the file, the defaults are kept.
 			string legendPath = GIS.ModulePath  + @"\NetMap\" + MapName;
@@ -93,11 +97,6 @@ namespace AlnoRex
                 layID++;
                 m_layers.AddLayer(layer);
             }
-            //Initial View
-            MapView view = MapView.ActiveMapView;
-            // Copies the home view into the active view, which overwrites the current view area on
-            // every Open.
-            HomeView.Copy(view.ViewArea);
             return MapID;
         }
         public override void Close()

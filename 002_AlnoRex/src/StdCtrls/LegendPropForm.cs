@@ -800,7 +800,7 @@ namespace AlnoRex.StdCtrls
             // 
             // btnWmsLayer
             // 
-            this.btnWmsLayer.Location = new System.Drawing.Point(56, 299);
+            this.btnWmsLayer.Location = new System.Drawing.Point(56, 180);
             this.btnWmsLayer.Name = "btnWmsLayer";
             this.btnWmsLayer.Size = new System.Drawing.Size(160, 23);
             this.btnWmsLayer.TabIndex = 15;

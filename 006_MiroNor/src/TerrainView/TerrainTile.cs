@@ -592,6 +592,7 @@ namespace MiroNor.TerrainView {
         rndr.Width = w;
         rndr.Height = h;
         rndr.ViewArea.Copy(va);
+        rndr.CalcScreenParams();
       }
 
       m_trFromSys.Convert(bnds.Length / 2, bnds);
