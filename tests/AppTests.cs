@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Xunit;
 
 using AlnoRex;
+using AlnoRex.Coordinate;
 using AlnoRex.StdCtrls;
 using AlnoRex.DataConvert.Shape;
 
@@ -46,6 +47,16 @@ namespace AlnoRex.Tests
 				Application.DoEvents();
 			}
 			return form;
+		}
+
+		// Open options that place a map in JGD2000 longitude/latitude, and an image by its corners.
+		public static MapOpenOptions Jgd2000(double[] corners = null)
+		{
+			MapOpenOptions op = new MapOpenOptions();
+			op.UseSpecifiedCoord = true;
+			op.MapCoord = GeoCoords.WorldJGD2000;
+			op.CornerCoords = corners;
+			return op;
 		}
 	}
 

@@ -134,9 +134,7 @@ namespace AlnoRex.Tests
 			wr.Close();
 
 			ShpMapSource ms = new ShpMapSource();
-			MapOpenOptions op = new MapOpenOptions();
-			op.UseSpecifiedCoord = true;
-			op.MapCoord = GeoCoords.WorldJGD2000;
+			MapOpenOptions op = TestApp.Jgd2000();
 			Assert.True(ms.Open(path, op) >= 0);
 			GIS.Maps.Add(ms);
 			GIS.Maps.Current = ms;
@@ -552,10 +550,7 @@ namespace AlnoRex.Tests
 				bmp.Save(png, ImageFormat.Png);
 			}
 			ImgMapSource ms = new ImgMapSource();
-			MapOpenOptions op = new MapOpenOptions();
-			op.UseSpecifiedCoord = true;
-			op.MapCoord = GeoCoords.WorldJGD2000;
-			op.CornerCoords = corners;
+			MapOpenOptions op = TestApp.Jgd2000(corners);
 			Assert.True(ms.Open(png, op) >= 0);
 			GIS.Maps.Add(ms);
 			GIS.Maps.Current = ms;

@@ -131,9 +131,7 @@ namespace AlnoRex.Tests
 			}
 			wr.Close();
 			ShpMapSource ms = new ShpMapSource();
-			MapOpenOptions op = new MapOpenOptions();
-			op.UseSpecifiedCoord = true;
-			op.MapCoord = GeoCoords.WorldJGD2000;
+			MapOpenOptions op = TestApp.Jgd2000();
 			Assert.True(ms.Open(path, op) >= 0);
 			return Current(ms);
 		}

@@ -211,9 +211,7 @@ namespace AlnoRex.Tests
 			wr.Close();
 
 			m_map = new ShpMapSource();
-			MapOpenOptions op = new MapOpenOptions();
-			op.UseSpecifiedCoord = true;
-			op.MapCoord = GeoCoords.WorldJGD2000;
+			MapOpenOptions op = TestApp.Jgd2000();
 			Assert.True(m_map.Open(path, op) >= 0);
 		}
 

@@ -71,9 +71,7 @@ namespace AlnoRex.Tests
 			wr.Close();
 
 			ShpMapSource ms = new ShpMapSource();
-			MapOpenOptions op = new MapOpenOptions();
-			op.UseSpecifiedCoord = true;
-			op.MapCoord = GeoCoords.WorldJGD2000;
+			MapOpenOptions op = TestApp.Jgd2000();
 			Assert.True(ms.Open(path, op) >= 0);
 			GIS.Maps.Add(ms);
 			GIS.Maps.Current = ms;
@@ -251,10 +249,7 @@ namespace AlnoRex.Tests
 			using (Bitmap bmp = new Bitmap(40, 20))
 				bmp.Save(png, ImageFormat.Png);
 			ImgMapSource ms = new ImgMapSource();
-			MapOpenOptions op = new MapOpenOptions();
-			op.UseSpecifiedCoord = true;
-			op.MapCoord = GeoCoords.WorldJGD2000;
-			op.CornerCoords = new double[] { 139.700, 35.701, 139.702, 35.701, 139.702, 35.700, 139.700, 35.700 };
+			MapOpenOptions op = TestApp.Jgd2000(new double[] { 139.700, 35.701, 139.702, 35.701, 139.702, 35.700, 139.700, 35.700 });
 			Assert.True(ms.Open(png, op) >= 0);
 			GIS.Maps.Add(ms);
 			GIS.Maps.Current = ms;
