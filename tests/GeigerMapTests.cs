@@ -343,6 +343,15 @@ namespace GeigerMap.Tests
 				Assert.Equal(GeoCoordTypes.WGS84, new GmiFile(shp).MapCoord.Coord);
 				Assert.True(File.Exists(shp + ".trx"));
 			}
+
+			// Saved again under an upper-case extension: the shapes go beside the .XML, not over it.
+			string upper = Path.Combine(m_dir, "SAVED.XML");
+			AnswerFileDialog(upper);
+			PressGuide("保存");
+			Assert.Null(Dialogs.Error);
+			Assert.True(new AxisMarker().Load(upper));
+			Assert.True(File.Exists(Path.Combine(m_dir, "SAVED.grid.shp")));
+			Assert.True(File.Exists(Path.Combine(m_dir, "SAVED.gpnt.shp")));
 		}
 
 		// G6: close all asks first; Yes removes every axis from the view.

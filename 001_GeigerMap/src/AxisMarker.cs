@@ -578,14 +578,14 @@ namespace GeigerMap
         private void SaveAsShape()
         {
             //SHAPEファイル(1.point 3.line)
-            string line_filename = FileName.Replace(".xml", ".grid.shp");
+            string line_filename = Path.ChangeExtension(FileName, ".grid.shp");
             ShapeFileWriter lineW = new ShapeFileWriter(line_filename);
             lineW.Header.ShapeType = ShapeTypes.Polyline;
 
             // Columns are fixed here, before the grids write any records.
             lineW.DbfHeader.Fields.Add(new DbfField("Label", DbfFieldTypes.Character, 8, 0));
 
-            string pnt_filename = FileName.Replace(".xml", ".gpnt.shp");
+            string pnt_filename = Path.ChangeExtension(FileName, ".gpnt.shp");
             ShapeFileWriter pntW = new ShapeFileWriter(pnt_filename);
             pntW.Header.ShapeType = ShapeTypes.Point;
 
