@@ -137,6 +137,12 @@ namespace GeigerMap
         public override void OnExit()
         {
             MapView view = MapView.ActiveMapView;
+            if ((m_state == StepStates.BasePoint || m_state == StepStates.GridRange) && m_marker != null)
+            {
+                m_marker.Visible = true;
+            }
+            MoveRubberItems.Clear();
+            m_state = StepStates.Idle;
             // Clears the selection on every axis and grid so the next handler starts with nothing
             // selected.
             foreach (GeoMarker gm in view.Markers)
@@ -211,6 +217,12 @@ namespace GeigerMap
             {
                 m_marker = null;
                 MoveRubberItems.Clear();
+            }
+            else if ((m_state == StepStates.BasePoint || m_state == StepStates.GridRange) && m_marker != null)
+            {
+                m_marker.Visible = true;
+                MoveRubberItems.Clear();
+                MapView.ActiveMapView.Redraw();
             }
             //
             m_state = StepStates.Idle;
