@@ -405,6 +405,21 @@ namespace AlnoRex.Tests
 			Assert.Equal(moved[0], moved[8]);
 			Assert.Equal(moved[1], moved[9]);
 			Assert.Equal(ring[2], moved[2]);
+
+			// a Ctrl box round the start takes the closing copy too; a drag moves the start once
+			p = Screen(moved[0], moved[1]);
+			Click(new Point(p.X - 60, p.Y + 60));	// nothing there: the selection is cleared
+			MapViewTests.X11.Ctrl(m_view, true);
+			try { Drag(new Point(p.X - 15, p.Y + 15), new Point(p.X + 25, p.Y - 25)); }
+			finally { MapViewTests.X11.Ctrl(m_view, false); }
+			Point q = new Point(p.X - 30, p.Y + 30);
+			Drag(p, q);
+			PointF target = m_view.ScreenToSystem(q.X, q.Y);
+			double[] again = ((GeoPolyline)ms.GetGeoObject(id)).Points[0];
+			Assert.Equal(target.X, again[0], 2);
+			Assert.Equal(target.Y, again[1], 2);
+			Assert.Equal(again[0], again[8]);
+			Assert.Equal(again[1], again[9]);
 		}
 
 		// Deleting a vertex of a two-point line leaves no line, so the line is deleted; undo

@@ -225,9 +225,9 @@ namespace AlnoRex.Tests
 			return Enumerable.Range(0, m_view.BindingMapCount).Select(i => m_view.GetBindingMapSourceID(i)).ToArray();
 		}
 
-		// Shift held on the keyboard as X delivers it to the view (libX11 is what Mono's
-		// Windows Forms draws with).
-		private static class X11
+		// Shift or Ctrl held on the keyboard as X delivers it to the view (libX11 is what Mono's
+		// Windows Forms draws with). GrmExtensionTests holds Ctrl with it too.
+		internal static class X11
 		{
 			[StructLayout(LayoutKind.Sequential)]
 			private struct XKeyEvent
@@ -247,23 +247,33 @@ namespace AlnoRex.Tests
 
 			public static void Shift(Control target, bool down)
 			{
+				Hold(target, 0xffe1, 1u, Keys.Shift, down);	// Shift_L, ShiftMask
+			}
+
+			public static void Ctrl(Control target, bool down)
+			{
+				Hold(target, 0xffe3, 4u, Keys.Control, down);	// Control_L, ControlMask
+			}
+
+			private static void Hold(Control target, int keysym, uint mask, Keys key, bool down)
+			{
 				IntPtr display = XOpenDisplay(IntPtr.Zero);
 				XEvent e = new XEvent();
 				e.key.type = down ? 2 : 3;	// KeyPress, KeyRelease
 				e.key.display = display;
 				e.key.window = target.Handle;
 				e.key.same_screen = 1;
-				e.key.keycode = XKeysymToKeycode(display, (IntPtr)0xffe1);	// Shift_L
-				e.key.state = down ? 0u : 1u;
+				e.key.keycode = XKeysymToKeycode(display, (IntPtr)keysym);
+				e.key.state = down ? 0u : mask;
 				XSendEvent(display, target.Handle, false, IntPtr.Zero, ref e);
 				XFlush(display);
 				XCloseDisplay(display);
-				for (int i = 0; i < 100 && ((Control.ModifierKeys & Keys.Shift) != 0) != down; i++)
+				for (int i = 0; i < 100 && ((Control.ModifierKeys & key) != 0) != down; i++)
 				{
 					Application.DoEvents();
 					System.Threading.Thread.Sleep(10);
 				}
-				Assert.Equal(down, (Control.ModifierKeys & Keys.Shift) != 0);
+				Assert.Equal(down, (Control.ModifierKeys & key) != 0);
 			}
 		}
 

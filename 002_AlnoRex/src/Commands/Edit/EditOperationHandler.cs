@@ -410,7 +410,10 @@ namespace AlnoRex.Commands.Edit
 			// legend. Points are turned red and other shapes get a pen 2 wider. Adding to a
 			// selection keeps the existing style, so the pen is not widened again.
 			if (sb.Items.Count == 0) {
-				sb.Legend.Copy(map.Layers.GetLayer(map.CurrentLayerID).GetLegend(view.ViewArea.Scale));
+				GeoLayer layer = map.Layers.GetLayer(map.CurrentLayerID);
+				GeoLegend legend = layer.GetLegend(view.ViewArea.Scale);
+				if (legend == null) { legend = layer.GetLegendByIndex(0); }
+				sb.Legend.Copy(legend);
 				if (sb.Legend.LegendType == GeoObjTypes.Pnt)
 					sb.Legend.PointColor = Color.Red;
 				else
@@ -822,6 +825,17 @@ namespace AlnoRex.Commands.Edit
 					m_rectRubber.Enable = false;
 				}
 				else {	//頂点移動
+					bool armed = false;
+					foreach (RubberItem i in MoveRubberItems) {
+						if (i is EditPointRubberItem && ((EditPointRubberItem)i).IsFix == false) {
+							armed = true;
+							break;
+						}
+					}
+					if (armed == false) {
+						base.OnDragDrop(sender, e);
+						return;
+					}
 					map.NewTransaction();
 
 					double dx = x - m_spX;
@@ -842,15 +856,16 @@ namespace AlnoRex.Commands.Edit
 								gp.Points [p.PartsIndex] [2 * p.PointIndex] += dx;
 								gp.Points [p.PartsIndex] [2 * p.PointIndex + 1] += dy;
 								// A polygon ring keeps its first and last vertices equal, so
-								// moving either end also moves the other end by the same offset.
+								// moving either end also moves the other end by the same offset,
+								// unless the other end is selected too and moves itself.
 								// Otherwise the ring would no longer close.
 								if (obj.ObjType == GeoObjTypes.Pgn) {
 									int pc = gp.PointCount(p.PartsIndex);
-									if (p.PointIndex == 0) {
+									if (p.PointIndex == 0 && HasVertexItem(p, pc - 1) == false) {
 										gp.Points[p.PartsIndex][2 * pc - 2] += dx;
 										gp.Points[p.PartsIndex][2 * pc - 1] += dy;
 									}
-									else if (p.PointIndex == pc - 1) {
+									else if (p.PointIndex == pc - 1 && HasVertexItem(p, 0) == false) {
 										gp.Points[p.PartsIndex][0] += dx;
 										gp.Points[p.PartsIndex][1] += dy;
 									}
@@ -892,6 +907,18 @@ namespace AlnoRex.Commands.Edit
 		}
 		protected virtual void GeoObjectChanged()
 		{
+		}
+
+		//同じ要素・パートの指定頂点が選択されているか
+		private bool HasVertexItem(EditPointRubberItem p, int pointIndex)
+		{
+			foreach (RubberItem i in MoveRubberItems) {
+				EditPointRubberItem q = i as EditPointRubberItem;
+				if (q != null && q != p && q.ObjID.ID64 == p.ObjID.ID64 && q.PartsIndex == p.PartsIndex && q.PointIndex == pointIndex) {
+					return true;
+				}
+			}
+			return false;
 		}
 
 		/// <summary>キー押下イベント</summary>
@@ -1001,6 +1028,9 @@ namespace AlnoRex.Commands.Edit
 						if (ntmp is EditPointRubberItem) {
 							EditPointRubberItem p = (EditPointRubberItem)ntmp;
 							GeoObject po = map.GetGeoObject (p.ObjID);
+							if (po == null) {
+								continue;
+							}
 							if (po.ObjType == GeoObjTypes.Lin || po.ObjType == GeoObjTypes.Pgn) {
 								GeoPolyline gpo = (GeoPolyline)po;
 								int spc = gpo.PointCount (p.PartsIndex);
@@ -1026,7 +1056,7 @@ namespace AlnoRex.Commands.Edit
 									if (ntmp is EditPointRubberItem) {
 										EditPointRubberItem pp = (EditPointRubberItem)ntmp;
 										if (pp.ObjID.ID64 == p.ObjID.ID64 && pp.PartsIndex == p.PartsIndex) {
-											flg [pp.PointIndex] = true;
+											flg [(po.ObjType == GeoObjTypes.Pgn && pp.PointIndex == spc - 1) ? 0 : pp.PointIndex] = true;
 											MoveRubberItems.RemoveAt (k);
 											--k;
 										}
