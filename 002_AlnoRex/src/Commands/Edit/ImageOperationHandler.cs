@@ -140,7 +140,7 @@ namespace AlnoRex.Commands.Edit{
             p.X = (double)sysPoint.X;
             p.Y = (double)sysPoint.Y;
 
-            p.Layers.Add(1);
+            p.Layers.Add(layerID);
             p.IsPolygon = true;
 
             GIS.Maps.Current.Search(p);
