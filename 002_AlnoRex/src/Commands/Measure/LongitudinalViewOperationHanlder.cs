@@ -102,11 +102,11 @@ namespace AlnoRex.Commands.Measure {
       if (CurrentMarker != null) {
         CurrentMarker = null;
         this.MoveRubberItems.Remove(m_lineRubber);
-
-        // Clearing TargetMarker here makes the graph stop referring to a marker that is about to
-        // be removed.
-        MeasureInfoForm.TargetMarker = null;
       }
+
+      // Clearing TargetMarker here makes the graph stop referring to a marker that is about to
+      // be removed.
+      MeasureInfoForm.TargetMarker = null;
 
       //マーカーの削除  コマンド終了
       if (GIS.Maps.Current != null) {
@@ -119,6 +119,9 @@ namespace AlnoRex.Commands.Measure {
         }
       }
       MapView.ActiveMapView.Redraw();
+
+      if (MeasureInfoForm.TheForm != null)
+        MeasureInfoForm.TheForm.UpdateGraph();
 
       UpdateGuideMessage();
     }
