@@ -79,6 +79,18 @@ namespace AlnoRex.Tests
 			new GeoTransrator(GeoCoords.WGS84, GeoCoords.GTM).Convert(12, 0, ref x, ref y);
 			Assert.Equal(500000, x, 4);
 			Assert.Equal(500000, y, 4);
+
+			// Back from a point off the equator: its latitude is found again, not the origin's 0.
+			GeoTransrator utm = new GeoTransrator(GeoCoords.WGS84, new GeoCoord(GeoCoordTypes.UTM, 54, Units.m));
+			utm.Convert(Lon, Lat, ref x, ref y);
+			utm.Invert(ref x, ref y);
+			Assert.Equal(Lon, x, 7);
+			Assert.Equal(Lat, y, 7);
+			GeoTransrator gtm = new GeoTransrator(GeoCoords.WGS84, GeoCoords.GTM);
+			gtm.Convert(12.5, 20, ref x, ref y);
+			gtm.Invert(ref x, ref y);
+			Assert.Equal(12.5, x, 7);
+			Assert.Equal(20, y, 7);
 		}
 
 		[Fact]

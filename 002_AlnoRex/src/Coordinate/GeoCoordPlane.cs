@@ -320,9 +320,9 @@ namespace AlnoRex.Coordinate
             double gosaMax = SecondToRadian(0.00002);
             for (int iCount = 0; iCount < 100000; iCount++)
             {
-                // On the first pass srad0 is 0, so a start latitude of 0 stops here immediately
-                // and returns the origin latitude unchanged.
-                if (Math.Abs(clatrad - srad0) < gosaMax)
+                // The first pass always takes a step, so a start latitude of 0 is still
+                // iterated from.
+                if (iCount > 0 && Math.Abs(clatrad - srad0) < gosaMax)
                 {
                     break;
                 }
