@@ -101,20 +101,19 @@ namespace AlnoRex.Coordinate
                     longtude = longtude / 3600;
                     latitude = latitude / 3600;
 
-                    // With axis swap, (longtude, latitude) go to ll2xy in that order, so ll2xy
-                    // reads longitude as its latitude argument b and latitude as its offset dl,
-                    // both in degrees, not radians.
+                    // The axis order of each branch matches Invert for the same IsSwapAxis value,
+                    // and the zone set in Zone is used.
                     if (m_isSwapAxis)
                     {
-                        ll2xy(longtude, latitude, ref x, ref y);
-                        latitude = y;
-                        longtude = x;
+                        deg2utm(latitude, longtude, m_zone, ref x, ref y);
+                        latitude = x;
+                        longtude = y;
                     }
                     else
                     {
-                        ll2xy(latitude, longtude, ref x, ref y);
-                        latitude = x;
-                        longtude = y;
+                        deg2utm(longtude, latitude, m_zone, ref x, ref y);
+                        longtude = x;
+                        latitude = y;
                     }
                     return true;
                 }
@@ -274,7 +273,7 @@ namespace AlnoRex.Coordinate
             // Newton-style refinement: the forward projection of the current guess is compared
             // with the target, and both corrections are applied until each is within era. There is
             // no iteration cap, so input that never converges keeps the loop running.
-            while (eps > era || eta > era)
+            while (Math.Abs(eps) > era || Math.Abs(eta) > era)
             {
                 double x0 = 0; double y0 = 0;
                 ll2xy(b, l, ref x0, ref y0);    // 暫定平面値
