@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 
 using AlnoRex;
 using AlnoRex.CtrlHelpers;
@@ -447,7 +448,7 @@ namespace CyvaNia
 					CnvCsvToShape.CnvToShape( filename, defs, GIS.Localizer.CurrentEncoding );
 
 					// 出来上がったシェイプファイルを読みに行く
-					string genshp = filename.Replace(".csv",".shp");
+					string genshp = System.IO.Path.ChangeExtension(filename, ".shp");
 					// あるのなら
 					if( System.IO.File.Exists(genshp) )
 					{
@@ -655,13 +656,13 @@ namespace CyvaNia
 			{
 				MapView mapView = MapView.ActiveMapView;
 
-				// The number formatting follows the current culture, so a culture using comma
-				// decimals would split one value into two on reload.
-				string newplaces = string.Format( "{0},{1},{2},{3}", frm.PlaceName, mapView.ViewArea.X, mapView.ViewArea.Y, mapView.ViewArea.Scale );
+				// The numbers are formatted with the invariant culture, so no comma decimals
+				// split one value into two on reload.
+				string newplaces = string.Format( CultureInfo.InvariantCulture, "{0},{1},{2},{3}", frm.PlaceName.Replace(",", " "), mapView.ViewArea.X, mapView.ViewArea.Y, mapView.ViewArea.Scale );
 				string curplaces = GIS.AppConfig["JumpPlaces"];
-				// A comma is added only when entries already exist. A name that contains a comma
-				// would shift every later group of four when CreateJumpPlaceMenu splits the
-				// string.
+				// A comma is added only when entries already exist. Commas in the name are
+				// replaced above, so the groups of four stay aligned when CreateJumpPlaceMenu
+				// splits the string.
 				curplaces = curplaces + ((curplaces == null || curplaces == "") ? "" : ",") + newplaces;
 				GIS.AppConfig.Update( "JumpPlaces", curplaces );
 
@@ -704,7 +705,7 @@ namespace CyvaNia
 					{
 						try {
 							string name = sep[4 * i];
-							double[] loc = new double[]{ Convert.ToDouble(sep[4 * i + 1]), Convert.ToDouble(sep[4 * i + 2]), Convert.ToDouble(sep[4 * i + 3]) };
+							double[] loc = new double[]{ Convert.ToDouble(sep[4 * i + 1], CultureInfo.InvariantCulture), Convert.ToDouble(sep[4 * i + 2], CultureInfo.InvariantCulture), Convert.ToDouble(sep[4 * i + 3], CultureInfo.InvariantCulture) };
 						
 							ToolStripMenuItem item = new ToolStripMenuItem(sep[4 * i], null, new EventHandler(this.MenuDispJumpPlace));
 							item.Tag = loc;
@@ -1101,6 +1102,7 @@ namespace CyvaNia
 						catch( Exception ex ) 
 						{
 							string xx = ex.ToString();
+							MessageBox.Show( ex.Message );
 						}
 						finally 
 						{
