@@ -68,13 +68,13 @@ namespace AlnoRex.DataConvert.CSV
                     }
                     else
                     {
-                        for (int i = 0; i < vals.Length; i++)
+                        for (int i = 0; i < vals.Length && i < sizes.Count; i++)
                             sizes[i] = Math.Max(vals[i].Length, sizes[i]);
                     }
                 }
 
-                // The output goes next to the input, with ".csv" replaced by ".shp".
-                var shpname = csvFile.Replace(".csv", ".shp");
+                // The output goes next to the input, with its extension replaced by ".shp".
+                var shpname = Path.ChangeExtension(csvFile, ".shp");
                 //レコードを集合させながら、シェープファイルを作る。
                 Shape.ShapeFileWriter writer = shpf = new Shape.ShapeFileWriter(shpname);
                 writer.Header.ShapeType = ShapeTypes.Point;
