@@ -74,11 +74,11 @@ namespace AlnoRex.DataConvert.DEM
             double dx = m_header.ResolutionX;
             double dy = m_header.ResolutionY;
 
-            // The cell index truncates toward zero, so a point just west or south of the origin
-            // still gives index 0 with a negative fraction; the range check below is what rejects
+            // The cell index is floored, so a point just west or south of the origin gives a
+            // negative index; the range check below is what rejects
             // it.
-            nx = (int)((lon - m_header.Xmin) / dx);
-            ny = (int)((lat - m_header.Ymin) / dy);
+            nx = (int)Math.Floor((lon - m_header.Xmin) / dx);
+            ny = (int)Math.Floor((lat - m_header.Ymin) / dy);
             // Fraction inside the cell, e.g. Xmin 130, dx 0.5, lon 131.2 gives nx 2 and px 0.4.
             px = (lon - m_header.Xmin - nx * dx) / dx;
             py = (lat- m_header.Ymin - ny * dy) / dy;
@@ -185,7 +185,7 @@ namespace AlnoRex.DataConvert.DEM
             int ny = (int)((m_header.Ymax - lat) / dy);
 
             if (mode == CalcHeightModes.Rough)
-                return ReadCellHeight(ny, nx);
+                return ReadCellHeight(Math.Min(ny, m_header.RowCount - 1), Math.Min(nx, m_header.ColCount - 1));
 
             double px = (lon - m_header.Xmin - nx * dx) / dx;
             double py = (m_header.Ymax - lat - ny * dy) / dy;
