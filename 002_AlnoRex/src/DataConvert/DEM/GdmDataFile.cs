@@ -270,6 +270,8 @@ namespace AlnoRex.DataConvert.DEM
         public enum CalcHeightModes { Rough, Simple, Detail };
         public double GetHeight(double lonDegWGS84, double latDegWGS84, CalcHeightModes mode)
         {
+            if (!m_ready)
+                return 0;
             double x, y;
             x = lonDegWGS84;
             y = latDegWGS84;
@@ -383,12 +385,11 @@ namespace AlnoRex.DataConvert.DEM
         public GdmFileWriter(string filename)
         {
             string ext = Path.GetExtension(filename);
-            // Forces a .gdm extension; Replace changes every occurrence of the old extension in
-            // the path, not just the last one.
+            // Forces a .gdm extension; only the last extension is changed.
             if (ext == "")
                 filename += ".gdm";
             else if (ext != ".gdm")
-                filename = filename.Replace(ext, ".gdm");
+                filename = Path.ChangeExtension(filename, ".gdm");
 
             m_writer = new BinaryWriter(new FileStream(filename, FileMode.Create, FileAccess.Write));
             m_header = new GdmFileHeader();
@@ -414,6 +415,17 @@ namespace AlnoRex.DataConvert.DEM
         {
             // Hmin and Hmax are taken over every buffered value, padding included, so a padding
             // cell of 0 lowers Hmin; m_buff is null here if no row was written.
+            if (m_buff == null)
+            {
+                if (m_writer != null)
+                {
+                    m_writer.Close();
+                    m_writer = null;
+                }
+                m_header = null;
+                m_ready = false;
+                return;
+            }
             double hmin = double.MaxValue;
             double hmax = double.MinValue;
             foreach (double[] buf in m_buff)
