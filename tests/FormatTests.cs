@@ -271,6 +271,18 @@ namespace AlnoRex.Tests
 			Assert.True(r.Header.IsEmpty);
 			Assert.Equal(0, r.GetCellHeight(0, 0));
 			r.Close();
+
+			// A .gdm grid keeps heights unsigned: 3776 m (37760 at DataRate 10) reads back whole,
+			// and 8848 m, past 16 bits, is kept at the top value 6553.5 instead of wrapping.
+			string gdm = PathOf("5338.gdm");
+			LanvinexDemFileWriter gw = new LanvinexDemFileWriter(gdm);
+			gw.WriteRow(new double[] { 3776, 12.3, 8848 });
+			gw.Close();
+			LanvinexDemFileReader gr = new LanvinexDemFileReader(gdm);
+			double[] heights = new double[3];
+			Assert.True(gr.ReadRow(0, heights));
+			Assert.Equal(new[] { 3776, 12.3, 6553.5 }, heights);
+			gr.Close();
 		}
 
 		// A J-STIMS map of a line file and a multimedia file: JStFileReader reads each kind from

@@ -70,7 +70,7 @@ namespace AlnoRex.DataConvert.DEM
                 return false;
             }
             for (int col = 0; col < m_header.ColCount; col++)
-                buff[col] = (double)m_reader.ReadInt16() / m_header.DataRate;
+                buff[col] = (double)m_reader.ReadUInt16() / m_header.DataRate;
             return true;
         }
         /// <summary>
@@ -115,7 +115,7 @@ namespace AlnoRex.DataConvert.DEM
                         {
                             long pos = m_header.DataHead + wordSize * (row * m_header.ColCount + col);
                             m_reader.BaseStream.Seek(pos, SeekOrigin.Begin);
-                            buff[bufRow][bufCol] = (double)m_reader.ReadInt16() / m_header.DataRate;
+                            buff[bufRow][bufCol] = (double)m_reader.ReadUInt16() / m_header.DataRate;
                         }
                     }
                 }
@@ -143,13 +143,14 @@ namespace AlnoRex.DataConvert.DEM
             int wordSize = 2;
             long pos = m_header.DataHead + wordSize * (row * m_header.ColCount + col);
             m_reader.BaseStream.Seek(pos, SeekOrigin.Begin);
-            return (double)m_reader.ReadInt16() / m_header.DataRate;
+            return (double)m_reader.ReadUInt16() / m_header.DataRate;
         }
         //中心の高さのみを求めたり、四隅の高さを連続で求める場合は対応していない
         public double GetHeight(double x, double y)
         {
             //地図データは世界測地系（緯度経度）
             //ファイルに保存されているのは世界測地系（X,Y:座標）
+            if (!m_ready) return 0;
             if (m_data == null)
             {
                 //ファイルを丸ごと読み込む
@@ -278,12 +279,11 @@ namespace AlnoRex.DataConvert.DEM
         {
             //拡張子の確認
             string ext = Path.GetExtension(filename);
-            // Any other extension is replaced with .gdm. Replace changes every occurrence of the
-            // extension text, including any inside the directory part of the path.
+            // Any other extension is replaced with .gdm; the directory part is left unchanged.
             if (ext == "")
                 filename = filename + ".gdm";
             else if (ext != ".gdm")
-                filename = filename.Replace(ext, ".gdm");
+                filename = Path.ChangeExtension(filename, ".gdm");
             //ファイルを新規作成
             m_writer = new BinaryWriter(new FileStream(filename, FileMode.Create, FileAccess.Write));
             //ヘッダー部分を仮に書き込む
@@ -334,8 +334,8 @@ namespace AlnoRex.DataConvert.DEM
             {
                 // Heights are scaled by DataRate and rounded to nearest, and negative heights are
                 // stored as 0. For example, with DataRate 10, 12.34 becomes 123. Values above
-                // short.MaxValue / DataRate do not fit in a short.
-                short s = d >= 0 ? (short)(d * m_header.DataRate + 0.5) : (short)0;
+                // ushort.MaxValue / DataRate are stored as ushort.MaxValue.
+                ushort s = d >= 0 ? (ushort)System.Math.Min(d * m_header.DataRate + 0.5, ushort.MaxValue) : (ushort)0;
                 m_writer.Write(s); //little endiamレベルで書き込む
             }
             m_header.RowCount++;
