@@ -70,10 +70,11 @@ namespace AlnoRex.DataConvert.DM {
             break;
         }
         if (ent == null) return null;
-        // Read returns 0 per record read; any other value ends the loop. The same ent instance is
-        // added every time, and a repeated ID makes Hashtable.Add throw.
+        // Read returns 0 per record read; any other value ends the loop. A new ent instance is
+        // made for each record, and a repeated ID makes Hashtable.Add throw.
         while (ent.Read(m_reader) == 0) {
           h.Add(ent.ID, ent);
+          ent = (DmEntity)Activator.CreateInstance(ent.GetType());
         }
         return h;
       } else {
