@@ -56,13 +56,15 @@ namespace AlnoRex.DataConvert.DM
 
         public override int Read(StreamReader r)
         {
-            String[] line = r.ReadLine().Trim().Split(',');
+            String text = r.ReadLine();
+            if (text == null) return -1;
+            String[] line = text.Trim().Split(',');
             if (line.Length != 4) return -1;
 
             this.Code = line[0];
             this.ID = Convert.ToInt32(line[1]);
-            this.X = Convert.ToDouble(line[2]);
-            this.Y = Convert.ToDouble(line[3]);
+            this.X = Convert.ToDouble(line[2], System.Globalization.CultureInfo.InvariantCulture);
+            this.Y = Convert.ToDouble(line[3], System.Globalization.CultureInfo.InvariantCulture);
             return 0;
         }
     }
@@ -131,7 +133,9 @@ namespace AlnoRex.DataConvert.DM
         /// </summary>
         public override int Read(StreamReader r)
         {
-            String[] line = r.ReadLine().Trim().Split(',');
+            String text = r.ReadLine();
+            if (text == null) return -1;
+            String[] line = text.Trim().Split(',');
             if (line.Length != 4) return -1;
 
             this.Code = line[0];
@@ -147,8 +151,8 @@ namespace AlnoRex.DataConvert.DM
                 {
                     String[] pline = r.ReadLine().Trim().Split(',');
                     if (pline.Length != 2) return -1;
-                    points.Add(Convert.ToDouble(pline[0]));
-                    points.Add(Convert.ToDouble(pline[1]));
+                    points.Add(Convert.ToDouble(pline[0], System.Globalization.CultureInfo.InvariantCulture));
+                    points.Add(Convert.ToDouble(pline[1], System.Globalization.CultureInfo.InvariantCulture));
                 }
                 m_points = points.ToArray();
 
@@ -190,7 +194,9 @@ namespace AlnoRex.DataConvert.DM
         /// </summary>
         public override int Read(StreamReader r)
         {
-            String[] line = r.ReadLine().Trim().Split(',');
+            String text = r.ReadLine();
+            if (text == null) return -1;
+            String[] line = text.Trim().Split(',');
             if (line.Length != 5) return -1;
 
             this.Code = line[0];
@@ -294,7 +300,9 @@ namespace AlnoRex.DataConvert.DM
         /// </summary>
         public override int Read(StreamReader r)
         {
-            String[] line = r.ReadLine().Trim().Split(',');
+            String text = r.ReadLine();
+            if (text == null) return -1;
+            String[] line = text.Trim().Split(',');
             if (line.Length < 2) return -1;
 
             this.Code = line[0];
