@@ -66,8 +66,8 @@ namespace AlnoRex.DataConvert.DXF
             case 41: m_measure.X = record.DoubleValue; return true;
             case 42: m_measure.Y = record.DoubleValue; return true;
             case 43: m_measure.Z = record.DoubleValue; return true;
-            case 44: m_rowSpan = record.DoubleValue; return true;
-            case 45: m_colSpan = record.DoubleValue; return true;
+            case 44: m_colSpan = record.DoubleValue; return true;
+            case 45: m_rowSpan = record.DoubleValue; return true;
             // Codes 46 to 49 fall out of the switch and return false, like any unlisted code.
             case 46: break;
             case 47: break;
@@ -75,8 +75,8 @@ namespace AlnoRex.DataConvert.DXF
             case 49: break;
             // Rotation in degrees.
             case 50: m_angle = record.DoubleValue; return true;
-            case 70: m_rowCount = record.IntValue; return true;
-            case 71: m_colCount = record.IntValue; return true;
+            case 70: m_colCount = record.IntValue; return true;
+            case 71: m_rowCount = record.IntValue; return true;
             }
             return false;
         }
