@@ -64,7 +64,7 @@ namespace AlnoRex.DataConvert.DXF
                 {
                     // A value that cannot be parsed yields 0, so a bad number cannot be told apart
                     // from a real zero.
-                    return Convert.ToDouble(Value);
+                    return Convert.ToDouble(Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -697,7 +697,7 @@ namespace AlnoRex.DataConvert.DXF
                     if (m_isVertex)
                         m_vertexFlag = record.IntValue;
                     else
-                        m_isClose = (record.IntValue == 1);
+                        m_isClose = ((record.IntValue & 1) == 1);
                     return true;
             }
             return false;
@@ -778,8 +778,8 @@ namespace AlnoRex.DataConvert.DXF
                     m_height = record.DoubleValue;
                     return true;
                 case 70:
-                    // As with POLYLINE, only a flag of exactly 1 marks the shape closed.
-                    m_isClose = (record.IntValue == 1);
+                    // As with POLYLINE, bit 1 of the flag marks the shape closed.
+                    m_isClose = ((record.IntValue & 1) == 1);
                     return true;
                 // The vertex count is accepted but not used, since the list grows as pairs arrive.
                 case 90:
