@@ -109,18 +109,26 @@ namespace AlnoRex.DataConvert.DXF
 		/// </summary>
 		private DxfPointF readPoint(StreamReader sr)
 		{
+			DxfRecord rec=new DxfRecord();
+			return readPoint(sr, ref rec);
+		}
+
+		/// <summary>
+		/// Same as readPoint(sr), and leaves the record that ended the point in rec.
+		/// </summary>
+		private DxfPointF readPoint(StreamReader sr, ref DxfRecord rec)
+		{
 			DxfPointF p;
 			p.X=0;
 			p.Y=0;
 			p.Z=0;
-			DxfRecord rec=new DxfRecord();
 			while(rec.Read(sr) && !rec.IsEOF)
 			{
 				try
 				{
-					if(rec.Code==10)p.X=Convert.ToDouble(rec.Value);
-					else if(rec.Code==20)p.Y=Convert.ToDouble(rec.Value);
-					else if(rec.Code==30)p.Z=Convert.ToDouble(rec.Value);
+					if(rec.Code==10)p.X=Convert.ToDouble(rec.Value, System.Globalization.CultureInfo.InvariantCulture);
+					else if(rec.Code==20)p.Y=Convert.ToDouble(rec.Value, System.Globalization.CultureInfo.InvariantCulture);
+					else if(rec.Code==30)p.Z=Convert.ToDouble(rec.Value, System.Globalization.CultureInfo.InvariantCulture);
 					else
 					{
 						break;
@@ -138,21 +146,27 @@ namespace AlnoRex.DataConvert.DXF
 			if(!rec.Read(sr) || rec.IsEOF || rec.IsEndSection ||rec.Code!=9)
 				return false;
 
-			while(rec.Read(sr) && !rec.IsEOF && !rec.IsEndSection && rec.Code!=9)
+			bool read=true;
+			while((!read || rec.Read(sr)) && !rec.IsEOF && !rec.IsEndSection)
 			{
+				read=true;
 				switch(rec.Value)
 				{
 					case "$LIMMIN":
-						m_header.LimitMin = readPoint(sr);
+						m_header.LimitMin = readPoint(sr, ref rec);
+						read=false;
 						break;
 					case "$LIMMAX":
-						m_header.LimitMax = readPoint(sr);
+						m_header.LimitMax = readPoint(sr, ref rec);
+						read=false;
 						break;
 					case "$EXTMIN":
-						m_header.ExtMin = readPoint(sr);
+						m_header.ExtMin = readPoint(sr, ref rec);
+						read=false;
 						break;
 					case "$EXTMAX":
-						m_header.ExtMax = readPoint(sr);
+						m_header.ExtMax = readPoint(sr, ref rec);
+						read=false;
 						break;
 					case "$DIMSCALE":
 						// $DIMSCALE is taken only when the very next record has code 40.
@@ -205,7 +219,6 @@ namespace AlnoRex.DataConvert.DXF
 						m_fonts.Add(newFont);
 						newFont = null;
 					}
-					break;
 				}
 				else
 				{
@@ -285,6 +298,13 @@ namespace AlnoRex.DataConvert.DXF
 					if(newEntity!=null)
 						m_entities.Add(newEntity);
 					newEntity = new DxfLwPolyline();
+				}
+				else if(rec.Code==0 && rec.Value!="VERTEX" && rec.Value!="SEQEND")
+				{
+					// Any other entity type ends the current one, and its records are skipped.
+					if(newEntity!=null)
+						m_entities.Add(newEntity);
+					newEntity = null;
 				}
 				else
 				{
