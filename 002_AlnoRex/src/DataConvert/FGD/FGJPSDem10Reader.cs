@@ -100,22 +100,22 @@ namespace AlnoRex.DataConvert.FGD
 						else if (line.StartsWith("<jps:westBoundLongitude>"))
 						{
 							string wk = line.Replace("<jps:westBoundLongitude>", "").Replace("</jps:westBoundLongitude>", "");
-							m_bounds[0] = Convert.ToDouble(wk);
+							m_bounds[0] = Convert.ToDouble(wk, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						else if (line.StartsWith("<jps:eastBoundLongitude>"))
 						{
 							string wk = line.Replace("<jps:eastBoundLongitude>", "").Replace("</jps:eastBoundLongitude>", "");
-							m_bounds[2] = Convert.ToDouble(wk);
+							m_bounds[2] = Convert.ToDouble(wk, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						else if (line.StartsWith("<jps:southBoundLatitude>"))
 						{
 							string wk = line.Replace("<jps:southBoundLatitude>", "").Replace("</jps:southBoundLatitude>", "");
-							m_bounds[1] = Convert.ToDouble(wk);
+							m_bounds[1] = Convert.ToDouble(wk, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						else if (line.StartsWith("<jps:northBoundLatitude>"))
 						{
 							string wk = line.Replace("<jps:northBoundLatitude>", "").Replace("</jps:northBoundLatitude>", "");
-							m_bounds[3] = Convert.ToDouble(wk);
+							m_bounds[3] = Convert.ToDouble(wk, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						else if (line.StartsWith("<jps:low>"))
 						{
@@ -216,8 +216,8 @@ namespace AlnoRex.DataConvert.FGD
 
 		/// <summary>
 		/// Fills one row of ColCount heights from the next "&lt;alti&gt;" lines; "&lt;type&gt;"
-		/// lines are read and ignored. Hitting "&lt;/DEM&gt;" clears the ready flag, so every later
-		/// call returns false.
+		/// lines are read and ignored. Hitting "&lt;/DEM&gt;" ends the row, and the rest of it is
+		/// padded.
 		/// </summary>
 		public bool ReadNextRow(double[] heights)
 		{
@@ -235,7 +235,7 @@ namespace AlnoRex.DataConvert.FGD
 				else if (line.StartsWith("<alti>"))
 				{
 					wsHeight = line.Replace("<alti>", "").Replace("</alti>", "");
-					heights[wcol] = Convert.ToDouble(wsHeight);
+					heights[wcol] = Convert.ToDouble(wsHeight, System.Globalization.CultureInfo.InvariantCulture);
 					wcol++;
 					if (wcol == heights.Length)
 					{
@@ -244,8 +244,7 @@ namespace AlnoRex.DataConvert.FGD
 				}
 				else if (line.StartsWith("</DEM>"))
 				{
-					m_ready = false;
-					return false;
+					break;
 				}
 			}
 			// Pads the rest of the row with NoDepth when the file ends before the row is full.
