@@ -64,12 +64,12 @@ namespace AlnoRex.DataConvert.GARMIN
                                 try
                                 {
                                     GpxTrackPoint pt = new GpxTrackPoint();
-                                    pt.Lon = Convert.ToDouble(xn3.Attributes["lon"].Value);
-                                    pt.Lat = Convert.ToDouble(xn3.Attributes["lat"].Value);
+                                    pt.Lon = Convert.ToDouble(xn3.Attributes["lon"].Value, System.Globalization.CultureInfo.InvariantCulture);
+                                    pt.Lat = Convert.ToDouble(xn3.Attributes["lat"].Value, System.Globalization.CultureInfo.InvariantCulture);
                                     foreach (XmlNode xn4 in xn3.ChildNodes)
                                     {
                                         if (xn4.Name == "ele" && xn4.InnerText != "")
-                                            pt.Ele = Convert.ToDouble(xn4.InnerText);
+                                            pt.Ele = Convert.ToDouble(xn4.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                                         else if (xn4.Name == "time" && xn4.InnerText != "")
                                             pt.Time = xn4.InnerText.Replace("T", " ").Replace("Z", "");
                                     }
@@ -95,12 +95,12 @@ namespace AlnoRex.DataConvert.GARMIN
                     try
                     {
                         GpxWpt wpt = new GpxWpt();
-                        wpt.Lon = Convert.ToDouble(xn.Attributes["lon"].Value);
-                        wpt.Lat = Convert.ToDouble(xn.Attributes["lat"].Value);
+                        wpt.Lon = Convert.ToDouble(xn.Attributes["lon"].Value, System.Globalization.CultureInfo.InvariantCulture);
+                        wpt.Lat = Convert.ToDouble(xn.Attributes["lat"].Value, System.Globalization.CultureInfo.InvariantCulture);
                         foreach (XmlNode xn2 in xn.ChildNodes)
                         {
                             if (xn2.Name == "ele" && xn2.InnerText != "")
-                                wpt.Ele = Convert.ToDouble(xn2.InnerText);
+                                wpt.Ele = Convert.ToDouble(xn2.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                             else if (xn2.Name == "time" && xn2.InnerText != "")
                                 wpt.Time = xn2.InnerText.Replace("T", " ").Replace("Z", "");
                             else if (xn2.Name == "name" && xn2.InnerText != "")
@@ -167,7 +167,7 @@ namespace AlnoRex.DataConvert.GARMIN
                             // Track points are written in their WGS84 coordinates, matching the
                             // WGS84 map coordinate in their metadata; only waypoints go through
                             // the datum conversion.
-                            DateTime systime = Convert.ToDateTime(pt.Time);
+                            DateTime systime = DateTime.SpecifyKind(Convert.ToDateTime(pt.Time), DateTimeKind.Utc);
                             ShpPoint spt = new ShpPoint();
                             spt.X = x;
                             spt.Y = y;
@@ -176,11 +176,11 @@ namespace AlnoRex.DataConvert.GARMIN
                             spt.Attrs.Add(y.ToString());
                             spt.Attrs.Add(x.ToString());
                             spt.Attrs.Add(pt.Ele.ToString());
-                            // The time text has its T and Z removed when read, so it parses as
-                            // local time, and ToUniversalTime then shifts it by the machine's
-                            // offset.
+                            // The time text has its T and Z removed when read, so it is marked
+                            // as UTC after parsing, and ToLocalTime gives the machine's local
+                            // time.
                             spt.Attrs.Add(String.Format("{0}", systime.ToUniversalTime().ToString("yyyy/MM/dd HH:mm:ss")));
-                            spt.Attrs.Add(String.Format("{0}", systime.ToString("yyyy/MM/dd HH:mm:ss")));
+                            spt.Attrs.Add(String.Format("{0}", systime.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss")));
                             // SATN and PDOP are always written as "0", because the values read
                             // from the points hold no satellite count or dilution.
                             spt.Attrs.Add("0");
@@ -214,7 +214,7 @@ namespace AlnoRex.DataConvert.GARMIN
                     // Convert rewrites x and y in place, so the waypoint shapes and their
                     // WorldJGD2000 metadata use converted coordinates, not the file's lat and lon.
                     geoTransrator.Convert(ref x, ref y);
-                    DateTime systime = Convert.ToDateTime(wpt.Time);
+                    DateTime systime = DateTime.SpecifyKind(Convert.ToDateTime(wpt.Time), DateTimeKind.Utc).ToLocalTime();
                     ShpPoint spt = new ShpPoint();
                     spt.X = x;
                     spt.Y = y;
