@@ -409,9 +409,15 @@ namespace AlnoRex.Tests
 			Assert.Equal(-(35 * 3600 + 30.5 * 60), y, 6);
 			Assert.Equal(-(139 * 3600 + 42 * 60), x, 6);
 			Assert.Equal(12.5, h);
-			Assert.Equal(new DateTime(2024, 3, 2, 12, 34, 56, 78), t);
+			Assert.Equal(new DateTime(2024, 3, 2, 12, 34, 56, 780), t);
 			Assert.Equal(3, sat);
 			Assert.Equal(2.5, pdop);
+
+			// a receiver without a fix sends an RMC with no date, which keeps the last one; a
+			// GGA time may come without fraction
+			reader.PerseLine(Nmea("GPRMC,,V,,,,,,,,,,N"), ref x, ref y, ref h, ref t, ref sat, ref pdop);
+			Assert.True(reader.PerseLine(Nmea("GPGGA,123457,3530.5000,S,13942.0000,W,1,05,1.0,12.5,M,36.0,M,,"), ref x, ref y, ref h, ref t, ref sat, ref pdop));
+			Assert.Equal(new DateTime(2024, 3, 2, 12, 34, 57), t);
 		}
 
 		// C6: a GPX becomes one track shapefile per segment and one waypoint shapefile, each with

@@ -102,20 +102,20 @@ namespace AlnoRex.DataConvert.GPS
 					int hh = Convert.ToInt32(sa[1].Substring(0, 2));
 					int mm = Convert.ToInt32(sa[1].Substring(2, 2));
 					int ss = Convert.ToInt32(sa[1].Substring(4, 2));
-					// Takes the digits after the decimal point as milliseconds, e.g. "123456.78"
-					// gives 12:34:56 plus 78 ms.
-					int ms = Convert.ToInt32(sa[1].Substring(7));
+					// Takes the digits after the decimal point as a fraction of a second, e.g. "123456.78"
+					// gives 12:34:56 plus 780 ms; without a fraction it is 0 ms.
+					int ms = (sa[1].Length > 7) ? Convert.ToInt32((sa[1].Substring(7) + "00").Substring(0, 3)) : 0;
 					utcTime = new DateTime(Y, M, D, hh, mm, ss, ms);
 					x = y = 0;
 					if ((sa[2].Length > 0) && (sa[4].Length > 0) && (((sa[3] == "N") || (sa[3] == "S")) && ((sa[5] == "E") || (sa[5] == "W")))) {
 							// Converts ddmm.mmmm to seconds of arc, e.g. "3530.5" gives 35*3600 +
 							// 30.5*60 = 127830.
-							y =  3600 * Convert.ToInt32(sa[2].Substring(0, 2)) + 60 * Convert.ToDouble(sa[2].Substring(2));
-							x =  3600 * Convert.ToInt32(sa[4].Substring(0, 3)) + 60 * Convert.ToDouble(sa[4].Substring(3));
+							y =  3600 * Convert.ToInt32(sa[2].Substring(0, 2)) + 60 * Convert.ToDouble(sa[2].Substring(2), System.Globalization.CultureInfo.InvariantCulture);
+							x =  3600 * Convert.ToInt32(sa[4].Substring(0, 3)) + 60 * Convert.ToDouble(sa[4].Substring(3), System.Globalization.CultureInfo.InvariantCulture);
 							if (sa[5] == "W") x = -x;
 							if (sa[3] == "S") y = -y;
 					}
-					if (sa[9].Length > 0) h = Convert.ToDouble(sa[9]);
+					if (sa[9].Length > 0) h = Convert.ToDouble(sa[9], System.Globalization.CultureInfo.InvariantCulture);
 
 					satN = m_satelliteUsedCount;
 					pdop = m_satellitePDOP;
@@ -131,11 +131,12 @@ namespace AlnoRex.DataConvert.GPS
 								m_satelliteUsedCount ++;
 							}
 						}
-						if (sa[15].Length > 0) m_satellitePDOP = Convert.ToDouble(sa[15]);
+						if (sa[15].Length > 0) m_satellitePDOP = Convert.ToDouble(sa[15], System.Globalization.CultureInfo.InvariantCulture);
 					}
 					break;
 				case "$GPRMC" :
 					// The ddmmyy date gives a two-digit year, taken to be in the 2000s.
+					if (sa[9].Length < 6) break;
 					m_currY = 2000 + Convert.ToInt32(sa[9].Substring(4, 2));
 					m_currM =        Convert.ToInt32(sa[9].Substring(2, 2));
 					m_currD =        Convert.ToInt32(sa[9].Substring(0, 2));
