@@ -153,11 +153,11 @@ namespace AlnoRex.DataConvert.Grid
 			double[] range = {xsec, ysec, xsec, ysec};
 			
 			int dd = GetGridPitch(gridType);
-			// A positive corner is the cell's lower edge, so the cell extends by the pitch; a zero
-			// or negative corner is taken as the upper edge and the cell extends downward.
-			if (xsec > 0) range[2] = range[0] + dd;
+			// An east or north corner is the cell's lower edge, so the cell extends by the pitch; a
+			// west or south corner is the upper edge and the cell extends downward.
+			if (trimedID[0] == 'E') range[2] = range[0] + dd;
 			else range[0] = range[2] - dd;
-			if (ysec > 0) range[3] = range[1] + dd;
+			if (trimedID.IndexOf('N') > 0) range[3] = range[1] + dd;
 			else range[1] = range[3] - dd;
 			
 			m_trFromSys.Invert(range.Length/2, range);
@@ -228,8 +228,8 @@ namespace AlnoRex.DataConvert.Grid
 			
 			int dd = GetGridPitch(gridType);
 			
-			double lonSec = (double)xsec + (double)dd * (double)0.5;
-			double latSec = (double)ysec + (double)dd * (double)0.5;
+			double lonSec = (double)xsec + (double)dd * (trimedID[0] == 'E' ? 0.5 : -0.5);
+			double latSec = (double)ysec + (double)dd * (trimedID.IndexOf('N') > 0 ? 0.5 : -0.5);
 			
 			if (pos == GridPositions.LeftTop || pos == GridPositions.Left || pos == GridPositions.LeftBottom) {
 				lonSec -= dd;
