@@ -238,15 +238,15 @@ namespace AlnoRex.DataConvert.Grid
 
 			int gridSize = GetGridPitch(gridType);
 
-			// Positive values extend the maximum and others extend the minimum. Example: E135N35D
+			// East and north cells extend the maximum and others extend the minimum. Example: E135N35D
 			// gives seconds 486000,126000 to 489600,129600. The result is minLon, minLat, maxLon,
 			// maxLat in system coordinates.
-			if (lonSec > 0)
+			if (s[0] == 'E')
 				ret[2] += gridSize;
 			else
 				ret[0] -= gridSize;
 
-			if (latSec > 0)
+			if (s.IndexOf('N') > 0)
 				ret[3] += gridSize;
 			else
 				ret[1] -= gridSize;
@@ -347,8 +347,8 @@ namespace AlnoRex.DataConvert.Grid
 			int pitch = GetGridPitch(gridType);
 
 			// 中央位置の秒座標取得
-			double lonSys = lonSec + 0.5 * pitch;
-			double latSys = latSec + 0.5 * pitch;
+			double lonSys = lonSec + ((s[0] == 'E') ? 0.5 : -0.5) * pitch;
+			double latSys = latSec + ((s.IndexOf('N') > 0) ? 0.5 : -0.5) * pitch;
 
 			// 移動させる相対方向
 			switch (pos)
