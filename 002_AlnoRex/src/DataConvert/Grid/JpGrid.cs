@@ -410,8 +410,9 @@ namespace AlnoRex.DataConvert.Grid {
       LoadGrid();
 
       ArrayList all = new ArrayList();
-      // The point is widened by 0.1 on each side, in system coordinates, before searching. Only
-      // the first hit is used, so the result depends on the tree's order when cells overlap.
+      // The point is widened by 0.1 on each side, in system coordinates, before searching. The
+      // 3rd-level search takes the hit that contains the point; the others use only the first
+      // hit, so their result depends on the tree's order when cells overlap.
       double[] bounds = new double[] { x - 0.1, y - 0.1, x + 0.1, y + 0.1 };
 
       if (level == 3 || level == 0) {
@@ -420,6 +421,13 @@ namespace AlnoRex.DataConvert.Grid {
         //３次メッシュコードを求める
         if (all.Count > 0) {
           int meshId = (int)(long)all[0];
+          for (int i = 0; i < all.Count; i++) {
+            double[] c = JpGrid.GetMeshBounds((int)(long)all[i]);
+            if (c != null && c[0] <= x && x <= c[2] && c[1] <= y && y <= c[3]) {
+              meshId = (int)(long)all[i];
+              break;
+            }
+          }
           double[] b1 = JpGrid.GetMeshBounds(meshId);
 
           // Maps a 0-10 grid onto the mesh corners. The inverse gives the column X from x and the
@@ -432,8 +440,8 @@ namespace AlnoRex.DataConvert.Grid {
 
           oTrans.Inv(ref x, ref y);
 
-          int X = (int) x;
-          int Y = (int) (10 - y);
+          int X = Math.Min(Math.Max((int) x, 0), 9);
+          int Y = Math.Min(Math.Max((int) (10 - y), 0), 9);
 
           return meshId * 100 + X * 10 + Y;
         }
