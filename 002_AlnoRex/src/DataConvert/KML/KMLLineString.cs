@@ -1,4 +1,5 @@
 using System.Text;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using AlnoRex;
@@ -25,7 +26,7 @@ namespace AlnoRex.DataConvert.KML
 					double x = Coords[3 * idx];
 					double y = Coords[3 * idx + 1];
 					double ele = Coords[3 * idx + 2];
-					sbuf.Append(x.ToString() + "," + y.ToString() + "," + ele.ToString() + " ");
+					sbuf.Append(x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture) + "," + ele.ToString(CultureInfo.InvariantCulture) + " ");
 				}
 				w.WriteElementString("coordinates", sbuf.ToString());
 				w.WriteEndElement();
