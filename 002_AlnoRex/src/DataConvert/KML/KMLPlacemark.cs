@@ -41,13 +41,15 @@ namespace AlnoRex.DataConvert.KML
 			w.WriteEndElement();
 		}
 		public void Load(XmlNode node) {
+			if(node.Attributes != null && node.Attributes["id"] != null)
+				ID = node.Attributes["id"].Value;
 			foreach(XmlNode n in node.ChildNodes) {
 				switch(n.Name.ToLower()) {
-					case "id":			ID = n.Value;						break;
-					case "name":		Name = n.Value;						break;
-					case "styleurl":	StyleURL = n.Value;					break;
-					case "description":	Description = n.Value;				break;
-					case "visibility":	Visibility = (n.Value == "1");		break;
+					case "id":			ID = n.InnerText;					break;
+					case "name":		Name = n.InnerText;					break;
+					case "styleurl":	StyleURL = n.InnerText;				break;
+					case "description":	Description = n.InnerXml;			break;
+					case "visibility":	Visibility = (n.InnerText.Trim() == "1");	break;
 					case "point":
 						break;
 				}
