@@ -338,46 +338,54 @@ namespace AlnoRex.DataConvert.MDX
 		/// <returns></returns>
 		public bool Write(BinaryWriter w)
 		{
-			// Strings are written as encoded bytes with no length prefix or padding, so their
-			// width on disk follows their length.
-			w.Write(Encoder.GetBytes(m_version));
+			// Strings are written as encoded bytes with no length prefix, zero-padded or cut to
+			// the fixed widths that Read expects.
+			w.Write(ToFixedBytes(m_version, 8));
 			w.Write(m_coordType);
 			w.Write(m_reserve1);
-			w.Write(m_scale);
+			w.Write((int)m_scale);
 
-			w.Write(Encoder.GetBytes(m_meshNo));
-			w.Write(m_southWestX);
-			w.Write(m_northEastX);
-			w.Write(m_southWestY);
-			w.Write(m_northEastY);
+			w.Write(ToFixedBytes(m_meshNo, 16));
+			w.Write((int)m_southWestX);
+			w.Write((int)m_northEastX);
+			w.Write((int)m_southWestY);
+			w.Write((int)m_northEastY);
 
-			w.Write(Encoder.GetBytes(m_timeStamp));
-			w.Write(Encoder.GetBytes(m_releaseInfo));
+			w.Write(ToFixedBytes(m_timeStamp, 16));
+			w.Write(ToFixedBytes(m_releaseInfo, 16));
 			w.Write(m_reserve2);
 
-			w.Write(m_polylineHead);
-			w.Write(m_polylineCount);
+			w.Write((int)m_polylineHead);
+			w.Write((int)m_polylineCount);
 
-			w.Write(m_polygonHead);
-			w.Write(m_polygonCount);
+			w.Write((int)m_polygonHead);
+			w.Write((int)m_polygonCount);
 
-			w.Write(m_symbolHead);
-			w.Write(m_symbolCount);
+			w.Write((int)m_symbolHead);
+			w.Write((int)m_symbolCount);
 
-			w.Write(m_textHead);
-			w.Write(m_textCount);
+			w.Write((int)m_textHead);
+			w.Write((int)m_textCount);
 
-			w.Write(m_groupHead);
-			w.Write(m_groupCount);
+			w.Write((int)m_groupHead);
+			w.Write((int)m_groupCount);
 
-			w.Write(m_kukuriHead);
-			w.Write(m_kukuriCount);
+			w.Write((int)m_kukuriHead);
+			w.Write((int)m_kukuriCount);
 
 			w.Write(m_reserve3);
 
 			// Records where the body data begins in the output stream.
 			m_dataHead = w.BaseStream.Position;
 			return true;
+		}
+
+		private static byte[] ToFixedBytes(string s, int width)
+		{
+			byte[] dst = new byte[width];
+			byte[] src = Encoder.GetBytes(s);
+			Array.Copy(src, dst, Math.Min(src.Length, width));
+			return dst;
 		}
 
 		/// <summary>Encoding</summary>
@@ -651,20 +659,28 @@ namespace AlnoRex.DataConvert.MDX
         /// <returns></returns>
         protected int WriteBase(BinaryWriter bw)
         {
-            // Strings are written as encoded bytes with no fixed width, so their size on disk
-            // follows their content.
+            // Strings are written as encoded bytes, zero-padded or cut to the fixed widths that
+            // ReadBase expects.
             bw.Write((short)m_objCode);
-            bw.Write(m_objID);
+            bw.Write((int)m_objID);
 
-            bw.Write(Encoder.GetBytes(m_fgCode));
-            bw.Write(Encoder.GetBytes(m_dbCode));
+            bw.Write(ToFixedBytes(m_fgCode, 8));
+            bw.Write(ToFixedBytes(m_dbCode, 8));
 
-            bw.Write(Encoder.GetBytes(m_elLabel));
+            bw.Write(ToFixedBytes(m_elLabel, 16));
             bw.Write(m_drawOrder);
             bw.Write(m_isHidden);
-            bw.Write(m_height);
+            bw.Write((int)m_height);
 
             return 0;
+        }
+
+        private static byte[] ToFixedBytes(string s, int width)
+        {
+            byte[] dst = new byte[width];
+            byte[] src = Encoder.GetBytes(s);
+            Array.Copy(src, dst, Math.Min(src.Length, width));
+            return dst;
         }
 
         /// <summary>文字エンコーダ</summary>
