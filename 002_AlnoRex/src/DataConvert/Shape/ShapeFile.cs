@@ -87,10 +87,10 @@ namespace AlnoRex.DataConvert.Shape
             }
             set
             {
-                // Names longer than 11 encoded bytes are cut off at 11. Shorter names overwrite
-                // only their own bytes, so a shorter name set over a longer one keeps the old
-                // tail.
+                // Names longer than 11 encoded bytes are cut off at 11. Shorter names
+                // are padded with zero bytes, so no part of an earlier longer name remains.
                 byte[] btemp = m_encoder.GetBytes(value);
+                System.Array.Clear(m_name, 0, m_name.Length);
                 System.Array.Copy(btemp, 0, m_name, 0, Math.Min(btemp.Length, m_name.Length));
             }
         }
