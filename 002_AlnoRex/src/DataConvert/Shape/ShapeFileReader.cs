@@ -96,14 +96,17 @@ namespace AlnoRex.DataConvert.Shape
 				long shppos = m_shpReader.BaseStream.Position;
 				long shxpos = m_shxReader.BaseStream.Position;
 				ShapeEntity entity = CreateShapeEntity();
-				// Index offsets are big-endian 16-bit word counts; doubling gives the byte offset
-				// in the shp file, e.g. 50 gives byte 100.
-				long offset = ShpFileHeader.ReadInt32AsBig(m_shxReader) * 2;
-				entity.Read((int)offset, m_shpReader);
-				// Only a first record numbered 0 switches to origin 0; any other value keeps 1.
-				m_dbfRecordOrigin = entity.RecordNo == 0 ? 0 : 1;
-				m_shpReader.BaseStream.Seek(shppos, SeekOrigin.Begin);
-				m_shxReader.BaseStream.Seek(shxpos, SeekOrigin.Begin);
+				if (entity != null)
+				{
+					// Index offsets are big-endian 16-bit word counts; doubling gives the byte offset
+					// in the shp file, e.g. 50 gives byte 100.
+					long offset = ShpFileHeader.ReadInt32AsBig(m_shxReader) * 2;
+					entity.Read((int)offset, m_shpReader);
+					// Only a first record numbered 0 switches to origin 0; any other value keeps 1.
+					m_dbfRecordOrigin = entity.RecordNo == 0 ? 0 : 1;
+					m_shpReader.BaseStream.Seek(shppos, SeekOrigin.Begin);
+					m_shxReader.BaseStream.Seek(shxpos, SeekOrigin.Begin);
+				}
 			}
 
 			m_ready = true;
@@ -193,7 +196,7 @@ namespace AlnoRex.DataConvert.Shape
 			{
 				int offset = ShpFileHeader.ReadInt32AsBig(m_shxReader) * 2;//レコードシーク位置
 				int contentlength = ShpFileHeader.ReadInt32AsBig(m_shxReader) * 2;//レコードサイズ
-				ReadDbfRecord(i + 1, row);
+				ReadDbfRecord(i + m_dbfRecordOrigin, row);
 				for (int j = 0; j < m_dbfHeader.Fields.Count; j++)
 				{
 					DbfFieldTypes type = m_dbfHeader.Fields[j].Type;
@@ -467,6 +470,7 @@ namespace AlnoRex.DataConvert.Shape
 			}
 			catch
 			{
+				return -1;
 			}
 			finally
 			{
@@ -476,7 +480,7 @@ namespace AlnoRex.DataConvert.Shape
 					str.Close();
 				}
 				// Every stream is rewound to its data start whether the export succeeded or not;
-				// exceptions from writing are caught and 0 is still returned.
+				// exceptions from writing are caught and -1 is returned.
 				m_shpReader.BaseStream.Seek(m_shpHeader.DataHead, SeekOrigin.Begin);
 				m_shxReader.BaseStream.Seek(m_shpHeader.DataHead, SeekOrigin.Begin);
 				m_dbfReader.BaseStream.Seek(m_dbfHeader.DataHead, SeekOrigin.Begin);
