@@ -103,7 +103,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 		public const short TimeMax16 = short.MaxValue;		// 32767;
 		public const int TimeMin32 = int.MinValue;			// -2147483648;
 		public const int TimeMax32 = int.MaxValue;			// 2147483647;
-		public const long TimeMin48 = 140737488355328L;
+		public const long TimeMin48 = -140737488355328L;
 		public const long TimeMax48 = 140737488355327L;
 
 		/// <summary>
