@@ -110,9 +110,9 @@ protected void CloneBaseData(JStGeoObject clone)
 	clone.m_recordSize = this.m_recordSize;
 	clone.m_sessionID = this.m_sessionID;
 	clone.m_categoryID = this.m_categoryID;
-	// The flags object is shared by reference, so changing the clone's flags also changes this
-	// object's flags.
-	clone.m_existFlags = this.m_existFlags;
+	// The clone gets its own flags object holding a copy of this object's flag bits.
+	clone.m_existFlags = new JStObjExistFlags();
+	clone.m_existFlags.Flags = this.m_existFlags.Flags;
 	clone.m_interLockMarker = this.m_interLockMarker;
 	Array.Copy(this.m_timeInfo, clone.m_timeInfo, 4);
 	clone.m_extendInfo1 = this.m_extendInfo1;
