@@ -78,16 +78,15 @@ public override JStGeoObject Clone(JStGeoObject c)
 	clone.m_heights = null;
 	if (this.m_heights != null)
 	{
-		// Copies m_pointCount entries even when only one height is held, so a single-height object
-		// with more than one point makes Array.Copy throw.
-		clone.m_heights = new double[(int)m_pointCount];
-		Array.Copy(this.m_heights, clone.m_heights, (int)m_pointCount);
+		// Copies every held entry, whether a single height or one height per point.
+		clone.m_heights = new double[this.m_heights.Length];
+		Array.Copy(this.m_heights, clone.m_heights, this.m_heights.Length);
 	}
 	clone.m_relHeights = null;
 	if (this.m_relHeights != null)
 	{
-		clone.m_relHeights = new double[(int)m_pointCount];
-		Array.Copy(this.m_relHeights, clone.m_relHeights, (int)m_pointCount);
+		clone.m_relHeights = new double[this.m_relHeights.Length];
+		Array.Copy(this.m_relHeights, clone.m_relHeights, this.m_relHeights.Length);
 	}
 	return clone;
 }
@@ -98,13 +97,10 @@ public override void FromGeoObject(GeoObject src)
 	SetPoints(geoObj.Points[0].Length / 2, geoObj.Points[0]);
 	for (int i = 0; i < m_points.Length; i++)
 		m_points[i] = m_points[i] * 1000;
-	double[] heights = null;
 	if (geoObj.Flags.hasHeight)
 	{
-		heights = new double[] { geoObj.Height };
-		// SetHeights rejects a count different from m_pointCount, so this succeeds only for a
-		// single-point line.
-		SetHeights(1, heights);
+		// Stored as the single height, which applies to a line with any number of points.
+		Height = geoObj.Height;
 	}
 
 }
