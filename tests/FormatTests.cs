@@ -347,6 +347,10 @@ namespace AlnoRex.Tests
 				again.Read(br, pos, true);
 				Assert.Equal("photo.jpg", again.ContentsPath);
 			}
+
+			// Day-precision times on the last day of a leap year decode to that day.
+			foreach (DateTime day in new[] { new DateTime(2012, 12, 31), new DateTime(2000, 12, 31) })
+				Assert.Equal(day, JStObjTimeUtil.TickToTime(JStObjTimeUtil.TimeToTick(day, 6), 6));
 		}
 
 		// The .mmd kind has no writer class of its own; the base writer opened as file kind Mmd.

@@ -76,9 +76,13 @@ namespace AlnoRex.DataConvert.ZaldaVio
             // Undoes the 366 offset from GetTotalDays before splitting the count back into
             // 400/100/4/1-year blocks.
             tick = tick - 366;
-            year = 400 * (tick / 146097) + 100 * (tick % 146097 / 36524) +
-                4 * (tick % 146097 % 36524 / 1461) + tick % 146097 % 36524 % 1461 / 365 + 1;
-            day = tick % 146097 % 36524 % 1461 % 365 + 1;
+            // The last day of a 400-year or 4-year block would give a count of 4, one past the
+            // last century or year of the block, so both counts are capped at 3.
+            long centuries = Math.Min(tick % 146097 / 36524, 3);
+            long rest = tick % 146097 - centuries * 36524;
+            long years = Math.Min(rest % 1461 / 365, 3);
+            year = 400 * (tick / 146097) + 100 * centuries + 4 * (rest / 1461) + years + 1;
+            day = rest % 1461 - years * 365 + 1;
 
             month = 1;
             // Walks month by month from January, subtracting each month's length until day fits in
