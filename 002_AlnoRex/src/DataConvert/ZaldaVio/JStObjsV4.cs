@@ -212,12 +212,13 @@ namespace AlnoRex.DataConvert.ZaldaVio {
 				// Corners on both sides of the rect mean the picture crosses its boundary.
 				if (inCount > 0 && outCount > 0) return true;
 				// 各辺の外接矩形が重なるか
-				for (int i = 0; i < m_pointCount - 1; ++i) {
-					double minX = Math.Min(m_points[2 * i], m_points[2 * i + 2]);
-					double maxX = Math.Max(m_points[2 * i], m_points[2 * i + 2]);
+				for (int i = 0; i < m_pointCount; ++i) {
+					int j = (i + 1) % m_pointCount;
+					double minX = Math.Min(m_points[2 * i], m_points[2 * j]);
+					double maxX = Math.Max(m_points[2 * i], m_points[2 * j]);
 					if (maxX < rect[0] || minX > rect[2]) continue;
-					double minY = Math.Min(m_points[2 * i + 1], m_points[2 * i + 3]);
-					double maxY = Math.Max(m_points[2 * i + 1], m_points[2 * i + 3]);
+					double minY = Math.Min(m_points[2 * i + 1], m_points[2 * j + 1]);
+					double maxY = Math.Max(m_points[2 * i + 1], m_points[2 * j + 1]);
 					if (maxY < rect[1] || minY > rect[3]) continue;
 					return true;
 				}
