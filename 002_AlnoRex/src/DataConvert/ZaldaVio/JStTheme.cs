@@ -81,11 +81,14 @@ namespace AlnoRex.DataConvert.ZaldaVio
         w.WriteAttributeString("form", m_form);
       foreach (ArrayList cats in m_priorities)
       {
-        w.WriteStartElement("PrioritySet");
-        w.WriteAttributeString("id", (String)cats[0]);
-        for (int i = 1; i < cats.Count; i++)
-          w.WriteElementString("Layer", (String)cats[i]);
-        w.WriteEndElement(); // PrioritySet
+        w.WriteStartElement("Priorityset");
+        for (int i = 0; i < cats.Count; i++)
+        {
+          w.WriteStartElement("Layer");
+          w.WriteAttributeString("id", cats[i].ToString());
+          w.WriteEndElement(); // Layer
+        }
+        w.WriteEndElement(); // Priorityset
       }
       w.WriteEndElement(); // Theme
     }
