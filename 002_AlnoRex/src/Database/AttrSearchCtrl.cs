@@ -122,6 +122,8 @@ namespace AlnoRex.Database
                 return;
             string saveText = this.buttonSearch.Text;
             this.buttonSearch.Text = searching;
+            try
+            {
             string query = "";
             // The query is the three bars' fragments joined in order.
             query += searchConditionBar1.CreateQuery();
@@ -138,14 +140,13 @@ namespace AlnoRex.Database
             System.Data.DataTable dt = sa.ResultTable;
             if (dt != null)
             {
-                // items is sized from the result table's columns, but it is filled from the grid's
-                // columns. The grid can hold more columns than the table, because columns are kept
-                // from earlier searches.
+                // items is sized from the result table's columns, and it is filled from the grid's
+                // columns, which are rebuilt from the same table below.
                 string[] items = new string[dt.Columns.Count];
                 DataGridView dgv = m_resultForm.dataGridView;
-                // Rows are cleared each time, but columns are only added, so columns from earlier
-                // searches stay.
+                // Rows and columns are cleared each time, so the grid matches this result table.
                 dgv.Rows.Clear();
+                dgv.Columns.Clear();
                 //カラムの作成
                 for (int c = 0; c < dt.Columns.Count; c++)
                 {
@@ -162,17 +163,21 @@ namespace AlnoRex.Database
                     for (int i = 0; i < m_resultForm.dataGridView.Columns.Count; i++)
                     {
                         string fldName = m_resultForm.dataGridView.Columns[i].HeaderText;
-                        // Each value is looked up by the grid's header text. A grid column with no
-                        // matching column in the table makes this throw.
+                        // Each value is looked up by the grid's header text, which names a column
+                        // of this table.
                         items[i] = dr[fldName].ToString();
                     }
                     m_resultForm.dataGridView.Rows.Add(items);
                 }
                 dt.Dispose();
             }
-            // Restores the button text, which also clears the busy state. The button text is not
-            // restored if the search throws.
+            }
+            finally
+            {
+            // Restores the button text, which also clears the busy state, even if the search
+            // throws.
             this.buttonSearch.Text = saveText;
+            }
             m_resultForm.UpdateSearchResultButtons();
         }
         #endregion
