@@ -209,6 +209,7 @@ namespace AlnoRex.Database {
 			// Rows are cleared before the buffer, so the SelectionChanged raised here clears the
 			// buffer too.
 			dataGridView.Rows.Clear();
+			m_selectedIDs.Clear();
 
 			// Delete objects from select buffer
 			if (m_map != null && m_layer != null && m_map.SelectBuffers.Exists(m_layer.Name)) {
@@ -425,10 +426,12 @@ namespace AlnoRex.Database {
 				// The writer is closed before the file is opened, so all data is on disk. It is
 				// set to null so the catch block does not close it a second time.
 				writer.Close(); writer = null;
-				Process.Start(expOutputFile);
+				// Opening the written file is optional; a missing viewer is not an export failure.
+				try { Process.Start(expOutputFile); } catch { }
 			}
-			catch {
+			catch (Exception ex) {
 				if(writer != null) writer.Close();
+				MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			finally {
 				formExpCsvStyle.Dispose();
