@@ -142,6 +142,24 @@ namespace AlnoRex.Tests
 			DbInfo db = new DbInfo(WriteSurveyBook(".xlsx"));
 			Assert.Equal(new[] { true, false, false, false }, db.IsFieldTypeText("測量結果$"));
 			db.DbCon.Close();
+
+			// a column of date cells is a date column, not text
+			IWorkbook book = new NPOI.XSSF.UserModel.XSSFWorkbook();
+			ISheet visits = book.CreateSheet("Visits");
+			visits.CreateRow(0).CreateCell(0).SetCellValue("Day");
+			visits.GetRow(0).CreateCell(1).SetCellValue("Note");
+			ICellStyle date = book.CreateCellStyle();
+			date.DataFormat = book.CreateDataFormat().GetFormat("yyyy-mm-dd");
+			ICell day = visits.CreateRow(1).CreateCell(0);
+			day.SetCellValue(new DateTime(2024, 5, 1));
+			day.CellStyle = date;
+			visits.GetRow(1).CreateCell(1).SetCellValue("rain");
+			string path = Path.Combine(m_dir, "visits.xlsx");
+			using (FileStream fs = File.Create(path))
+				book.Write(fs);
+			db = new DbInfo(path);
+			Assert.Equal(new[] { false, true }, db.IsFieldTypeText("Visits$"));
+			db.DbCon.Close();
 		}
 
 		[Fact]

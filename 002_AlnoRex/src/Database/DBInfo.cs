@@ -240,12 +240,12 @@ namespace AlnoRex.Database
             System.Data.DataTable schemaTable = DbCon.GetOleDbSchemaTable(
                 OleDbSchemaGuid.Columns, new object[] { null, null, tableName, null });
             bool[] isText = new bool[schemaTable.Rows.Count];
-            // Column 11 is DATA_TYPE. The values 7 and 130 are the codes the existing comments
+            // Column 11 is DATA_TYPE. The values 129 and 130 are the codes the existing comments
             // name as DB_TEXT and DB_WTEXT. The array follows the same row order as FieldNames for
             // the same table.
             for (int i = 0; i < schemaTable.Rows.Count; ++i)
-                isText[i] = ((int)schemaTable.Rows[i][11] == 7 ||   // DB_TEXT
-                             (int)schemaTable.Rows[i][11] == 130);  // DB_WTEXT
+                isText[i] = (Convert.ToInt32(schemaTable.Rows[i][11]) == 129 ||   // DB_TEXT
+                             Convert.ToInt32(schemaTable.Rows[i][11]) == 130);    // DB_WTEXT
             schemaTable.Dispose();
 
             return isText;
@@ -601,12 +601,14 @@ namespace AlnoRex.Database
             cmd.Parameters.AddWithValue("@GridName", gridName ?? "");
             try
             {
-                // A failed delete or insert is swallowed, and the method still returns true.
+                // A failed delete or insert stops the save, and the method returns false.
                 cmd.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
                 string msg = ex.ToString();
+                cmd.Dispose();
+                return false;
             }
 
             // インサートコマンド生成
@@ -637,6 +639,8 @@ namespace AlnoRex.Database
                 catch (Exception ex)
                 {
                     string msg = ex.ToString();
+                    cmd.Dispose();
+                    return false;
                 }
             }
             cmd.Dispose();
