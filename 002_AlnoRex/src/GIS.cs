@@ -150,14 +150,19 @@ namespace AlnoRex
 			}
 
 			CustomCursors.Dispose();
-			if (Directory.Exists(m_tempPath))
-				Directory.Delete(m_tempPath, true);
-
 			if (MapTileLoader.IsAlive)
 				MapTileLoader.Stop();
 
-			// Registered disposers run last, after the config is saved and the temp folder is
-			// gone, and then the list is emptied.
+			try
+			{
+				if (Directory.Exists(m_tempPath))
+					Directory.Delete(m_tempPath, true);
+			}
+			catch (IOException) {}
+			catch (UnauthorizedAccessException) {}
+
+			// Registered disposers run last, after the config is saved and removal of the temp
+			// folder is attempted, and then the list is emptied.
 			foreach(SystemDispose sd in SystemDisposers)
 				sd();
 
