@@ -87,6 +87,8 @@ namespace AlnoRex
             // get values
             if (m_mapCoord < 0 || m_mapUnit < 0 || m_mapArea == null)
                 GetMapCoord();
+            if (m_mapArea == null)
+                return;
 
             // update Parent Cash File
             updateMapCoordCore(cashFile, coord, unit, mapArea);
@@ -108,14 +110,14 @@ namespace AlnoRex
         /// <summary>
         /// Overwrites only the leading header in place: version, coord, unit and eight area
         /// doubles. The file is opened without truncation, so the tile table and image data after
-        /// it stay as they are. The header is always stamped as version 3, whatever version the
-        /// file had before.
+        /// it stay as they are. The version already stored in the file is kept.
         /// </summary>
         private void updateMapCoordCore(string cashFile, int coord, int unit, double[] mapArea)
         {
             BinaryWriter bw = null;
             bw = new BinaryWriter(new FileStream(cashFile, FileMode.Open, FileAccess.ReadWrite));
-            Int32 ver = 3; // version
+            Int32 ver = new BinaryReader(bw.BaseStream).ReadInt32(); // version
+            bw.Seek(0, SeekOrigin.Begin);
             bw.Write(ver);
             m_mapCoord = coord;
             bw.Write(m_mapCoord);
@@ -903,13 +905,13 @@ namespace AlnoRex
                 Int64 itemsize = br.ReadInt64();
                 ms = new MemoryStream(br.ReadBytes((int)itemsize));
                 bmp = new Bitmap(ms, true);
-                ms.Dispose(); ms = null;
 
                 img = new Bitmap(bmp.Width, bmp.Height);
                 g = Graphics.FromImage((Image)img);
                 g.DrawImage(bmp, 0, 0, bmp.Width, bmp.Height);
                 g.Dispose();
                 bmp.Dispose();
+                ms.Dispose(); ms = null;
 
                 return img;
             }
@@ -934,7 +936,9 @@ namespace AlnoRex
             Int32 size = br.ReadInt32();
             MemoryStream ms = new MemoryStream(br.ReadBytes(size));
             br.Close();
-            Bitmap bm = (Bitmap)Image.FromStream(ms);
+            Image src = Image.FromStream(ms);
+            Bitmap bm = new Bitmap(src);
+            src.Dispose();
             ms.Close();
             ms.Dispose();
 
@@ -1151,6 +1155,11 @@ namespace AlnoRex
             img = (Bitmap)System.Drawing.Image.FromFile(m_imageFile);
             this.CreateMeshImages(img, points, bounds, cashPath, infos, bw);
             img.Dispose();
+            TransCnv trV2 = new TransCnv(0, 0, 1, 1,
+                                    points[6], points[7], points[4], points[5],
+                                    points[2], points[3], points[0], points[1]);
+            foreach (TileImageInfo itm in infos)
+                if (itm.ImageType == 0) trV2.Cnv(itm.Area.Length / 2, itm.Area);
 
             bw.Close();
 
@@ -2630,6 +2639,7 @@ namespace AlnoRex
 
                 // bytes per pixel (0 for images with less than one byte per pixel)
                 int bmp_bitpix = (int)Math.Abs((double)stride / width_org);
+                int bitsPix = Image.GetPixelFormatSize(srcImg.PixelFormat);
 
                 for(int i = 0; i < split_h ; i++)
                 {
@@ -2667,18 +2677,18 @@ namespace AlnoRex
                         {
                             for(uint yy = 0 ; yy < hgt ; ++yy) 
                             {
-                                for(uint xx = 0 ; xx < wid/8 ; ++xx) 
+                                for(uint xx = 0 ; xx < wid*bitsPix/8 ; ++xx) 
                                 {
-                                    byte* pUp = pSrc + (h + yy) * stride + (w/8) + xx;
+                                    byte* pUp = pSrc + (h + yy) * stride + (w*bitsPix/8) + xx;
                                     byte* pOut = pTrg + yy * stride2 + xx;
                                     (*pOut) = (*pUp);
                                 }
                                 // A partial final byte is copied whole, including any neighbouring
                                 // pixel bits, which sit past the tile width.
-                                if(wid%8 != 0)
+                                if((wid*bitsPix)%8 != 0)
                                 {
-                                    byte* pUp = pSrc + (h+yy) * stride + (w/8) + (wid/8);
-                                    byte* pOut = pTrg + yy * stride2 + (wid/8);
+                                    byte* pUp = pSrc + (h+yy) * stride + (w*bitsPix/8) + (wid*bitsPix/8);
+                                    byte* pOut = pTrg + yy * stride2 + (wid*bitsPix/8);
                                     (*pOut) = (*pUp);
                                 }
                             }
