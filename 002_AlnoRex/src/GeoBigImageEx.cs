@@ -487,6 +487,7 @@ namespace AlnoRex
             {
                 if (!this.ReadHeader()) return 0;
             }
+            if (m_oldVer != null) return 0;
             
             string cashFile = m_imageFile + ctCashExt;
             BinaryReader br = null;
@@ -555,8 +556,6 @@ namespace AlnoRex
                 Int64 length = br.ReadInt64();
                 stream = new MemoryStream(br.ReadBytes((int)length));
                 img = (Bitmap)System.Drawing.Image.FromStream(stream, true);
-                stream.Dispose();
-                stream = null;
 
                 // Tiles not already in 32bpp ARGB are redrawn onto a new Bitmap (32bpp ARGB by
                 // default), so callers always receive that pixel format.
@@ -571,6 +570,7 @@ namespace AlnoRex
                     g.DrawImage(img, 0, 0, img.Width, img.Height);
                     g.Dispose();
                     img.Dispose();
+                    stream.Dispose();
                     return img2;
                 }
             }
