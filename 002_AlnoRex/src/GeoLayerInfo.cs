@@ -307,8 +307,10 @@ namespace AlnoRex
 				m_symbolRootPath = Path.GetDirectoryName(fileName) + "\\Symbols";
 
 				XmlNodeList nodes = doc.GetElementsByTagName("Layer");
+				m_root = new GeoLayer();
 				m_layers.Clear();
 				m_orders.Clear();
+				m_maxID = 0;
 				foreach(XmlNode node in nodes) {
 					GeoLayer layer = new GeoLayer();
 					layer.Load(node);
@@ -316,11 +318,11 @@ namespace AlnoRex
 					// false with the tables partly filled.
 					m_layers.Add(layer.ID, layer);
 					m_orders.Add(layer.ID);
+					if(layer.ID > m_maxID) m_maxID = layer.ID;
 				}
 				string[] flds;
 				GeoLayer root, child;
-				// Unlike AddLayer, empty path segments are not skipped here, and m_root is not
-				// reset, so loading twice adds the tree again.
+				// Unlike AddLayer, empty path segments are not skipped here.
 				foreach(GeoLayer layer in m_layers.Values){
 					flds = layer.Path.Split('/');
 					root = m_root;
