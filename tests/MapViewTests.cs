@@ -552,6 +552,11 @@ namespace AlnoRex.Tests
 			Assert.Null(Dialogs.Error);
 			Assert.NotEqual(5, map.Layers.GetLayer(1).GetLegendByIndex(0).PenWidth);
 			Assert.NotEqual(5, new GmiFile(map.MapFile).Legend.PenWidth);
+
+			// the restored default brush style ("", filled) is kept through the .gmi
+			Assert.Equal("", map.Layers.GetLayer(1).GetLegendByIndex(0).BrushStyle);
+			map.SaveLegend();
+			Assert.Equal("", new GmiFile(map.MapFile).Legend.BrushStyle);
 		}
 
 		// The current map dragged onto the lower half of another goes under it, onto the upper

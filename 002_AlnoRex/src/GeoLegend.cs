@@ -621,7 +621,7 @@ namespace AlnoRex
                 PenStyle = GetAttributeAsString(node, "borderstyle", "");
 
                 BrushColor = GetAttributeAsColor(node, "color", Color.Blue);
-                BrushStyle = GetAttributeAsString(node, "style", "Clear");
+                BrushStyle = GetAttributeAsString(node, "style", "");
                 // A missing alpha reads as fully opaque (1.0). That differs from the getter
                 // default of 0.3, which applies only when no brush element was loaded.
                 BrushAlpha = GetAttributeAsDouble(node, "alpha", 1.0);
