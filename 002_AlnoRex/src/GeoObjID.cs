@@ -223,7 +223,7 @@ namespace AlnoRex
 
 				// 64 ビットに変換
 				Int64 index64 = index;
-				Int64 storageID = m_storageID;
+				Int64 storageID = (UInt16)m_storageID;
 				Int64 type64 = (byte)m_type;
 				Int64 id64;
 
