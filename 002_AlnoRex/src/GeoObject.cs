@@ -153,10 +153,10 @@ namespace AlnoRex
 		{
 			get
 			{
-				// The header is counted as the size field, one byte for the type, the layer ID and
+				// The header is counted as the size field, four bytes for the type, the layer ID and
 				// the flags. Each optional field adds its size only when its flag is set, in the
 				// same order that Write uses.
-				int sz = Marshal.SizeOf(m_recordSize) + 1	// レコードサイズ自分自身の長さ　+ タイプ
+				int sz = Marshal.SizeOf(m_recordSize) + Marshal.SizeOf((int)m_objType)	// レコードサイズ自分自身の長さ　+ タイプ
 					+ Marshal.SizeOf(m_layerID)				// レイヤID
 					+ Marshal.SizeOf(m_flags.Value);		// 属性
 				// 開始時間
@@ -538,6 +538,8 @@ namespace AlnoRex
 					m_points[i] = pts;
 				}
 			}
+			else
+				m_points = null;
 			m_text = m_flags.hasText ? StrUtil.ReadString(br) : null;
 			m_contents = m_flags.hasContents ? StrUtil.ReadString(br) : null;
 			// 0 and -1 match the defaults that the constructor and Clear use.
@@ -556,9 +558,7 @@ namespace AlnoRex
 		/// <returns></returns>
 		public int Read(long seekPos, BinaryReader br)
 		{
-			// The value read here is never used. Reading it still advances the stream before the
-			// Seek.
-			int recSize = br.ReadInt32();
+			// The record size is not needed here, so nothing is read before the Seek.
 			br.BaseStream.Seek(seekPos, SeekOrigin.Begin);
 			return (Read(br));
 		}
