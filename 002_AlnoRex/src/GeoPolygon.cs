@@ -200,6 +200,7 @@ namespace AlnoRex
 				}
 
 				if (rev) LanvinexMath.ReversePoints(pointCount, area);
+				if (flag == 1) return true;
 
 				// ポリゴンの内側のエリアの条件を満たしていれば当選
 				for (int i = 0; i < m_points.Length; i++)
