@@ -330,7 +330,8 @@ namespace AlnoRex
         /// </summary>
         public override bool HitTestIsCross(double band, int pointCount, double[] area, ref double cx, ref double cy)
         {
-            // m_points is not null-checked here, so a polyline with no parts throws.
+            // A polyline with no parts never crosses.
+            if (m_points == null) return false;
             for (int i = 0; i < m_points.Length; i++) {
                 double[] points = m_points[i];
 
