@@ -80,12 +80,13 @@ namespace AlnoRex
 				w.WriteAttributeString("form", m_form);
 
 			foreach (ArrayList priority in m_priorities) {
-				w.WriteStartElement("PrioritySet");
-				// The first item of each list is written as the set's id attribute. The remaining
-				// items are written as Layer element text.
-				w.WriteAttributeString("id", Convert.ToString(priority[0]));
-				for (int i = 1; i < priority.Count; ++i)
-					w.WriteElementString("Layer", Convert.ToString(priority[i]));
+				w.WriteStartElement("Priorityset");
+				// Each item of the list is written as a Layer element with an id attribute.
+				for (int i = 0; i < priority.Count; ++i) {
+					w.WriteStartElement("Layer");
+					w.WriteAttributeString("id", Convert.ToString(priority[i]));
+					w.WriteEndElement();
+				}
 				w.WriteEndElement();
 			}
 
