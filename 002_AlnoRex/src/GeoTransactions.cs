@@ -36,8 +36,8 @@ namespace AlnoRex
 		{
 			get
 			{
-				// False when no group exists, even if entries remain.
-				return m_currIndex >= 0 && m_currIndex < m_transactions.Count - 1;
+				// False when no group lies after the current one.
+				return m_currIndex + 1 < m_transactions.Count;
 			}
 		}
 
