@@ -37,6 +37,7 @@ namespace AlnoRex
         protected override void Dispose(bool disposing)
         {
             MapView.ActiveMapViewChanged -= new MapView.ActiveMapViewChangedEvent(this.ActiveMapViewChanged);
+            MapView.ViewAreaChanged -= new MapView.ViewAreaChangedEvent(this.ViewAreaChanged);
 
             if ( this.BackgroundImage != null )
                 this.BackgroundImage.Dispose();
@@ -246,8 +247,10 @@ namespace AlnoRex
                 bounds[0], bounds[1], bounds[2], bounds[3],
                 bounds[4], bounds[5], bounds[6], bounds[7]);
 
-            // Each call adds the handlers again, so repeated use of the menu item or SetIndexImage
-            // makes them run more than once per event.
+            // Any earlier registration is removed first, so repeated use of the menu item or
+            // SetIndexImage leaves the handlers registered only once.
+            MapView.ActiveMapViewChanged -= new MapView.ActiveMapViewChangedEvent(this.ActiveMapViewChanged);
+            MapView.ViewAreaChanged -= new MapView.ViewAreaChangedEvent(this.ViewAreaChanged);
             MapView.ActiveMapViewChanged += new MapView.ActiveMapViewChangedEvent(this.ActiveMapViewChanged);
             MapView.ViewAreaChanged += new MapView.ViewAreaChangedEvent(this.ViewAreaChanged);
         }
