@@ -555,6 +555,7 @@ namespace AlnoRex
                         break;
                 }
             }
+            gWork.Dispose();
             // Wheat is the background key colour; making it transparent leaves only the symbol.
             bmp.MakeTransparent(Color.Wheat);
 
