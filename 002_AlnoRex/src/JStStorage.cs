@@ -77,14 +77,15 @@ namespace AlnoRex {
                     System.Collections.IDictionaryEnumerator e = m_treeTable.GetEnumerator();
                     while (e.MoveNext()) {
                         int categoryID = (int)e.Key;
-                        // Each category tree is loaded into m_tree in turn, so m_tree afterwards
-                        // holds the last enumerated category.
-                        LoadTreeOfCategory(categoryID, m_tree);
+                        // Each category tree is loaded into a local tree in turn, so m_tree is
+                        // left as it was.
+                        GeoBDSearch tree = new GeoBDSearch(0, 0, 0, 0);
+                        LoadTreeOfCategory(categoryID, tree);
 
                         // The rectangle starts inverted (Max, Max, Min, Min), so the first join
                         // takes that tree's bounds. With no categories the inverted rectangle is
                         // returned as is.
-                        rect = LanvinexMath.JoinRect(rect, m_tree.DataBounds);
+                        rect = LanvinexMath.JoinRect(rect, tree.DataBounds);
                     }
                 }
 
@@ -177,7 +178,7 @@ namespace AlnoRex {
         /// <param name="sysCoord"></param>
         /// <returns></returns>
         private GeoCoord CnvMapCoord(int sysCoord) {
-            // Unknown codes leave ret null, and callers use the result without a null check.
+            // Unknown codes leave ret null, and callers must handle a null result.
             GeoCoord ret = null;
 
             switch (sysCoord) {
@@ -237,6 +238,8 @@ namespace AlnoRex {
         /// </summary>
         public void Close() {
             m_ready = false;
+            m_treeTable = null;
+            m_tree = null;
         }
 
         /// <summary>
@@ -371,6 +374,8 @@ namespace AlnoRex {
                         timeOk = false; break;
                     }
                 }
+                if (!File.Exists(m_dataFile + ctEntFileExt) && !File.Exists(m_dataFile + ctImgFileExt))
+                    timeOk = false;
                 // This is the cached path. Only the header is read, to restore the bounds, the
                 // coordinate system and the decode flag. The spatial trees stay on disk and are
                 // loaded per category on demand.
@@ -401,6 +406,7 @@ namespace AlnoRex {
                     m_decode = m_fileHeader.m_endian == 'l' || m_fileHeader.m_endian == 'b';
 
                     m_mapCoord = CnvMapCoord(m_fileHeader.m_mapCoordinate);
+                    if (m_mapCoord == null) return false;
                     if (m_mapCoord.IsPlaneCoord)
                         m_mapCoord.Unit = UnitUtil.ParseUnitsFormOldVerLengthUnits(m_fileHeader.m_xUnit);
                     else
@@ -895,6 +901,7 @@ namespace AlnoRex {
                             pline.ExtAttrs.Add(0);   // Attr1, Attr2, Attr3を埋める
                             pline.ExtAttrs.Add(0);
                         }
+                        while (pline.ExtAttrs.Count < 2) pline.ExtAttrs.Add(0);
                         pline.ExtAttrs.Add(lobj.ExtendInfo3AsString);
                     }
 
@@ -956,6 +963,7 @@ namespace AlnoRex {
                             text.ExtAttrs.Add(0);   // Attr1, Attr2, Attr2を埋める
                             text.ExtAttrs.Add(0);
                         }
+                        while (text.ExtAttrs.Count < 2) text.ExtAttrs.Add(0);
                         text.ExtAttrs.Add(sobj.ExtendInfo3AsString);
                     }
                     return text;
@@ -999,6 +1007,7 @@ namespace AlnoRex {
                             symbol.ExtAttrs.Add(0);   // Attr1, Attr2, Attr2を埋める
                             symbol.ExtAttrs.Add(0);
                         }
+                        while (symbol.ExtAttrs.Count < 2) symbol.ExtAttrs.Add(0);
                         symbol.ExtAttrs.Add(sobj2.ExtendInfo3AsString);
                     }
                     return symbol;
@@ -1045,6 +1054,7 @@ namespace AlnoRex {
                             merkey.ExtAttrs.Add(0);   // Attr1, Attr2, Attr2を埋める
                             merkey.ExtAttrs.Add(0);
                         }
+                        while (merkey.ExtAttrs.Count < 2) merkey.ExtAttrs.Add(0);
                         merkey.ExtAttrs.Add(mobj.ExtendInfo3AsString);
                     }
                     return merkey;
@@ -1087,6 +1097,7 @@ namespace AlnoRex {
                             conect.ExtAttrs.Add(0);   // Attr1, Attr2, Attr2を埋める
                             conect.ExtAttrs.Add(0);
                         }
+                        while (conect.ExtAttrs.Count < 2) conect.ExtAttrs.Add(0);
                         conect.ExtAttrs.Add(cobj.ExtendInfo3AsString);
                     }
                     return conect;
@@ -1129,6 +1140,7 @@ namespace AlnoRex {
                             img.ExtAttrs.Add(0);   // Attr1, Attr2, Attr2を埋める
                             img.ExtAttrs.Add(0);
                         }
+                        while (img.ExtAttrs.Count < 2) img.ExtAttrs.Add(0);
                         img.ExtAttrs.Add(pobj.ExtendInfo3AsString);
                     }
                     return img;
