@@ -88,7 +88,7 @@ namespace AlnoRex
             int checks = 0;
             // Children are updated first, bottom-up, so each child's Checked is already final
             // before it is counted. A parent ends up checked if at least one child is checked. A
-            // node with no children is set to unchecked.
+            // node with no children keeps its own Checked state.
             foreach (MapSourceContentsNode n in node.ChildNodes)
             {
                 UpdateCheckStates(n);
@@ -96,7 +96,7 @@ namespace AlnoRex
             }
 
             // 自分のチェック状態を設定
-            node.Checked = (checks > 0) ? true : false;
+            if (node.ChildNodes.Count > 0) node.Checked = (checks > 0) ? true : false;
         }
 
         /// <summary>
@@ -185,6 +185,7 @@ namespace AlnoRex
             // drawn beyond its bounds.
             int nh = Math.Min(this.Bounds.Height, DefaultNodeHeight);
             Rectangle rect = new Rectangle(this.Bounds.X, this.Bounds.Y, this.Bounds.Width, nh);
+            g.DrawImage(img, rect);
             img.Dispose();
 
             int posX = this.Bounds.X;   // 表示位置（累積）
@@ -280,9 +281,9 @@ namespace AlnoRex
                 this.ActionButtonBounds.X = posX + 2;
                 this.ActionButtonBounds.Y = this.Bounds.Y + 2;
                 this.ActionButtonBounds.Width = (int)sz.Width + 4;
-                // The button height comes from the full Bounds height minus a 2-pixel margin top
+                // The button height comes from the header height nh minus a 2-pixel margin top
                 // and bottom.
-                this.ActionButtonBounds.Height = this.Bounds.Height - 4;
+                this.ActionButtonBounds.Height = nh - 4;
                 g.DrawImage(img, this.ActionButtonBounds);
                 img.Dispose();
 
