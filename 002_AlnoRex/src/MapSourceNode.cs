@@ -150,7 +150,7 @@ namespace AlnoRex
             g.DrawImage(img, rect);
             img.Dispose();
 
-            int dp = 0; // 表示位置
+            int dp = this.Bounds.X; // 表示位置
 
             // チェックボックス
             if (this.ShowCheck)
