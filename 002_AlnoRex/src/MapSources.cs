@@ -200,8 +200,7 @@ namespace AlnoRex
         {
             MapProjectFile mapProject = new MapProjectFile(filename);
             
-			// The progress bar is opened only when a main form exists, but it is closed below
-			// without that check.
+			// The progress bar is opened and closed only when a main form exists.
 			if (StdCtrls.GrmMainForm.MainForm != null)
 				StdCtrls.GrmMainForm.MainForm.OpenProgressBar();
             int mapId = 0;
@@ -266,17 +265,20 @@ namespace AlnoRex
                 
                 map.Visible = mapInfo.Visible;
                 
-                mapView.BindMapSource(mapId);
+                if (mapView != null)
+                    mapView.BindMapSource(mapId);
             }
-            StdCtrls.GrmMainForm.MainForm.CloseProgressBar();
+            if (StdCtrls.GrmMainForm.MainForm != null)
+                StdCtrls.GrmMainForm.MainForm.CloseProgressBar();
             
-            if (mapProject.HomeView != null)
+            if (mapProject.HomeView != null && mapView != null)
             {
                 mapView.ViewArea.Copy(mapProject.HomeView);
                 mapView.Redraw();
             }
             
-            GIS.AppMainForm.MapSourceView.UpdateContents();
+            if (GIS.AppMainForm != null)
+                GIS.AppMainForm.MapSourceView.UpdateContents();
         }
 		
 		// マップセットを開く
