@@ -136,7 +136,10 @@ namespace AlnoRex
                     // A non-null MapName marks the tile as queued, so repeat calls do not add it
                     // again.
                     this.MapName = mapName; //キューに無いのでキュー追加フラグを兼ねている
-                    m_jobQueue.Add(this);
+                    lock (m_jobQueue)
+                    {
+                        m_jobQueue.Add(this);
+                    }
                 }
             }
         }
@@ -148,7 +151,10 @@ namespace AlnoRex
         {
             if (m_jobThread != null)  //未起動の時はnull
             {
-                m_jobQueue.Clear();
+                lock (m_jobQueue)
+                {
+                    m_jobQueue.Clear();
+                }
                 m_jobThread.Abort();
                 m_jobThread.Join();
                 m_jobThread = null;
@@ -165,10 +171,17 @@ namespace AlnoRex
             {
                 try
                 {
-                    if (m_jobQueue.Count > 0)
+                    MapTile m = null;
+                    lock (m_jobQueue)
                     {
-                        MapTile m = m_jobQueue[0];
-                        m_jobQueue.RemoveAt(0);
+                        if (m_jobQueue.Count > 0)
+                        {
+                            m = m_jobQueue[0];
+                            m_jobQueue.RemoveAt(0);
+                        }
+                    }
+                    if (m != null)
+                    {
                         int ct = 0;
                         while (m.Img == null && m.MapName != null)
                         {
