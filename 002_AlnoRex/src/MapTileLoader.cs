@@ -608,7 +608,8 @@ namespace AlnoRex
                             Bitmap tmp = (Bitmap)Bitmap.FromStream(stream, false, false);
                             if (img == null)
                             {
-                                img = tmp;
+                                img = new Bitmap(tmp);
+                                tmp.Dispose();
                             }
                             else
                             {
@@ -638,7 +639,8 @@ namespace AlnoRex
                     lock (m_jobQueue)
                     {
                         using (FileStream stream = System.IO.File.OpenRead(path))
-                            return (Bitmap)System.Drawing.Image.FromStream(stream, false, true);
+                        using (System.Drawing.Image src = System.Drawing.Image.FromStream(stream, false, true))
+                            return new Bitmap(src);
                     }
                 }
                 else
