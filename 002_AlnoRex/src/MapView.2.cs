@@ -1586,7 +1586,6 @@ namespace AlnoRex
                 PointF p2 = ScreenToSystem(m_downX, m_downY);
                 this.ViewArea.X += p2.X - p1.X;
                 this.ViewArea.Y += p2.Y - p1.Y;
-                Redraw();
 
                 //同期コントロールのスライドも終了
                 if (m_symchronizedParent && m_symchronized > 0)
@@ -1603,13 +1602,14 @@ namespace AlnoRex
                         }
                     }
                 }
+                Redraw();
             }
         }
         /// <summary>オーバライドされたマウスホイール処理</summary>
         protected void OnMouseWheel(object sender, MouseEventArgs e)
         {
-            // Only wheel events whose point lies within Bounds are handled.
-            if (!this.Bounds.Contains(e.X, e.Y)) return;
+            // Only wheel events whose point lies within the client area are handled.
+            if (!this.ClientRectangle.Contains(e.X, e.Y)) return;
 
             MapViewEventHandler handler = (m_handler == null) ? m_defaultHandler : m_handler;
             handler.OnMouseWheel(this, e);
