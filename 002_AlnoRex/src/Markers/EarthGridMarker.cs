@@ -90,7 +90,7 @@ namespace AlnoRex.Markers
                 //(1) ピクチャボックス内の緯線の端点を散布図系で計算
                 pt0 = renderer.SystemToScreen(x0, (int)ey);
                 pt1 = renderer.SystemToScreen(x1, (int)ey);
-
+                if( pt0.X == int.MinValue || pt1.X == int.MinValue ) continue;
 				//刻みによってペンを選択
 				p.Width = 1.0f;
 				p.DashStyle = DashStyle.Dash;
