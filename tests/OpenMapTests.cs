@@ -519,6 +519,18 @@ namespace AlnoRex.Tests
 			Assert.Equal(2, map.Markers.Count);
 			view.DefaultEventHandler.OnClick(view, new MouseEventArgs(MouseButtons.Left, 1, pt.X + 16, pt.Y - 16, 0));
 			Assert.Single(map.Markers.Cast<InfomationMarker>(), m => m.ShowInfo);
+
+			// a place linked to a web page draws its open balloon through to the selected link's frame
+			string web = WritePoints("web.shp", new[] { "SYSTIME", "COMMENT", "LinkItem" }, 139.710, 35.710, new[] { "2024/05/01 11:00:00", "Shop", "http://example.com/shop" });
+			WriteGmi(web, "PlaceInformation", null);
+			Drop(web);
+			InfomationMarker shop = (InfomationMarker)Opened().Last().Markers[0];
+			Look(139.711, 35.711, 5000);
+			Point sp = Screen(139.710, 35.710);
+			view.DefaultEventHandler.OnClick(view, new MouseEventArgs(MouseButtons.Left, 1, sp.X + 16, sp.Y - 16, 0));
+			Assert.True(shop.ShowInfo);
+			using (Bitmap drawn = view.GetImage())
+				AssertColor(Color.Blue, drawn.GetPixel(shop.Items[0].Bounds.X, shop.Items[0].Bounds.Y));
 		}
 
 		// C7: photos picked from the place-information view are placed on a track where it was at

@@ -552,11 +552,14 @@ namespace AlnoRex.Markers
                         // The drawn rectangle is stored on the item so clicks can be matched to it
                         // afterwards.
                         item.Bounds = itemRect;
-                        Icon icon = Icon.ExtractAssociatedIcon(item.Link);
-                        Bitmap ibm = Bitmap.FromHicon(icon.Handle);
-                        g.DrawImage(ibm, itemRect);
-                        ibm.Dispose();
-                        icon.Dispose();
+                        Icon icon = File.Exists(item.Link) ? Icon.ExtractAssociatedIcon(item.Link) : null;
+                        if (icon != null)
+                        {
+                            Bitmap ibm = Bitmap.FromHicon(icon.Handle);
+                            g.DrawImage(ibm, itemRect);
+                            ibm.Dispose();
+                            icon.Dispose();
+                        }
                         if (i == this.SelectedItemIndex)
                         {
                             g.DrawRectangle(Pens.Blue, itemRect);
@@ -736,7 +739,7 @@ namespace AlnoRex.Markers
             if (mv == null) return false;
 
             Point pt = e.Location;
-            if (e.Button == MouseButtons.Right && this.calcBaloonScreenBounds().Contains(pt))
+            if (e.Button == MouseButtons.Right && (this.ShowInfo || FlowVisible) && this.calcBaloonScreenBounds().Contains(pt))
             {
                 ContextMenuStrip cm = InfomationMarker.GetContextMenu();
                 if (cm != null)
@@ -754,6 +757,7 @@ namespace AlnoRex.Markers
                 this.ShowInfo = !this.ShowInfo;
                 return true;
             }
+            if (!this.ShowInfo && !FlowVisible) return false;
             if (this.calcCloseButtonScreenBounds().Contains(pt))
             {
                 this.ShowInfo = false;
