@@ -113,9 +113,8 @@ namespace AlnoRex
                 Pen p = new Pen(Color, 1.0f);
                 p.DashStyle = DashStyle.Dash;
                 Point sp = view.SystemToScreen(X, Y);
-                // When the cursor is left of or above the anchor, the width or height goes
-                // negative, and GDI+ may draw nothing.
-                g.DrawRectangle(p, sp.X, sp.Y, cursorPos.X - sp.X, cursorPos.Y - sp.Y);
+                // The corners are normalised, so the cursor may sit on any side of the anchor.
+                g.DrawRectangle(p, Math.Min(sp.X, cursorPos.X), Math.Min(sp.Y, cursorPos.Y), Math.Abs(cursorPos.X - sp.X), Math.Abs(cursorPos.Y - sp.Y));
                 p.Dispose();
             }
         }
