@@ -16,6 +16,7 @@ namespace AlnoRex
         
         private Hashtable m_buffers = null; // 選択バッファ集合
         private MapSource m_map = null;    // マップオブジェクト
+        private int m_layerCount = 0;      // 作成したレイヤ数
         public SelectBuffers(MapSource map)
         {
             m_buffers = new Hashtable();
@@ -68,10 +69,11 @@ namespace AlnoRex
             GeoLayer layer = new GeoLayer();
             layer.Name = bufferName;
             layer.Path = "Work";
-            // Layer IDs are offset by one million plus the buffer count, e.g. the third buffer
-            // gets 1000003; after Remove lowers the count, a later Create can reuse an ID already
-            // given out.
-            layer.ID = 1000000 + m_buffers.Count;
+            // Layer IDs are offset by one million plus a running count of created layers, e.g. the
+            // third buffer gets 1000003; Remove does not lower the count, so an ID is never
+            // given out twice.
+            m_layerCount++;
+            layer.ID = 1000000 + m_layerCount;
             layer.Legends.Add(((SelectBuffer)m_buffers[bufferName]).Legend);
             
             m_map.Layers.AddLayer(layer);
@@ -138,10 +140,11 @@ namespace AlnoRex
             
             // Create empties an existing destination first, so the result replaces it rather than
             // merging into it.
+            ArrayList srcItems = new ArrayList(srcBuffer.Items);
             Create(dstBufferName);
             SelectBuffer dstBuffer = (SelectBuffer)m_buffers[dstBufferName];
             
-            foreach (GeoObjID id in srcBuffer.Items)
+            foreach (GeoObjID id in srcItems)
                 dstBuffer.Add(id);
             
             return 0;
@@ -158,16 +161,18 @@ namespace AlnoRex
             SelectBuffer srcBuffer1 = (SelectBuffer)m_buffers[srcBufferName1];
             SelectBuffer srcBuffer2 = (SelectBuffer)m_buffers[srcBufferName2];
             
-            // If the destination is one of the sources, Create has already emptied that source
-            // before the loop reads it.
+            // The sources are read into lists before Create empties the destination, which may be
+            // one of them.
+            ArrayList items1 = new ArrayList(srcBuffer1.Items);
+            ArrayList items2 = new ArrayList(srcBuffer2.Items);
             Create(dstBufferName);
             SelectBuffer dstBuffer = (SelectBuffer)m_buffers[dstBufferName];
             
-            foreach (GeoObjID id1 in srcBuffer1.Items)
+            foreach (GeoObjID id1 in items1)
             {
                 // ArrayList.Contains uses Equals, not the ID64 comparison that SelectBuffer uses,
                 // so matches depend on how GeoObjID defines equality.
-                if (srcBuffer2.Items.Contains(id1))
+                if (items2.Contains(id1))
                     dstBuffer.Add(id1);
             }
             
@@ -184,6 +189,7 @@ namespace AlnoRex
             
             SelectBuffer srcBuffer1 = (SelectBuffer)m_buffers[srcBufferName1];
             SelectBuffer srcBuffer2 = (SelectBuffer)m_buffers[srcBufferName2];
+            ArrayList src2Items = new ArrayList(srcBuffer2.Items);
             
             // Copy empties the destination and fills it with buffer 1, then only buffer 2 items
             // missing from buffer 1 are added.
@@ -193,7 +199,7 @@ namespace AlnoRex
             
             SelectBuffer dstBuffer = (SelectBuffer)m_buffers[dstBufferName];
             
-            foreach (GeoObjID id2 in srcBuffer2.Items)
+            foreach (GeoObjID id2 in src2Items)
             {
                 if (!srcBuffer1.Items.Contains(id2))
                     dstBuffer.Add(id2);
@@ -213,11 +219,13 @@ namespace AlnoRex
             SelectBuffer srcBuffer1 = (SelectBuffer)m_buffers[srcBufferName1];
             SelectBuffer srcBuffer2 = (SelectBuffer)m_buffers[srcBufferName2];
             
+            ArrayList items1 = new ArrayList(srcBuffer1.Items);
+            ArrayList items2 = new ArrayList(srcBuffer2.Items);
             Create(dstBufferName);
             SelectBuffer dstBuffer = (SelectBuffer)m_buffers[dstBufferName];
-            foreach (GeoObjID id1 in srcBuffer1.Items)
+            foreach (GeoObjID id1 in items1)
             {
-                if (!srcBuffer2.Items.Contains(id1))
+                if (!items2.Contains(id1))
                     dstBuffer.Add(id1);
             }
             
