@@ -240,6 +240,8 @@ namespace AlnoRex
 				else
 				{
 					//ツリーファイルがあったら削除して，再度データファイルを開きなおす．
+					if (m_reader != null)
+						m_reader.Close();
 					if (File.Exists(m_treeFile))
 						File.Delete(m_treeFile);
 					// This reopens the reader and replaces the transformers for the new coordinate
@@ -1030,7 +1032,7 @@ namespace AlnoRex
 				return -1;
 
 			//一時出力用のファイル名を決める．
-			string tmpName = filename.Replace(ctShpFileExt, ".tmp.shp");
+			string tmpName = Path.ChangeExtension(filename, ".tmp.shp");
 
 			if (State.IsEdited || State.IsNewFile)
 			{
