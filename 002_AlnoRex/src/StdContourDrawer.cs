@@ -58,15 +58,14 @@ namespace AlnoRex
                         {
                             // Calculate contour inclination in view coordinates
                             GeoPolyline l = (GeoPolyline)obj;
-                            // Halving the point count picks the middle vertex, so the label sits
+                            // Halving the last point index picks the middle vertex, so the label sits
                             // near the centre of the line; for 7 points n is 3 and the label
                             // starts at the fourth point.
-                            int n = l.PointCount(0) / 2;
+                            int n = (l.PointCount(0) - 1) / 2;
                             double xa = l.Points[0][2 * n];
                             double ya = l.Points[0][2 * n + 1];
-                            // Reads the point after the middle one; with two points n is 1 and
-                            // this takes the last point, but a polyline whose point count is odd
-                            // reaches past its end.
+                            // Reads the point after the middle one; with two points n is 0 and
+                            // this takes the last point.
                             double xb = l.Points[0][2 * n + 2];
                             double yb = l.Points[0][2 * n + 3];
                             double ang = Math.Atan2(yb - ya, xb - xa);
