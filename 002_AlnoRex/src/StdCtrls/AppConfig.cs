@@ -164,7 +164,8 @@ namespace AlnoRex.StdCtrls
         /// フォームの保存
         /// </summary>
         public void SaveFormLayout(Form form) {
-            string l = string.Format("{0},{1},{2},{3},{4}", form.Left, form.Top, form.Width, form.Height, (int)form.WindowState);
+            Rectangle r = (form.WindowState == FormWindowState.Normal) ? form.Bounds : form.RestoreBounds;
+            string l = string.Format("{0},{1},{2},{3},{4}", r.Left, r.Top, r.Width, r.Height, (int)form.WindowState);
             Update(form.Name, l);
         }
         /// <summary>
