@@ -472,6 +472,15 @@ namespace AlnoRex.Tests
 			Assert.Equal((35 + 41 / 60.0 + 30 / 3600.0) * 3600, m_view.ViewArea.Y, 0.05);
 			Assert.Equal(5000, m_view.ViewArea.Scale);
 			Assert.Equal("35'41'30", GIS.AppConfig["PointSpecifyFormSpecifiedV"]);
+
+			// a plane system comes back in its own zone: X/Y of zone 9 (Tokyo) land in Tokyo
+			GIS.AppConfig.Update("PointSpecifyFormSelectedCoord", "Japan19W,9,m");
+			AnswerPointSpecify("-35370", "-8000");
+			JumpMenu("座標を指定してジャンプ(&A)", "Jump by designating coordinates(&A)").PerformClick();
+			Assert.Null(Dialogs.Error);
+			Assert.Equal(9, GeoCoord.FromString(GIS.AppConfig["PointSpecifyFormSelectedCoord"]).Zone);
+			Assert.InRange(m_view.ViewArea.X, 139.7 * 3600, 139.8 * 3600);
+			Assert.InRange(m_view.ViewArea.Y, 35.6 * 3600, 35.7 * 3600);
 		}
 
 		// An entry that does not read as a coordinate is refused with a message and the dialog

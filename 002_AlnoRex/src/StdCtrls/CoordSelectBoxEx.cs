@@ -97,10 +97,22 @@ namespace AlnoRex.StdCtrls
             }
             set
             {
+                var isLang = GIS.IsLangJp;
+                var disp = value.ToDisplayString(isLang);
+                for (int jj = 0; jj < m_coords.Length; jj++)
+                {
+                    // Prefer the entry whose Coord and zone (display string) both match.
+                    if (m_coords[jj].Coord == value.Coord && object.Equals(m_coords[jj].ToDisplayString(isLang), disp))
+                    {
+                        comboBoxCoords.SelectedIndex = jj;
+                        comboBoxCoords_SelectedIndexChanged(this, null);
+                        return;
+                    }
+                }
                 int ii = 0;
                 foreach (GeoCoord c in m_coords)
                 {
-                    // Matches on Coord only and takes the first hit. If nothing matches, the
+                    // Otherwise matches on Coord only and takes the first hit. If nothing matches, the
                     // selection is unchanged.
                     if (c.Coord == value.Coord)
                     {
