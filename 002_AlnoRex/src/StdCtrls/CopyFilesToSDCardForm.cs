@@ -280,7 +280,7 @@ namespace AlnoRex.StdCtrls
 
             try
             {
-                IDictionaryEnumerator it = files.GetEnumerator();
+                IDictionaryEnumerator it = ((Hashtable)files.Clone()).GetEnumerator();
                 while (it.MoveNext())
                 {
                     string file = (string)it.Key;
@@ -294,7 +294,7 @@ namespace AlnoRex.StdCtrls
 
                     // Companion files already handled through their .shp entry are marked false
                     // and skipped here, while still being counted for progress.
-                    if (!(bool)it.Value) continue;
+                    if (!(bool)files[file]) continue;
 
                     // The destination keeps the original file name inside the chosen folder.
                     string destFullPath = m_folder + "\\" + Path.GetFileName(file);
@@ -311,8 +311,8 @@ namespace AlnoRex.StdCtrls
                         string dbfPath = Path.ChangeExtension(file, ".dbf");
                         string trxPath = file + ".trx";
 
-                        // Only mutates values of existing keys, which the Hashtable enumerator
-                        // tolerates; adding or removing keys would invalidate it.
+                        // Only mutates values of existing keys; the loop enumerates a copy, so
+                        // the marks are read back from files itself.
                         if (files.Contains(shxPath)) files[shxPath] = false;
                         if (files.Contains(dbfPath)) files[dbfPath] = false;
                         if (files.Contains(trxPath)) files[trxPath] = false;
@@ -388,6 +388,7 @@ namespace AlnoRex.StdCtrls
                             short dummy = 0;
                             byte[] pData = GIS.Localizer.CurrentEncoding.GetBytes(file);
                             bool bGeoTiff = GeoBigImageEx.GetGeoTiffFrame(pData, ref dummy, frame);
+                            if (!bGeoTiff) continue;
                         }
 
                         GeoBigImageEx image = new GeoBigImageEx();
