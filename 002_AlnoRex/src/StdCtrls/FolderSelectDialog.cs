@@ -261,7 +261,7 @@ namespace AlnoRex.StdCtrls
         private void listViewFolders_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             ListViewHitTestInfo info = this.listViewFolders.HitTest(e.X, e.Y);
-            if (info != null) UpdateTargetFolder((string)info.Item.Tag);
+            if (info.Item != null) UpdateTargetFolder((string)info.Item.Tag);
         }
 
         /// <summary>
@@ -357,7 +357,8 @@ namespace AlnoRex.StdCtrls
             if (path == "") return;
             if (node.Nodes.Count == 0 && Directory.Exists(path)) {
                 DirectoryInfo dir = new DirectoryInfo(path);
-                DirectoryInfo[] folders = dir.GetDirectories();
+                DirectoryInfo[] folders;
+                try { folders = dir.GetDirectories(); } catch (UnauthorizedAccessException) { return; }
                 foreach (DirectoryInfo f in folders) {
                     // Folders with the System attribute are left out.
                     if ((f.Attributes & FileAttributes.System) != 0) continue;
