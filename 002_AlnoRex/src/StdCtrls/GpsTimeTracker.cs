@@ -25,6 +25,13 @@ namespace AlnoRex.StdCtrls
         /// <param name="disposing">マネージ リソースが破棄される場合 true、破棄されない場合は false です。</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing && m_playTimer != null)
+            {
+                m_playTimer.Stop();
+                m_playTimer.Tick -= this.OnPlayTimer;
+                m_playTimer.Dispose();
+                m_playTimer = null;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
