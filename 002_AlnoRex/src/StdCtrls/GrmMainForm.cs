@@ -380,13 +380,15 @@ namespace AlnoRex.StdCtrls
 
 					double x = 0, y = 0, s = 0;
 					foreach ( string str in strings ) {
+						if ( str.IndexOf(':') < 0 )
+							continue;
 						string cmd = str.Split(':')[0];
 						// Takes everything after the first colon, so a parameter that contains
 						// colons, such as a drive path, stays whole.
 						string param = str.Substring(cmd.Length+1);
-						if ( cmd == "X" )					x = Convert.ToDouble(param);
-						else if ( cmd == "Y" )				y = Convert.ToDouble(param);
-						else if ( cmd == "S" )				s = Convert.ToDouble(param);
+						if ( cmd == "X" )					x = Convert.ToDouble(param, System.Globalization.CultureInfo.InvariantCulture);
+						else if ( cmd == "Y" )				y = Convert.ToDouble(param, System.Globalization.CultureInfo.InvariantCulture);
+						else if ( cmd == "S" )				s = Convert.ToDouble(param, System.Globalization.CultureInfo.InvariantCulture);
 						else if ( cmd == "Prj" ) {
 							// A project or map file that no longer exists is skipped without a
 							// message. Network maps are opened without any check.
@@ -446,9 +448,9 @@ namespace AlnoRex.StdCtrls
 					Hashtable htPrjs = new Hashtable();
 
 					StringBuilder buf = new StringBuilder();
-					buf.Append("X:"+ mapView.ViewArea.X);
-					buf.Append(",Y:"+ mapView.ViewArea.Y);
-					buf.Append(",S:"+ mapView.ViewArea.Scale);
+					buf.Append("X:"+ mapView.ViewArea.X.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					buf.Append(",Y:"+ mapView.ViewArea.Y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+					buf.Append(",S:"+ mapView.ViewArea.Scale.ToString(System.Globalization.CultureInfo.InvariantCulture));
 					for ( int i = 0; i < mapView.BindingMapCount; i++ ) {
 						int mapid = mapView.GetBindingMapSourceID(i);
 						MapSource mapSource = GIS.Maps.GetByMapID(mapid);
