@@ -34,8 +34,8 @@ namespace AlnoRex.StdCtrls
 
             Bitmap img = DefImg;
             // The selected image is used while the control has focus.
-            if (Focused) img = SelImg;
-            if (img == null) return;
+            if (Focused && SelImg != null) img = SelImg;
+            if (img != null) {
 
             // The image is read as a 9-slice: 15-pixel corners, a 2-pixel edge strip between them
             // at offset 15, and corners again from offset 17; e.g. a 32x32 image fits it.
@@ -75,6 +75,7 @@ namespace AlnoRex.StdCtrls
             src = new Rectangle(15, 15, 2, 2);
             dst = new Rectangle(r.Left + w, r.Top + h, r.Width - 2 * w, r.Height - 2 * h);
             g.DrawImage(img, dst, src, GraphicsUnit.Pixel);
+            }
             if (this.Text != "") {
                 StringFormat sf = new StringFormat();
                 sf.Alignment = StringAlignment.Center;
