@@ -519,15 +519,18 @@ namespace AlnoRex.StdCtrls
 		{
 			string dir = System.IO.Path.GetDirectoryName(imageFile);
 			string buf = System.IO.Path.GetFileNameWithoutExtension(imageFile);
-			// The wildcard removes every .gic/.gi4 file whose name starts with the image's base
-			// name. That includes "name.tif.gic", but also files that belong to other images
-			// sharing the same prefix.
+			string own = System.IO.Path.GetFileName(imageFile) + ".";
+			// The wildcard finds every .gic/.gi4 file whose name starts with the image's base
+			// name. Only this image's own cache ("name.tif.gic") and its level caches
+			// ("nameLV1.jpg.gic") are removed; files of other images sharing the prefix are kept.
 			string[] array1 = System.IO.Directory.GetFiles(dir, buf + "*.gic");
 			foreach (string str1 in array1)
-				System.IO.File.Delete(str1);
+				if (System.IO.Path.GetFileName(str1).StartsWith(own, StringComparison.OrdinalIgnoreCase) || System.IO.Path.GetFileName(str1).StartsWith(buf + "LV", StringComparison.OrdinalIgnoreCase))
+					System.IO.File.Delete(str1);
 			string[] array2 = System.IO.Directory.GetFiles(dir, buf + "*.gi4");
 			foreach (string str2 in array2)
-				System.IO.File.Delete(str2);
+				if (System.IO.Path.GetFileName(str2).StartsWith(own, StringComparison.OrdinalIgnoreCase) || System.IO.Path.GetFileName(str2).StartsWith(buf + "LV", StringComparison.OrdinalIgnoreCase))
+					System.IO.File.Delete(str2);
 		}
 
 		#endregion onemap
