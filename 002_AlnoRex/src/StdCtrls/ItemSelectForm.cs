@@ -143,6 +143,9 @@ namespace AlnoRex.StdCtrls
           i--;
         }
       }
+      this.labelFocus.Visible = false;
+      this.labelFocus.Tag = null;
+      this.labelFocus.Image = null;
     }
 
     /// <summary>
