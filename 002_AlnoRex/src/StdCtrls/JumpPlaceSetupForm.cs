@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace AlnoRex.StdCtrls
@@ -92,7 +93,7 @@ namespace AlnoRex.StdCtrls
             // The key depends on the current language, so switching language adds a second home
             // entry instead of replacing the first.
             string key = GIS.IsLangJp ? "初期表示位置" : "Home Position";
-            string[] place = { key, map.ViewArea.X.ToString(), map.ViewArea.Y.ToString(), map.ViewArea.Scale.ToString() };
+            string[] place = { key, map.ViewArea.X.ToString(CultureInfo.InvariantCulture), map.ViewArea.Y.ToString(CultureInfo.InvariantCulture), map.ViewArea.Scale.ToString(CultureInfo.InvariantCulture) };
             if (m_places.Contains(place[0]))
                 m_places[place[0]] = place;
             else
@@ -109,7 +110,7 @@ namespace AlnoRex.StdCtrls
                 // The old key is removed before the new name is stored. Renaming to an existing
                 // name replaces that place.
                 m_places.Remove(place[0]);
-                place[0] = dlg.PlaceName;
+                place[0] = dlg.PlaceName.Replace(",", " ");
                 if (m_places.Contains(place[0]))
                     m_places[place[0]] = place;
                 else
@@ -127,7 +128,7 @@ namespace AlnoRex.StdCtrls
 
         private void listBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            buttonRenamePlace.Enabled = buttonDeletePlace.Enabled = listBox.SelectedItems.Count >= 0;
+            buttonRenamePlace.Enabled = buttonDeletePlace.Enabled = listBox.SelectedItems.Count > 0;
 
         }
     }
