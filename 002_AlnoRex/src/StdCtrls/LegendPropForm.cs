@@ -796,7 +796,7 @@ namespace AlnoRex.StdCtrls
             this.trackBarImageAlpha.Size = new System.Drawing.Size(136, 45);
             this.trackBarImageAlpha.TabIndex = 3;
             this.trackBarImageAlpha.TickStyle = System.Windows.Forms.TickStyle.None;
-            this.trackBarImageAlpha.ValueChanged += new System.EventHandler(this.trackBarBrushAlpha_ValueChanged);
+            this.trackBarImageAlpha.ValueChanged += new System.EventHandler(this.trackBarImageAlpha_ValueChanged);
             // 
             // btnWmsLayer
             // 
@@ -1204,6 +1204,11 @@ namespace AlnoRex.StdCtrls
 			// state for "no transparency".
 			if (trackBarBrushAlpha.Value == 100) checkBoxBrushAlpha.Checked = false;
 			else  checkBoxBrushAlpha.Checked = true;
+		}
+
+		private void trackBarImageAlpha_ValueChanged(object sender, System.EventArgs e)
+		{
+			checkBoxImageAlpha.Checked = (trackBarImageAlpha.Value != 100);
 		}
 
 		//色の選択
