@@ -28,7 +28,8 @@ namespace AlnoRex.StdCtrls
         {
             get {
                 // Index maps straight into m_styles, so the list must not be re-sorted or edited.
-                return m_styles[comboBoxStyle.SelectedIndex];
+                int index = comboBoxStyle.SelectedIndex;
+                return index < 0 ? m_styles[0] : m_styles[index];
             }
             set
             {
