@@ -83,9 +83,10 @@ namespace AlnoRex.StdCtrls
                     // part count and the result becomes 0.
                     string[] parts = text.Split(delims);
                     if (parts.Length == 3)
-                        value = Convert.ToDouble(parts[0])
+                        value = (parts[0].TrimStart().StartsWith("-") ? -1 : 1)
+                              * (Math.Abs(Convert.ToDouble(parts[0]))
                               + Convert.ToDouble(parts[1]) / 60
-                              + Convert.ToDouble(parts[2]) / 3600;
+                              + Convert.ToDouble(parts[2]) / 3600);
                 }
             }
             catch { }
