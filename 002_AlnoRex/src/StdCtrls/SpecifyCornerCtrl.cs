@@ -604,7 +604,7 @@ namespace AlnoRex.StdCtrls
                 // split on comma, apostrophe or space: "43'12'09" gives 43 + 12/60 + 9/3600 =
                 // 43.2025. Fewer than three parts throws, and an empty part such as from "43,,09"
                 // fails the conversion.
-                value = Convert.ToDouble(sBuf[0]) + Convert.ToDouble(sBuf[1]) / 60.0 + Convert.ToDouble(sBuf[2]) / 3600.0;
+                value = (sBuf[0].StartsWith("-") ? -1.0 : 1.0) * (Math.Abs(Convert.ToDouble(sBuf[0])) + Convert.ToDouble(sBuf[1]) / 60.0 + Convert.ToDouble(sBuf[2]) / 3600.0);
             }
             else
                 value = Convert.ToDouble(text);
@@ -656,6 +656,7 @@ namespace AlnoRex.StdCtrls
                 }
             }
 
+            UpdateText();
             UpdateForm();
         }
 
