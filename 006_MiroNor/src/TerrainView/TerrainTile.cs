@@ -488,6 +488,7 @@ namespace MiroNor.TerrainView {
               job.ImageStream.Dispose();
             job.ImageStream = new MemoryStream();
             img2d.Save(job.ImageStream, System.Drawing.Imaging.ImageFormat.Png);
+            job.ImageStream.Position = 0;
           } finally {
             if(img2d != null) ((IDisposable)img2d).Dispose();
           }
