@@ -245,6 +245,19 @@ namespace AlnoRex.Tests
 			Assert.True(File.Exists(area + ".trx"));
 			Look(139.7005, 35.7005, 5000);
 			AssertColor(Color.Red, PixelAt(139.7005, 35.7005));
+
+			// a track log stopped before its first fix holds no point, and still opens
+			string empty = PathOf("nofix.shp");
+			ShapeFileWriter wr = new ShapeFileWriter(empty);
+			wr.Header.ShapeType = ShapeTypes.Point;
+			foreach (string f in new[] { "LATITUDE", "LONGITUDE", "HEIGHT", "UTCTIME", "SYSTIME", "SATN", "PDOP" })
+				wr.DbfHeader.Fields.Add(new DbfField(f, DbfFieldTypes.Character, 20, 0));
+			wr.Close();
+			WriteGmi(empty, "GpsTrackLog", null);
+			int id = GIS.Maps.OpenMapSource(empty, new MapOpenOptions());
+			Assert.True(id >= 0, "empty track opened");
+			Assert.IsType<TrkMapSource>(GIS.Maps.GetByMapID(id));
+			Assert.NotNull(GIS.Maps.GetByMapID(id).MapBounds);
 		}
 
 		// The .prj gives the coordinate system when there is no .gmi; the .gmi it leaves then

@@ -159,9 +159,8 @@ namespace AlnoRex
 						else
 							mapBounds = LanvinexMath.JoinRect(mapBounds, x, y);
 					}
-					// Stays null when no point was read, and the home view computed below then
-					// indexes a null array.
-					m_mapBounds = mapBounds;
+					// When no point was read, the bounds set by Create (the current view) are kept.
+					if (mapBounds != null) m_mapBounds = mapBounds;
 				}
 				else if (reader.Header.ShapeType == ShapeTypes.PointZ) {
 					ShpPointZ shpPoint = new ShpPointZ();
@@ -213,7 +212,7 @@ namespace AlnoRex
 						else
 							mapBounds = LanvinexMath.JoinRect(mapBounds, x, y);
 					}
-					m_mapBounds = mapBounds;
+					if (mapBounds != null) m_mapBounds = mapBounds;
 				}
 				reader.Close();
 
@@ -406,7 +405,7 @@ namespace AlnoRex
         {
 			// Writes to a temporary name first so that the target is only replaced after the write
 			// has finished.
-			String tmpFilename = filename.Replace(".shp", ".tmp.shp");
+			String tmpFilename = Path.ChangeExtension(filename, ".tmp.shp");
 
 			// An unedited file that is not new is left untouched, and 0 is returned.
 			if (MapState.IsEdited || MapState.IsNewFile) {
