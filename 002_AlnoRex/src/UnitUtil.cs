@@ -187,7 +187,7 @@ namespace AlnoRex
 		/// <returns></returns>
 		public static int ToOldVerUnits(Units unit)
 		{
-            // The old codes are 9 degree, 7 minute and 5 second, but metre is also 5. The code
+            // The old codes are 9 degree, 7 minute, 5 second and 2 millisecond, but metre is also 5. The code
             // alone therefore cannot tell a length from an angle, and the caller picks the length
             // or angle parser by context. Every other unit gives 0.
             switch (unit)
@@ -198,6 +198,8 @@ namespace AlnoRex
                     return 7;
                 case Units.Second:
                     return 5;
+                case Units.MilliSecond:
+                    return 2;
                 case Units.m:
                     return 5;
                 default:
