@@ -95,7 +95,16 @@ namespace AlnoRex.WMS
 			seconds -= (min * 60);
 			double sec = seconds;
 
-			if ( bMinus )	deg *= -1;
+			if ( bMinus ) {
+				double rest = (min * 60) + sec;
+				deg *= -1;
+				if ( rest > 0 ) {
+					deg -= 1;
+					rest = (60 * 60) - rest;
+					min = (int)(rest / 60);
+					sec = rest - (min * 60);
+				}
+			}
 
 			return new LatLon(deg, min, sec);
 		}
@@ -256,10 +265,10 @@ namespace AlnoRex.WMS
 		{
 			if ( rect != null ) {
 				bLatLon  = rect.bLatLon;
-				llLeft   = new LatLon(rect.llLeft);
-				llRight  = new LatLon(rect.llRight);
-				llTop    = new LatLon(rect.llTop);
-				llBottom = new LatLon(rect.llBottom);
+				llLeft   = rect.llLeft   == null ? null : new LatLon(rect.llLeft);
+				llRight  = rect.llRight  == null ? null : new LatLon(rect.llRight);
+				llTop    = rect.llTop    == null ? null : new LatLon(rect.llTop);
+				llBottom = rect.llBottom == null ? null : new LatLon(rect.llBottom);
 				bbLeft   = rect.bbLeft;
 				bbRight  = rect.bbRight;
 				bbTop    = rect.bbTop;
