@@ -66,9 +66,9 @@ namespace AlnoRex.WMS
       elem = elems[0] as XmlElement;
       for (int i = 0; i < elem.ChildNodes.Count; i++)
       {
-        // A child that is not an element (a comment or text node) gives null here and is passed to
-        // req.Parse as null.
+        // A child that is not an element (a comment or text node) gives null here and is skipped.
         XmlElement child = elem.ChildNodes[i] as XmlElement;
+        if (child == null) continue;
         MSRequest req = new MSRequest();
         try
         {
