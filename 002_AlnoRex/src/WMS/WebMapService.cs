@@ -770,7 +770,8 @@ namespace AlnoRex.WMS
                         {
                             case ResponseType.RT_Image:	// WMSサーバからの応答がGetMapの場合
                                     st = webRes.GetResponseStream();
-                                    imgRemote = System.Drawing.Image.FromStream(st);
+                                    using (System.Drawing.Image src = System.Drawing.Image.FromStream(st))
+                                        imgRemote = new Bitmap(src);
                                     st.Close();
                                     break;
                             case ResponseType.RT_ExceptionXML:	// WMSサーバからの応答がリクエスト内容不備（本来発生しない）
@@ -790,7 +791,6 @@ namespace AlnoRex.WMS
 					g.DrawImage(imgRemote, 0, 0, imgRemote.Width, imgRemote.Height);
                     g.Dispose();
                         //ここまで
-                        imgRemote.Dispose();
 
                     // キャッシュと画像保存部分
                     if (bFileExist == false)
@@ -817,8 +817,10 @@ namespace AlnoRex.WMS
                         xmlDocCache.Save(m_tmpDir + "\\wms_cache.xml");
 
                         // Image保存
-                            imgDispLayer.Save(m_tmpDir + "\\" + strCacheFilename);
+                            using (Bitmap bmpCache = new Bitmap(imgRemote))
+                                bmpCache.Save(m_tmpDir + "\\" + strCacheFilename);
                     }
+                    imgRemote.Dispose();
 
                 }
                 catch( Exception err )
