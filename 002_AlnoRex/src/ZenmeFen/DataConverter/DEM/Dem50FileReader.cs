@@ -43,10 +43,10 @@ namespace ZenmeFen.DataConverter.DEM
 			// The text is decoded with the localizer's current encoding, so the column offsets
 			// below count characters in that encoding.
 			m_reader = new StreamReader(input, GIS.Localizer.CurrentEncoding);
-			m_header = m_reader.ReadLine();
-			// The position after the header is kept so that ReadStart can rewind to the first
-			// record.
+			// The position of the header is kept so that ReadStart can rewind and skip it to
+			// reach the first record.
 			m_dataHead = m_reader.BaseStream.Position;
+			m_header = m_reader.ReadLine();
 			// Columns 102 to 104 of the header hold the record count.
 			m_recCount = Convert.ToInt32(m_header.Substring(102, 3));
 			m_ready = true;
@@ -75,6 +75,8 @@ namespace ZenmeFen.DataConverter.DEM
 			if (m_ready)
 			{
 				m_reader.BaseStream.Seek(m_dataHead, SeekOrigin.Begin);
+				m_reader.DiscardBufferedData();
+				m_reader.ReadLine();
 				m_currRec = 0;
 				return 0;
 			}
