@@ -134,7 +134,7 @@ namespace Surveying
       double bplat = 0, bplon = 0;
       try
       {
-        bplat = Convert.ToDouble(prms[IsJp ? "位置決め緯度" : "BasePointlatitude"]);
+        bplat = double.Parse((string)prms[IsJp ? "位置決め緯度" : "BasePointlatitude"]);
       }
       catch
       {
@@ -145,7 +145,7 @@ namespace Surveying
 
       try
       {
-        bplon = Convert.ToDouble(prms[IsJp ? "位置決め経度" : "BasePointlongitude"]);
+        bplon = double.Parse((string)prms[IsJp ? "位置決め経度" : "BasePointlongitude"]);
       }
       catch
       {
@@ -157,7 +157,7 @@ namespace Surveying
       double decl = 0;
       try
       {
-        decl = Convert.ToDouble(prms[IsJp ? "位置決め磁気偏角" : "BasePointmagnetic declination"]);
+        decl = double.Parse((string)prms[IsJp ? "位置決め磁気偏角" : "BasePointmagnetic declination"]);
       }
       catch
       {
@@ -694,8 +694,8 @@ namespace Surveying
 
       // The line file is read first and the polygon file second, so when both exist the polygon
       // values win. A line file carries no error value, so resError stays 0.
-      string lineFile = ctrlFile.Replace(".shp", "lin.shp");
-      string pgnFile = ctrlFile.Replace(".shp", "pgn.shp");
+      string lineFile = Path.ChangeExtension(ctrlFile, null) + "lin.shp";
+      string pgnFile = Path.ChangeExtension(ctrlFile, null) + "pgn.shp";
 
       if (File.Exists(lineFile))
       {
