@@ -344,6 +344,7 @@ namespace Surveying
             // Strips the absolute markers, so "$A$1:$D$20" becomes "A1:D20", the form
             // GetRangeValues and SetRangeValues accept.
             range = range.Replace("$", "");
+            if (range.IndexOf(':') < 0) range = range + ":" + range;
             Marshal.ReleaseComObject(sheet);
             return range;
         }
