@@ -327,9 +327,9 @@ namespace GrmMobile
                     double dY = pts[2 * i + 3] - pts[2 * i + 1];
                     L += Math.Sqrt(dX * dX + dY * dY);
                 }
-                // Area is computed only with 4 or more points; with exactly 3 points the area
+                // Area is computed only with 3 or more points; with fewer points the area
                 // stays 0.
-                if (m_gpsCheckPoints.Count > 3)
+                if (m_gpsCheckPoints.Count >= 3)
                 {
                     S = LanvinexMath.GetAreaS(n + 1, pts);
                 }
