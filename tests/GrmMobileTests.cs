@@ -352,6 +352,16 @@ namespace AlnoRex.Tests
 				Assert.Equal(p.X, double.Parse((string)p.Attrs[1]), 6);
 				Assert.Equal("40", ((string)p.Attrs[2]).Trim());
 			}
+
+			// the track length the skin shows is in metres: fixes 0.001 degrees of latitude apart are about 111 m
+			GpsTrackingPointsSkin skin = new GpsTrackingPointsSkin(m_view);
+			GeoTransrator toSys = new GeoTransrator(GeoCoords.WorldJGD2000, GIS.SystemCoord);
+			double x0 = 0, y0 = 0, x1 = 0, y1 = 0;
+			toSys.Convert(Lon, Lat, ref x0, ref y0);
+			toSys.Convert(Lon, Lat + 0.001, ref x1, ref y1);
+			skin.AddTrackPoint(x0, y0, "");
+			skin.AddTrackPoint(x1, y1, "");
+			Assert.InRange((double)typeof(GpsTrackingPointsSkin).GetField("m_trackLength", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(skin), 105, 117);
 		}
 
 		private GpsCheckPointsSkin CheckPointsSkin()

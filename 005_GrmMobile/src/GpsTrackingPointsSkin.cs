@@ -35,7 +35,7 @@ namespace GrmMobile {
                 //トラック長計算
                 GeoCoord longLat=new GeoCoord(GeoCoordTypes.Geographic,Units.Degrees);
                 // Both ends are converted from the system coordinates to geographic degrees before
-                // the straight-line distance is taken.
+                // the great-circle distance in metres is taken.
                 GeoTransrator tr = new GeoTransrator(GIS.SystemCoord, longLat, view.ViewArea.X, view.ViewArea.Y);
                 tr.AxisSwap = true;
                 int index = m_points.Count / 3 - 2;
@@ -45,11 +45,17 @@ namespace GrmMobile {
                     (double)m_points[3 * index + 1], ref x0, ref y0);
                 tr.Convert((double)m_points[3 * (index + 1) + 0],
                     (double)m_points[3 * (index + 1) + 1], ref x1, ref y1);
-                double dx = Math.Abs(x1 - x0);
-                double dy = Math.Abs(y1 - y0);
-                double d=Math.Sqrt(dx*dx+dy*dy);
-                m_trackLength += d;
+                m_trackLength += GreatCircleDistance(x0, y0, x1, y1);
             }
+        }
+        private static double GreatCircleDistance(double lon0, double lat0, double lon1, double lat1) {
+            const double earthRadius = 6378137.0;
+            double rad = Math.PI / 180.0;
+            double dLat = (lat1 - lat0) * rad;
+            double dLon = (lon1 - lon0) * rad;
+            double a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2)
+                + Math.Cos(lat0 * rad) * Math.Cos(lat1 * rad) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
+            return 2 * earthRadius * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
         /// <summary>
         /// The points and the length are reset together so the length always matches the stored
