@@ -214,6 +214,24 @@ namespace GrmMobile
 
 			timerGpsTracing.Dispose();
 			timerGpsTracking.Dispose();
+
+			if (m_trackWriter != null)
+			{
+				m_trackWriter.Close();
+				m_trackWriter = null;
+			}
+
+			if (m_pointWriter != null)
+			{
+				m_pointWriter.Close();
+				m_pointWriter = null;
+			}
+
+			if (m_gps != null)
+			{
+				m_gps.Disconnect();
+				m_gps = null;
+			}
 		}
 
 
@@ -760,7 +778,8 @@ namespace GrmMobile
                                 GmiFile gmiDst = new GmiFile(fileName);
                                 gmiDst.MapName = bufName;
                                 gmiDst.MapCoord = outCoord;
-                                gmiDst.Legend = legend.Clone();
+                                if (legend != null)
+                                    gmiDst.Legend = legend.Clone();
 
                                 gmiDst.Save(fileName);
 
