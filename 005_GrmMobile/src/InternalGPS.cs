@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Globalization;
 
 using System.Device.Location;
 
@@ -306,6 +307,12 @@ namespace GrmMobile
 			}
 		}
 
+		private static string FormatPosition(GeoPosition<GeoCoordinate> pos)
+		{
+			return string.Format(CultureInfo.InvariantCulture, "{0:o},{1},{2},{3}",
+				pos.Timestamp, pos.Location.Latitude, pos.Location.Longitude, pos.Location.Altitude);
+		}
+
 		private void GeoPositionChanged(object sender, GeoPositionChangedEventArgs<GeoCoordinate> e)
 		{
 			if (!m_portReady)
@@ -318,17 +325,17 @@ namespace GrmMobile
 					// its size when it is never read.
 					if (m_data.Length > 100000)
 						m_data = "";
-					m_data += "\r\n" + e.ToString();
+					m_data += "\r\n" + FormatPosition(e.Position);
 				}
 			}
 			if (m_logSave && m_logWriter != null)
 			{
-				m_logWriter.WriteLine(e.ToString());
+				m_logWriter.WriteLine(FormatPosition(e.Position));
 			}
 
 			lock (m_lock)
 			{
-				m_currPosition.UtcTime = e.Position.Timestamp.DateTime;
+				m_currPosition.UtcTime = e.Position.Timestamp.UtcDateTime;
 				// Degrees are converted to seconds of arc so the values match the serial
 				// receiver's units. Example: 35.5 degrees becomes 127800 s.
 				m_currPosition.X = e.Position.Location.Longitude * 3600;
