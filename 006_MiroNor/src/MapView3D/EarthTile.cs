@@ -257,13 +257,12 @@ namespace MiroNor.MapView3D
                     m_childs = new List<EarthTile>();
                     try
                     {
-                        // Children are one level finer. The loop bounds are inclusive, so float
-                        // steps can add an extra row and column on the far edge that reaches past
-                        // the parent.
+                        // Children are one level finer. The loop bounds stop short of the far
+                        // edge, so float steps add no extra row or column past the parent.
                         double cs = m_levelSizes[m_level + 1];
-                        for (double vlat = m_latMin; vlat <= m_latMax; vlat += cs)
+                        for (double vlat = m_latMin; vlat < m_latMax - cs / 4; vlat += cs)
                         {
-                            for (double vlon = m_lonMin; vlon <= m_lonMax; vlon += cs)
+                            for (double vlon = m_lonMin; vlon < m_lonMax - cs / 4; vlon += cs)
                             {
                                 Vector3 vpos = view.LatLonToWorld(vlon, vlat, 0);
                                 String subTileID = (vlat >= 0.0 ? "N" : "S") + Math.Abs(vlat).ToString()
