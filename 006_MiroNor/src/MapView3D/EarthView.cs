@@ -134,9 +134,9 @@ namespace MiroNor.MapView3D
                 //zero나 Infinity값은 예외 처리
                 Vector3 near = GraphicsDevice.Viewport.Unproject(new Vector3(x, y, 0), effect.Projection, effect.View, effect.World);
                 Vector3 far = GraphicsDevice.Viewport.Unproject(new Vector3(x, y, 1), effect.Projection, effect.View, effect.World);
-                Vector3 direction = far - near;
+                Vector3 direction = Vector3.Normalize(far - near);
 
-                Ray ray = new Ray(near, Vector3.Normalize(direction));
+                Ray ray = new Ray(near, direction);
                 Plane plane = new Plane(0, 1, 0, 0);
                 Plane plane2 = new Plane(0, 0, 1, 0);
                 float? len = ray.Intersects(plane2);
@@ -609,7 +609,7 @@ namespace MiroNor.MapView3D
                     // The key is built from the hemisphere letter and the absolute degree value.
                     // It is used both as the cache key and as the path passed to EarthTile.Create.
                     string tilePath = (increLat >= 0 ? "N" : "S") + Math.Abs(increLat).ToString() +
-                        (increLon >= 0 ? "E" : "S") + Math.Abs(increLon).ToString();
+                        (increLon >= 0 ? "E" : "W") + Math.Abs(increLon).ToString();
 
                     // Each key is created once and then reused from the hashtable on every later
                     // frame.
@@ -1122,7 +1122,7 @@ namespace MiroNor.MapView3D
                 effect.Projection = baseEffect.Projection;
                 // Every block is drawn with the same index buffer and switches to its own texture.
                 // m_vbs and m_textures must keep the same order and length.
-                effect.Texture = m_textures[0];
+                effect.Texture = m_textures.Count > 0 ? m_textures[0] : null;
                 effect.Alpha = 1;
                 effect.TextureEnabled = true;
                 effect.VertexColorEnabled = false;
