@@ -149,7 +149,10 @@ namespace MiroNor.MapView3D
 			if (m_tileCount <= 0)
 			{
 				IsAlive = false;
-				m_jobQueue.Clear();
+				lock (m_jobQueue)
+				{
+					m_jobQueue.Clear();
+				}
 
 				// スタックするのを防ぐために500ms待つ
 				for (int i = 0; m_runningThread > 0 && i <= 500; i = i + 100)
@@ -429,10 +432,13 @@ namespace MiroNor.MapView3D
 			{
 				return;
 			}
-			NewLevel = newLevel;
-			this.State = 1;
-			// This Add is not inside lock (m_jobQueue), unlike the worker and CancelBackJob.
-			m_jobQueue.Add(this);
+			// This Add is inside lock (m_jobQueue), like the worker and CancelBackJob.
+			lock (m_jobQueue)
+			{
+				NewLevel = newLevel;
+				this.State = 1;
+				m_jobQueue.Add(this);
+			}
 		}
         public void CancelBackJob()
         {
@@ -451,6 +457,7 @@ namespace MiroNor.MapView3D
 			while (IsAlive)
 			{
                 GroundTile tile = null;
+                int level = -1;
                 try
                 {
                     lock (m_jobQueue)
@@ -476,7 +483,7 @@ namespace MiroNor.MapView3D
                     }
                     // The level is read once, so a later change to NewLevel does not change the
                     // grid of this job.
-                    int level = tile.NewLevel;
+                    level = tile.NewLevel;
 
                     GeoCoord from = new GeoCoord(GeoCoordTypes.Longitude_Latitude, Units.Arc_Second);
                     GeoCoord to = new GeoCoord(GIS.SystemCoord.Coord, Units.Arc_Second);
@@ -602,15 +609,29 @@ namespace MiroNor.MapView3D
                         }
                         tile.ImageStream = new MemoryStream();
                         bmp.Save(tile.ImageStream, System.Drawing.Imaging.ImageFormat.Png);
+                        tile.ImageStream.Position = 0;
                     }
                     // State 2 is set only after Verts, heights and ImageStream are filled, because
                     // CheckBackJob reads them once it sees 2.
-                    tile.State = 2;     // 頂点と画像を返却
+                    lock (m_jobQueue)
+                    {
+                        if (tile.NewLevel == level)
+                        {
+                            tile.State = 2;     // 頂点と画像を返却
+                        }
+                    }
                     CompletedTileCount++;
                 }
                 catch (Exception e)
                 {
                     string txt = e.ToString();
+                    lock (m_jobQueue)
+                    {
+                        if (tile != null && tile.State == 1 && tile.NewLevel == level)
+                        {
+                            tile.NewLevel = -1;
+                        }
+                    }
                 }
                 finally
                 {
