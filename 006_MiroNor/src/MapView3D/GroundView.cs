@@ -402,8 +402,8 @@ namespace MiroNor.MapView3D
             Vector3 farPoint = viewport.Unproject(farSource, project, view, world);
             Plane xzPlane = new Plane(new Vector3(0, 1, 0), 0);
             Plane xyPlane = new Plane(new Vector3(0, 0, 1), 0);
-            Vector3 direction = farPoint - nearPoint;
-            Ray ray = new Ray(nearPoint, Vector3.Normalize(direction));
+            Vector3 direction = Vector3.Normalize(farPoint - nearPoint);
+            Ray ray = new Ray(nearPoint, direction);
             // When the ray runs parallel to the plane there is no hit, and the origin vector is
             // returned.
             float? result = ray.Intersects(xzPlane);
@@ -1281,9 +1281,9 @@ namespace MiroNor.MapView3D
                 string tileID0 = currTileID;
                 string tileID1 = currTileID;
                 // The search walks up and down from the current tile. Each visible row is widened
-                // left and right by SearchTileH. The loop ends as soon as either direction reaches
+                // left and right by SearchTileH. The loop ends once both directions have reached
                 // a tile that is off screen.
-                while (tileID0 != null && tileID1 != null)
+                while (tileID0 != null || tileID1 != null)
                 {
                     // [1] 上 右 左
                     if (tileID0 != null)
@@ -1443,8 +1443,8 @@ namespace MiroNor.MapView3D
             string tileID0 = tileID;
             string tileID1 = tileID;
             // Each step moves one tile further left and one further right. The loop ends when
-            // either side goes off screen or the list reaches the limit.
-            while (tileID0 != null && tileID1 != null && list.Count < limit)
+            // both sides have gone off screen or the list reaches the limit.
+            while ((tileID0 != null || tileID1 != null) && list.Count < limit)
             {
                 double[] v;
                 // [1] 左
