@@ -157,6 +157,7 @@ namespace MiroNor.MapView3D
                     m_menu.MenuItems.Add(subItemKind);
                 }
             }
+            m_menu.Show(GroundView.ActiveView, e.Location);
         }
 
         /// <summary>
