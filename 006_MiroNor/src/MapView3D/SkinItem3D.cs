@@ -139,11 +139,13 @@ namespace MiroNor.MapView3D
             // PNG keeps the alpha channel, so transparent pixels in the bitmap stay transparent in
             // the texture.
             img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            ms.Position = 0;
 
             // The previous texture is released before it is replaced, so redrawing every frame
             // does not pile up GPU textures.
             if (m_texture != null)
                 m_texture.Dispose();
+            m_texture = null;
             // This requires GroundView.ActiveView and its GraphicsDevice to exist when it is
             // called.
             m_texture = Texture2D.FromStream(GroundView.ActiveView.GraphicsDevice, ms);
