@@ -347,6 +347,11 @@ namespace MiroNor.MapView3D
                     Ray rayPlus1 = cameraTol[i == 0 ? 3 : i - 1];
                     Ray rayMinus1 = cameraTol[i];
                     float? distMin1 = ground.Intersects(rayPlus1);
+                    if (distMin1 == null)
+                    {
+                        rayPlus1 = cameraTol[(i + 1) % 4];
+                        distMin1 = ground.Intersects(rayPlus1);
+                    }
                     if (distMin1 != null)
                     {
                         int protect = 0;
