@@ -86,8 +86,10 @@ namespace MiroNor.TerrainView
             // The bitmap is saved as PNG because Texture2D.FromStream decodes image file data.
             MemoryStream ms = new MemoryStream();
             img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            ms.Position = 0;
 
             if (m_texture != null) m_texture.Dispose();
+            m_texture = null;
             m_texture = Texture2D.FromStream(TerrainView.ActiveView.GraphicsDevice, ms);
             ms.Dispose();
         }
