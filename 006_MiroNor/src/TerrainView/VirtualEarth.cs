@@ -323,10 +323,15 @@ namespace MiroNor.TerrainView
                     else 
                     { 
                         // When a corner ray misses the globe, its previous corner (wrapping 0 to
-                        // 3) is used as the inside bound.
+                        // 3), or else its next corner, is used as the inside bound.
                         int n = i == 0 ? 3 : i - 1;
                         Ray r = rays[n];
                         hit = bsr.Intersects(r);
+                        if (hit == null)
+                        {
+                            r = rays[(i + 1) % 4];
+                            hit = bsr.Intersects(r);
+                        }
                         if (hit != null)
                         {
                             Ray hitRay = r;
@@ -349,7 +354,7 @@ namespace MiroNor.TerrainView
                                     hitRay = cr;
                                 }
                             }
-                            // The entry stays Vector3.Zero if the neighbouring ray also misses.
+                            // The entry stays Vector3.Zero if both neighbouring rays also miss.
                             es[i] = rays[i].Position + (float)hit * hitRay.Direction;
                         }
                     }
