@@ -185,17 +185,21 @@ namespace SelvazoGeiger
 				}
 
 				string[] rec = l.Trim().Split(',');
-				if (rec.Length == 9)
+				double lon, lat, val;
+				if (rec.Length == 9
+					&& double.TryParse(rec[4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out lon)
+					&& double.TryParse(rec[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out lat)
+					&& double.TryParse(rec[6], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
 				{
 					GeigerPoint p = new GeigerPoint();
 					// Fields use the header order: column 4 is longitude, 3 latitude, 6 the dose
 					// value.
-					p.Lon  = Convert.ToDouble(rec[4]);
-					p.Lat  = Convert.ToDouble(rec[3]);
+					p.Lon  = lon;
+					p.Lat  = lat;
 					// Positions are converted from WGS84 into the map's system coordinates once,
 					// at load time.
 					tr.Convert(p.Lon, p.Lat, ref p.X, ref p.Y);
-					p.Value = Convert.ToDouble(rec[6]);
+					p.Value = val;
 					p.SysTime = rec[0];
 					Points.Add(p);
 				}
