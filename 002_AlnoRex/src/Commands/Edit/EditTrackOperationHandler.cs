@@ -55,7 +55,7 @@ namespace AlnoRex.Commands.Edit
 			} else {
 				// Default name puts "Line" before the extension, e.g. trip.shp becomes
 				// tripLine.shp.
-				string path = ms.MapFile.Replace(".shp", "Line.shp");
+				string path = Path.ChangeExtension(ms.MapFile, null) + "Line.shp";
 				System.Windows.Forms.SaveFileDialog dlg = new System.Windows.Forms.SaveFileDialog();
 				dlg.InitialDirectory = Path.GetDirectoryName(path);
 				dlg.FileName = path;
