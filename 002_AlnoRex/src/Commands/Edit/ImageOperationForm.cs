@@ -63,7 +63,7 @@ namespace AlnoRex.Commands.Edit
 				if (text.IndexOfAny(ctSep) >= 0) {
 					string[] ctVal = text.Split(ctSep);
 					if (ctVal.Length == 3)
-						val = Convert.ToDouble(ctVal[0]) + (Convert.ToDouble(ctVal[1]) / 60.0) + (Convert.ToDouble(ctVal[2]) / 3600.0);
+						val = (ctVal[0].TrimStart().StartsWith("-") ? -1 : 1) * (Math.Abs(Convert.ToDouble(ctVal[0])) + (Convert.ToDouble(ctVal[1]) / 60.0) + (Convert.ToDouble(ctVal[2]) / 3600.0));
 				}
 				else val = Convert.ToDouble(text);
 			} catch {
