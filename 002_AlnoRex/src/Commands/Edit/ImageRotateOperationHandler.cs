@@ -62,7 +62,7 @@ namespace AlnoRex.Commands.Edit
             GeoSearchPoint p = new GeoSearchPoint();
             p.X = DownMapPos.X;
             p.Y = DownMapPos.Y;
-            p.Layers.Add(1);
+            p.Layers.Add((int)ms.CurrentLayerIDs[0]);
             p.IsPolygon = true;
             ms.Search(p);
             if (p.Results.Count <= 0)
