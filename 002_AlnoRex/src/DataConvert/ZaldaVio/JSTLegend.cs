@@ -248,6 +248,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 			catch(Exception e)
 			{
 				m_errorMsg = e.ToString();
+				return -1;
 			}
 
 			return 0;
