@@ -227,7 +227,8 @@ namespace AlnoRex
 				if( importStyle == ImportImageWizardForm.ImageImportStyles.UseNumMapInfo ) {
 					//	NumMapInfo
 					FileStream fs = File.OpenRead( filename );
-					Bitmap bmp1 = (Bitmap)Image.FromStream( fs, true );
+					Bitmap bmp1;
+					using( Image src = Image.FromStream( fs, true ) ) bmp1 = new Bitmap( src );
 					fs.Close();
 					// A clip rectangle from the wizard is cut out and saved as a TIFF beside the
 					// source as nameClip.ext, and that file is opened instead. For example, a.tif
@@ -361,11 +362,11 @@ namespace AlnoRex
 						points[7] = points[1] + hite;
 						img.Dispose();
 					} else {
-						// When GeoTIFF tags are read, the result is not checked, so points may
-						// stay all zero.
+						// The open fails when the GeoTIFF tags can't be read.
 						short index = 0;
 						byte[] fname = GIS.Localizer.CurrentEncoding.GetBytes(filename);
 						bool succeeded = GeoBigImageEx.GetGeoTiffFrame( fname, ref index, points );
+						if ( !succeeded ) return -1;
 					}
 					GeoBigImageEx g1 = new GeoBigImageEx();
 					GeoTransrator trans = new GeoTransrator(mapCoord, MapCoord);
