@@ -300,8 +300,8 @@ namespace AlnoRex
 		{
 			if(filename == null || filename == "")
 				filename = MapFile;
-			// Writes go first to a sibling .tmp.shp file, so filename is expected to end in .shp.
-			string tempFilename = filename.Replace(".shp", ".tmp.shp");
+			// Writes go first to a sibling .tmp.shp file.
+			string tempFilename = Path.ChangeExtension(filename, ".tmp.shp");
 			if (MapState.IsEdited || MapState.IsNewFile)
 			{
 				ShapeFileWriter writer = new ShapeFileWriter(tempFilename);
