@@ -67,8 +67,7 @@ namespace AlnoRex
             GIS.ApplyCtrlFont(contextMenu);
             GIS.ApplyCtrlFont(contextMenuMapSource);
 
-            // These are static events on SelectBuffers and MapView, so they hold this control
-            // alive; Dispose does not unsubscribe them.
+            // These are static events on SelectBuffers and MapView; Dispose unsubscribes them.
             SelectBuffers.SelectBufferChanged += new AlnoRex.SelectBuffers.SelectBufferChangedEvent(SelectBuffers_SelectBufferChanged);
 			MapView.ViewAreaChanged += new MapView.ViewAreaChangedEvent(view_ViewAreaChanged);
 			MapView.ActiveMapViewChanged += new MapView.ActiveMapViewChangedEvent(view_ActiveMapViewChanged);
@@ -109,6 +108,9 @@ namespace AlnoRex
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			SelectBuffers.SelectBufferChanged -= new AlnoRex.SelectBuffers.SelectBufferChangedEvent(SelectBuffers_SelectBufferChanged);
+			MapView.ViewAreaChanged -= new MapView.ViewAreaChangedEvent(view_ViewAreaChanged);
+			MapView.ActiveMapViewChanged -= new MapView.ActiveMapViewChangedEvent(view_ActiveMapViewChanged);
 			if( disposing )
 			{
 				if(components != null)
