@@ -658,6 +658,7 @@ namespace AlnoRex
                         break;
                 }
             }
+            g.Dispose();
             image.MakeTransparent(Color.Wheat);
 
             return image;
