@@ -73,6 +73,8 @@ namespace AlnoRex.StdCtrls
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			AlnoRex.MapView.ActiveMapViewChanged -= new MapView.ActiveMapViewChangedEvent(OnActiveMapViewChanged);
+			MapView.ViewAreaChanged -= new MapView.ViewAreaChangedEvent(OnMapViewAreaChanged);
 			if( disposing )
 			{
 				if(components != null)
