@@ -234,8 +234,8 @@ namespace MiroNor.TerrainView
             // 地面がY=0でXZ平面にあると仮定して、目線p1:p2と地面の交点を算出
             Plane a = new Plane(new Vector3(0, 1, 0), 0);
             Plane b = new Plane(new Vector3(0, 0, 1), 0);
-            Vector3 d = p2 - p1;
-            Ray r = new Ray(p1, Vector3.Normalize(d));
+            Vector3 d = Vector3.Normalize(p2 - p1);
+            Ray r = new Ray(p1, d);
             // Intersects returns null when the ray is parallel to the plane or the plane is behind
             // it. The method then returns Vector3.Zero.
             float? v = r.Intersects(a);
@@ -1110,9 +1110,9 @@ namespace MiroNor.TerrainView
         {
             string leftTile = tileID;
             string rightTile = tileID;
-            // The loop stops as soon as either side misses. Each pass can add two IDs, so the list
+            // The loop stops once both sides have missed. Each pass can add two IDs, so the list
             // can end one past limit, e.g. 6 for a limit of 5.
-            while (leftTile != null && rightTile != null && list.Count < limit)
+            while ((leftTile != null || rightTile != null) && list.Count < limit)
             {
                 double[] bounds;
                 if (leftTile != null)
