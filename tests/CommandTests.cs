@@ -24,7 +24,7 @@ using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
-	// Issue 10, jobs C17-C24: the Edit, View, Tool and Help menus of StdAppWorks on the started
+	// Jobs C17-C24: the Edit, View, Tool and Help menus of StdAppWorks on the started
 	// program, the handlers they put on the active map view driven with mouse and key events, and
 	// the dialogs they open answered from a timer inside their modal loops.
 	public class CommandTests : IDisposable

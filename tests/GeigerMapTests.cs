@@ -15,7 +15,7 @@ using static AlnoRex.Tests.Dialogs;
 
 namespace GeigerMap.Tests
 {
-	// Issue 12: plug-in 001_GeigerMap behind its licence check. The jobs are driven through the
+	// Plug-in 001_GeigerMap behind its licence check. The jobs are driven through the
 	// buttons of AppPanel and the handlers they put on the active map view, with mouse events as
 	// the view passes them and rubber bands drawn as its paint draws them. Dialogs are answered
 	// from a timer that runs inside their modal loop.

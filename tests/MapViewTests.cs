@@ -19,7 +19,7 @@ using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
-	// Issue 10, jobs C2, C13, C14 and C16 on the started program: the map view driven with mouse,
+	// Jobs C2, C13, C14 and C16 on the started program: the map view driven with mouse,
 	// wheel and key events and its skins; the map-set panel (MapSourceView) clicked, dragged and
 	// its map menu; the attribute search window of a shape map; the File menu. Dialogs are answered
 	// from a timer inside their modal loops.

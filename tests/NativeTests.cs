@@ -13,7 +13,7 @@ using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
-	// Issue 6: the jobs that go through the native stand-in stubs/native (libwinstub.so): raster maps
+	// The jobs that go through the native stand-in stubs/native (libwinstub.so): raster maps
 	// warped into place by AffineTrans (C9), GeoTIFF frames and sizes read by LibTiff, and the
 	// screen shot copied by BitBlt with its world file (C17).
 	public class NativeTests : IDisposable

@@ -79,7 +79,7 @@ namespace AlnoRex.Tests
 		}
 	}
 
-	// Issue 7: web tile maps (NetMapSource, MapTileLoader) and remote WMS maps (WebMapService,
+	// Web tile maps (NetMapSource, MapTileLoader) and remote WMS maps (WebMapService,
 	// WmsMapSource) against the stand-in, through the shipped settings files.
 	public class NetMapTests : IClassFixture<MapServerFixture>, IDisposable
 	{

@@ -20,7 +20,7 @@ using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
-	// Issue 9, jobs C3-C10: each kind of map file dropped on the main window (StdAppWorks'
+	// Jobs C3-C10: each kind of map file dropped on the main window (StdAppWorks'
 	// drop handler -> GIS.Maps.OpenMapSource -> StdMapLoader) opens as its map kind and draws.
 	// A modal dialog is answered from a timer that runs inside its message loop.
 	public class OpenMapTests : IDisposable

@@ -19,7 +19,7 @@ using static AlnoRex.Tests.Dialogs;
 
 namespace AlnoRex.Tests
 {
-	// Issue 5: the screens and handlers that menus and tools open, driven through the menu items
+	// The screens and handlers that menus and tools open, driven through the menu items
 	// of StdAppWorks, the map-set menu of the shape map and the map view's handler. A modal dialog
 	// is answered from a timer that runs inside its message loop.
 	public class UiTests : IDisposable
