@@ -167,7 +167,7 @@ namespace AlnoRex.DataConvert.GARMIN
                             // Track points are written in their WGS84 coordinates, matching the
                             // WGS84 map coordinate in their metadata; only waypoints go through
                             // the datum conversion.
-                            DateTime systime = DateTime.SpecifyKind(Convert.ToDateTime(pt.Time), DateTimeKind.Utc);
+                            DateTime utcTime = DateTime.SpecifyKind(Convert.ToDateTime(pt.Time), DateTimeKind.Utc);
                             ShpPoint spt = new ShpPoint();
                             spt.X = x;
                             spt.Y = y;
@@ -179,8 +179,8 @@ namespace AlnoRex.DataConvert.GARMIN
                             // The time text has its T and Z removed when read, so it is marked
                             // as UTC after parsing, and ToLocalTime gives the machine's local
                             // time.
-                            spt.Attrs.Add(String.Format("{0}", systime.ToUniversalTime().ToString("yyyy/MM/dd HH:mm:ss")));
-                            spt.Attrs.Add(String.Format("{0}", systime.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss")));
+                            spt.Attrs.Add(String.Format("{0}", utcTime.ToString("yyyy/MM/dd HH:mm:ss")));
+                            spt.Attrs.Add(String.Format("{0}", utcTime.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss")));
                             // SATN and PDOP are always written as "0", because the values read
                             // from the points hold no satellite count or dilution.
                             spt.Attrs.Add("0");
