@@ -276,13 +276,20 @@ namespace AlnoRex
 										xs--;
 									} else if( !xn && yt ) {
 										ys--;
+									} else {
+										xs++;
+										ys++;
+										break;
 									}
+								} else {
+									// Inside the map already: back along the diagonal to the margin.
+									xs--;
+									ys--;
 								}
 							}
 						}
 						// Mirror of the top-left scan from the bottom-right corner, moving toward
-						// the origin. Here, unlike the top-left scan, any other pattern ends the
-						// scan.
+						// the origin.
 						if( whites.Contains(bmp1.GetPixel(xe,ye).ToArgb()) ) {
 							int sft = 72;
 							xe = bmp1.Width - sft;
@@ -310,6 +317,9 @@ namespace AlnoRex
 										ye--;
 										break;
 									}
+								} else {
+									xe++;
+									ye++;
 								}
 							}
 						}
@@ -434,11 +444,10 @@ namespace AlnoRex
 					string mapfile = folder + "\\" + xnode.Attributes["path"].Value;
 					GeoCoord gc = GeoCoord.FromStringOldVer( xnode.Attributes["coord"].Value, xnode.Attributes["unit"].Value );
 					double[] bounds = new double[4];
-					// The XML bounds are read in xs,xe,ys,ye order but stored as xs,ys,xe,ye, the
-					// order ImageInfo expects.
+					// The XML bounds are stored as xs,ys,xe,ye, the order ImageInfo expects.
 					bounds[0] = Convert.ToDouble( xnode.Attributes["xs"].Value );
-					bounds[1] = Convert.ToDouble( xnode.Attributes["xe"].Value );
-					bounds[2] = Convert.ToDouble( xnode.Attributes["ys"].Value );
+					bounds[1] = Convert.ToDouble( xnode.Attributes["ys"].Value );
+					bounds[2] = Convert.ToDouble( xnode.Attributes["xe"].Value );
 					bounds[3] = Convert.ToDouble( xnode.Attributes["ye"].Value );
 
 					ImageInfo subMap = new ImageInfo(mapfile, gc, bounds);
