@@ -352,19 +352,19 @@ namespace AlnoRex.DataConvert.DEM
 								//下部の左側
 								s_gdx = GetCachedGdxReader(EarthGrid.GetAroundID(gridID, EarthGrid.GridPositions.LeftBottom));
 								if (s_gdx != null)
-									s_height = s_gdx.GetCellHeight(s_gdx.Header.ColCount - 1 + colist, s_gdx.Header.RowCount - 1 + rowist);
+									s_height = s_gdx.GetCellHeight(s_gdx.Header.ColCount + colist, s_gdx.Header.RowCount + rowist);
 							}
 							else if (colist >= gdx.Header.ColCount)
 							{
 								//下部の右側
 								s_gdx = GetCachedGdxReader(EarthGrid.GetAroundID(gridID, EarthGrid.GridPositions.RightBottom));
-								if (s_gdx != null) s_height = s_gdx.GetCellHeight(colist - s_gdx.Header.ColCount, s_gdx.Header.RowCount - 1 + rowist);
+								if (s_gdx != null) s_height = s_gdx.GetCellHeight(colist - s_gdx.Header.ColCount, s_gdx.Header.RowCount + rowist);
 							}
 							else
 							{
 								//下部の中央
 								s_gdx = GetCachedGdxReader(EarthGrid.GetAroundID(gridID, EarthGrid.GridPositions.Bottom));
-								if (s_gdx != null) s_height = s_gdx.GetCellHeight(colist, gdx.Header.RowCount - 1 + rowist);
+								if (s_gdx != null) s_height = s_gdx.GetCellHeight(colist, gdx.Header.RowCount + rowist);
 							}
 						}
 						else if (rowist >= gdx.Header.RowCount)
@@ -374,7 +374,7 @@ namespace AlnoRex.DataConvert.DEM
 							{
 								//上部の左側
 								s_gdx = GetCachedGdxReader(EarthGrid.GetAroundID(gridID, EarthGrid.GridPositions.LeftTop));
-								if (s_gdx != null) s_height = s_gdx.GetCellHeight(s_gdx.Header.ColCount - 1 + colist, rowist - gdx.Header.RowCount);
+								if (s_gdx != null) s_height = s_gdx.GetCellHeight(s_gdx.Header.ColCount + colist, rowist - gdx.Header.RowCount);
 							}
 							else if (colist >= gdx.Header.ColCount)
 							{
@@ -398,7 +398,7 @@ namespace AlnoRex.DataConvert.DEM
 							if (colist < 0)
 							{
 								s_gdx = GetCachedGdxReader(EarthGrid.GetAroundID(gridID, EarthGrid.GridPositions.Left));
-								if (s_gdx != null) s_height = s_gdx.GetCellHeight(s_gdx.Header.ColCount - 1 + colist, rowist);
+								if (s_gdx != null) s_height = s_gdx.GetCellHeight(s_gdx.Header.ColCount + colist, rowist);
 							}
 							else if (colist >= gdx.Header.ColCount)
 							{
@@ -668,6 +668,7 @@ namespace AlnoRex.DataConvert.DEM
 								//抽出方向が秒対象
 								int rowStart = 0;
 								int rowEnd = 0;
+								int row = 0;
 								if (latSecMin >= firstLatSec && latSecMax <= firstLatEnd)
 								{
 									// Rows count from the north edge, so the offset is measured
@@ -684,6 +685,7 @@ namespace AlnoRex.DataConvert.DEM
 								}
 								else if (latSecMin < firstLatEnd && latSecMax > firstLatEnd)
 								{
+									row = 75;
 									rowStart = 0;
 									rowEnd = 75;
 								}
@@ -695,7 +697,6 @@ namespace AlnoRex.DataConvert.DEM
 
 								//情報を読み直す
 								double[] cols = new double[mdx.Header.ColCount];
-								int row = 0;
 								for (int R = rowStart; R < rowEnd; R++)
 								{
 									mdx.ReadRow(R, cols);
@@ -770,7 +771,12 @@ namespace AlnoRex.DataConvert.DEM
 			string gdxFile = GetGdxFile(gridID);
 			if (gdxFile == null) return null;
 
-			if (m_caches.ContainsKey(gridID)) return m_caches[gridID];
+			if (m_caches.ContainsKey(gridID))
+			{
+				m_cacheKeys.Remove(gridID);
+				m_cacheKeys.Add(gridID);
+				return m_caches[gridID];
+			}
 
 			//キャッシュの上限に達したら制限
 			if (m_caches.Count > ctCacheFileMax)
@@ -880,31 +886,9 @@ namespace AlnoRex.DataConvert.DEM
 
 			lock (m_lockObj)
 			{
-				string dummyID = "";
-				EarthGrid.GridTypes type = EarthGrid.GetGridType(gridID, ref dummyID);
-				string meshName = "";
-				switch (type)
-				{
-					case EarthGrid.GridTypes.GridDegree10:
-					case EarthGrid.GridTypes.GridDegree:
-						meshName = gridID.Substring(0, 7);
-						break;
+				string filename = GetGdxFile(gridID);
 
-					case EarthGrid.GridTypes.GridMinute10:
-					case EarthGrid.GridTypes.GridMinute6:
-					case EarthGrid.GridTypes.GridMinute:
-						meshName = gridID.Substring(0, 4) + gridID.Substring(6, 3);
-						break;
-
-					case EarthGrid.GridTypes.GridSecond10:
-					case EarthGrid.GridTypes.GridSecond6:
-					case EarthGrid.GridTypes.GridSecond:
-						meshName = gridID.Substring(0, 4) + gridID.Substring(8, 3);
-						break;
-				}
-				string filename = m_rootJpGround10 + @"\" + meshName + @"\" + gridID + ".gdx";
-
-				if (File.Exists(filename))
+				if (filename != null)
 				{
 					GroundFileReader gdx = new GroundFileReader(filename);
 					// A grid of N samples per side has N-1 cells. Each cell is coloured by the
