@@ -32,6 +32,7 @@ namespace AlnoRex
 			Name = src.Name;
 			AttrName = src.AttrName;
 			Ranges = (Hashtable)src.Ranges.Clone();
+			m_conds = null;
 		}
 		/// <summary>クローンを作成</summary>
 		public GeoColorMap Clone() {
@@ -45,8 +46,8 @@ namespace AlnoRex
 		/// <param name="value">参照値</param>
 		/// <returns>対応する色、無い場合はTransparent</returns>
 		public Color GetColor(string value) {
-			// The parsed conditions are built once on first call and cached; changes made to
-			// Ranges afterwards are not seen by this instance.
+			// The parsed conditions are built on first call and cached until Copy or Load
+			// changes the ranges.
 			if(m_conds == null){
 				m_conds = new List<ColorConds>();
 				foreach(string cond in Ranges.Keys) m_conds.Add(new ColorConds(cond, (Color)Ranges[cond]));
@@ -70,6 +71,7 @@ namespace AlnoRex
 			XmlAttribute attr;
 			string name, v;
 			Color color;
+			m_conds = null;
 			//属性を解釈し設定
 			foreach(XmlAttribute attrEntry in node.Attributes) {
 				attr = attrEntry;
