@@ -255,8 +255,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 				xtReader.XmlResolver = null;
 				doc.Load(xtReader);
 				xtReader.Close();
-				// Returns -1 only when the root element is present but has no CategoryRoot. Other
-				// failures are caught and still return 0.
+				// Returns -1 when the file can't be read or has no CategoryRoot.
 				XmlNode node = doc["ZALDAVIO-CategoryXML"]["CategoryRoot"];
 				if (node == null)
 					return -1;
@@ -270,6 +269,7 @@ namespace AlnoRex.DataConvert.ZaldaVio
 			catch(Exception e)
 			{
 				m_errorMsg = e.ToString();
+				return -1;
 			}
 
 			return 0;
