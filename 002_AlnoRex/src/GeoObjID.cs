@@ -208,8 +208,8 @@ namespace AlnoRex
 				Int32 index;
                 byte state;
 
-				// A negative index is packed as its magnitude with the editing bit set. Example:
-				// state 1, type 5, storage 3, index −7 gives 0x0000000700030503.
+				// A negative index is packed as its magnitude with the unused state bit 3 set.
+				// Example: state 1, type 5, storage 3, index −7 gives 0x0000000700030509.
 				if(m_index >= 0)
 				{
 					state = m_state;
@@ -217,7 +217,7 @@ namespace AlnoRex
 				}
 				else
 				{
-					state = (byte)(m_state | GeoObjID.GeoObjEditing);
+					state = (byte)(m_state | 0x08);
 					index = -m_index;
 				}
 
@@ -248,11 +248,11 @@ namespace AlnoRex
 				m_storageID = (Int16) ((value & 0x00000000FFFF0000)>>16);
 				m_index     = (Int32) ((value >> 32) & 0x00000000FFFFFFFF);
 
-				// On unpacking, the editing bit means the index was stored negated. The bit is
-				// cleared and the sign restored, so negative indexes round-trip.
-				if((m_state & GeoObjEditing) != 0)
+				// On unpacking, bit 3 means the index was stored negated. The bit is cleared and
+				// the sign restored, so negative indexes round-trip.
+				if((m_state & 0x08) != 0)
 				{
-					m_state = (byte)(m_state & ~GeoObjEditing);
+					m_state = (byte)(m_state & ~0x08);
                     m_index *= -1;
                 }
 			}
