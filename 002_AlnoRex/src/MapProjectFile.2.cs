@@ -234,8 +234,7 @@ public class MapProjectFile
 	}
 	
 	/// <summary>
-	/// Writes HomeView and the per-layer attributes only; corner coordinates and legends read by
-	/// Open are not written back.
+	/// Writes HomeView and each map with its corner coordinates and legends, as Open reads them.
 	/// </summary>
 	public bool Save() {
 		try {			
@@ -265,6 +264,18 @@ public class MapProjectFile
 				if (!mfinfo.Visible) writer.WriteAttributeString("visible", mfinfo.Visible.ToString());
 				if (mfinfo.MapCoord!=null) writer.WriteAttributeString("coordinate", mfinfo.MapCoord.ToFileSaveString());
 				if (mfinfo.Credit!=null && mfinfo.Credit!="") writer.WriteAttributeString("credit", mfinfo.Credit);
+				if (mfinfo.CornerCoords != null) {
+					writer.WriteStartElement("CornerCoords");
+					string[] names = { "ltx", "lty", "rtx", "rty", "rbx", "rby", "lbx", "lby" };
+					for (int i = 0; i < names.Length; i++) writer.WriteAttributeString(names[i], mfinfo.CornerCoords[i].ToString());
+					writer.WriteEndElement();
+				}
+				if (mfinfo.Legend != null) mfinfo.Legend.Save(writer);
+				if (mfinfo.AttrLegends != null) {
+					writer.WriteStartElement("AttrLegends");
+					foreach (GeoLegend lg in mfinfo.AttrLegends) lg.Save(writer);
+					writer.WriteEndElement();
+				}
 				writer.WriteEndElement();
 			}
 			writer.WriteEndElement();

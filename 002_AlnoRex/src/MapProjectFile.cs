@@ -359,7 +359,8 @@ namespace AlnoRex
 				// 登録されている地図ファイルは全て書きだす
 				foreach (MapFileInfo info in MapFiles)
 				{
-					// Per map, only type, name, path, visibility and coordinate are written.
+					// Per map, type, name, path, visibility, coordinate, corners and legends are
+					// written.
 					writer.WriteStartElement("Map");
 					writer.WriteAttributeString("type", info.MapType);
 					writer.WriteAttributeString("name", info.MapName);
@@ -368,6 +369,20 @@ namespace AlnoRex
 					// unreadable visible attribute as true.
 					if (!info.Visible) writer.WriteAttributeString("visible", info.Visible.ToString());
 					if (info.MapCoord != null) writer.WriteAttributeString("coordinate", info.MapCoord.ToFileSaveString());
+					if (info.CornerCoords != null)
+					{
+						writer.WriteStartElement("CornerCoords");
+						string[] names = { "ltx", "lty", "rtx", "rty", "rbx", "rby", "lbx", "lby" };
+						for (int i = 0; i < names.Length; i++) writer.WriteAttributeString(names[i], info.CornerCoords[i].ToString());
+						writer.WriteEndElement();
+					}
+					if (info.Legend != null) info.Legend.Save(writer);
+					if (info.AttrLegends != null)
+					{
+						writer.WriteStartElement("AttrLegends");
+						foreach (GeoLegend legend in info.AttrLegends) legend.Save(writer);
+						writer.WriteEndElement();
+					}
 
 					writer.WriteEndElement();
 				}
