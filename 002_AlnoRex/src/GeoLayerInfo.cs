@@ -92,6 +92,11 @@ namespace AlnoRex
 			if(m_child == null) m_child = new ArrayList();
 			m_child.Add(child);
 		}
+		/// <summary>子要素を削除</summary>
+		/// <param name="child">子要素</param>
+		public void RemoveChild(GeoLayer child) {
+			if(m_child != null) m_child.Remove(child);
+		}
 		/// <summary>子要素の数</summary>
 		public int ChildCount {
 			get { return m_child != null ? m_child.Count : 0; }
@@ -280,6 +285,21 @@ namespace AlnoRex
 			//最大値を保持
 			if(layer.ID > m_maxID) m_maxID = layer.ID;
 			return layer.ID;
+		}
+		/// <summary>レイヤーを削除</summary>
+		/// <param name="layerID">削除するレイヤーID</param>
+		public void RemoveLayer(int layerID) {
+			GeoLayer layer = GetLayer(layerID);
+			if(layer == null) return;
+			//構成をたどって親から外す
+			GeoLayer theLayer = m_root;
+			foreach(string fld in layer.Path.Split('/')) {
+				if(fld == null || fld == "") break;
+				theLayer = theLayer.GetChildByName(fld);
+			}
+			theLayer.RemoveChild(layer);
+			m_layers.Remove(layerID);
+			m_orders.Remove(layerID);
 		}
 		/// <summary>指定レイヤーIDで空のレイヤーを作成して追加</summary>
 		/// <param name="layerID">指定したいレイヤーID</param>

@@ -90,8 +90,9 @@ namespace AlnoRex
         {
             if (m_buffers.Contains(bufferName))
             {
-                // Only the name is dropped; the layer added by Create stays in the map.
+                // The layer added by Create leaves the map with the buffer.
                 m_buffers.Remove(bufferName);
+                RemoveLayer(bufferName);
                 
                 if (SelectBufferChanged != null)
                 SelectBufferChanged(this);
@@ -101,9 +102,20 @@ namespace AlnoRex
         // すべて解放
         public void RemoveAll()
         {
+            foreach (string name in GetBufferNames())
+                RemoveLayer(name);
             m_buffers.Clear();
             if (SelectBufferChanged != null)
                 SelectBufferChanged(this);
+        }
+        
+        // 選択バッファ用のレイヤをマップから削除する
+        private void RemoveLayer(string bufferName)
+        {
+            GeoLayer work = m_map.Layers.Root.GetChildByName("Work");
+            GeoLayer layer = (work != null) ? work.GetChildByName(bufferName) : null;
+            if (layer != null)
+                m_map.Layers.RemoveLayer(layer.ID);
         }
         
         // 選択バッファ名リストを作成する
