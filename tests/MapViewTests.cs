@@ -787,6 +787,10 @@ namespace AlnoRex.Tests
 			Point centre = m_view.SystemToScreen((b[0] + b[2]) / 2, (b[1] + b[3]) / 2);
 			Assert.InRange(centre.X, m_view.Width / 2 - 1, m_view.Width / 2 + 1);
 			Assert.InRange(centre.Y, m_view.Height / 2 - 1, m_view.Height / 2 + 1);
+
+			// Closing the window takes its buffer's layer out of the map.
+			((Button)form.Controls.Find("buttonClose", true).Single()).PerformClick();
+			Assert.Equal(0, map.Layers.Root.GetChildByName("Work").ChildCount);
 		}
 
 		private string ExportCsv(AttrSearchFormBase form, bool header, bool lineNumbers, bool hidden, bool selectedOnly)
