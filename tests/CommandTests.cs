@@ -751,19 +751,21 @@ namespace AlnoRex.Tests
 			return 100 + 0.5 * (x - TileX0) + 0.25 * (y - TileY0);
 		}
 
-		// The minute tile E140°10' N36°10' of one-second cells where DemBase looks for it.
-		private void WriteTile()
+		// The minute tile at x0, y0 in E140°N36° (by default E140°10' N36°10' of one-second
+		// cells) with n x n cells of the plane, where DemBase looks for it.
+		private void WriteTile(int x0 = TileX0, int y0 = TileY0, int n = 60)
 		{
 			string dir = Path.Combine(GIS.ModulePath, "BaseMaps", "JpGround10", "E140N36");
 			Directory.CreateDirectory(dir);
-			string file = Path.Combine(dir, "E14010N3610M.gdx");
+			string file = Path.Combine(dir, string.Format("E140{0:00}N36{1:00}M.gdx", x0 / 60 % 60, y0 / 60 % 60));
 			GroundFileWriter w = new GroundFileWriter(file);
-			w.Header.Xmin = TileX0;
-			w.Header.Xmax = TileX0 + 60;
-			w.Header.Ymin = TileY0;
-			w.Header.Ymax = TileY0 + 60;
-			for (int row = 59; row >= 0; row--)	// from the north
-				w.WriteRow(Enumerable.Range(0, 60).Select(col => Plane(TileX0 + col + 0.5, TileY0 + row + 0.5)).ToArray());
+			w.Header.Xmin = x0;
+			w.Header.Xmax = x0 + 60;
+			w.Header.Ymin = y0;
+			w.Header.Ymax = y0 + 60;
+			double size = 60.0 / n;
+			for (int row = n - 1; row >= 0; row--)	// from the north
+				w.WriteRow(Enumerable.Range(0, n).Select(col => Plane(x0 + (col + 0.5) * size, y0 + (row + 0.5) * size)).ToArray());
 			w.Close();
 			m_cleanup.Add(file);
 		}
@@ -814,6 +816,22 @@ namespace AlnoRex.Tests
 			m_view.EventHandler = null;	// Esc
 			Assert.Null(MeasureInfoForm.TheForm);
 			Assert.False(form.Visible);
+
+			// Near the west and south edges the spline window reads the adjoining cells of the neighbour tiles.
+			WriteTile(TileX0 - 60);
+			WriteTile(TileX0, TileY0 - 60);
+			WriteTile(TileX0 - 60, TileY0 - 60);
+			Assert.Equal(Plane(TileX0 + 0.3, TileY0 + 0.3), DemBase.GetHeight(TileX0 + 0.3, TileY0 + 0.3, DemBase.CalcHeightModes.Detail), 0.02);
+
+			// A cache hit keeps the tile's reader open while a neighbour file is loaded into the full cache.
+			int[] others = Enumerable.Range(20, 21).Select(m => 140 * 3600 + m * 60).ToArray();
+			const int othersY0 = 36 * 3600 + 40 * 60;
+			foreach (int x0 in others) WriteTile(x0, othersY0, 2);
+			foreach (int x0 in others) DemBase.GetHeight(x0 + 15, othersY0 + 15, DemBase.CalcHeightModes.Simple);	// the cache holds only these 21, not the west tile
+			DemBase.GetHeight(TileX0 + 30, TileY0 + 30, DemBase.CalcHeightModes.Simple);	// then the oldest once 20 more follow
+			foreach (int x0 in others.Take(20)) DemBase.GetHeight(x0 + 15, othersY0 + 15, DemBase.CalcHeightModes.Simple);
+			Assert.Equal(Plane(TileX0 + 0.5, TileY0 + 30.5), DemBase.GetHeight(TileX0 + 0.5, TileY0 + 30.5, DemBase.CalcHeightModes.Simple), 0.01);
+			Assert.Equal(Plane(TileX0 + 0.3, TileY0 + 30.3), DemBase.GetHeight(TileX0 + 0.3, TileY0 + 30.3, DemBase.CalcHeightModes.Detail), 0.02);
 		}
 
 		// A line longer than 5 km is plotted in km; ground with no height tile counts as 0 m.
