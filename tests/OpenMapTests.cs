@@ -667,6 +667,15 @@ namespace AlnoRex.Tests
 			Look(139.7025, 35.6995, 5000);
 			AssertLineAt(Color.Red, 139.702, 35.699);
 			AssertColor(Color.Blue, PixelAt(139.7005, 35.7005));
+
+			// a map set whose category file can't be read opens without layers, keeps the error and
+			// is not marked as loaded, so a reload of its definitions reads them again
+			File.WriteAllText(Path.Combine(PathOf("town"), "CategoryDef.xml"), "<ZALDAVIO-CategoryXML><CategoryRoot>");
+			Drop(msd);
+			JStMapSource bad = (JStMapSource)Opened().Last();
+			Assert.Null(bad.Layers.GetLayer(101));
+			Assert.Contains("XmlException", bad.Layers.LastError);
+			Assert.Equal("", bad.Layers.SymbolRootPath);
 		}
 
 		// Without CategoryDef.xml and LegendDef.xml each category of the data is a layer named by
@@ -705,6 +714,36 @@ namespace AlnoRex.Tests
 			Look(139.702, 35.7015, 5000);
 			AssertColor(Color.Orange, PixelAt(139.7005, 35.7015));
 			AssertColor(Color.Blue, PixelAt(139.7035, 35.7015));
+
+			// a numeric-map sheet with a thin white margin is clipped to its map, and the clip placed
+			// at the corners its CSV row gives (lat ddmmss, lon dddmmss; LT, LB, RB, RT 4 columns apart)
+			string sheet = PathOf("sheet.png");
+			using (Bitmap bmp = new Bitmap(200, 150))
+			{
+				using (Graphics g = Graphics.FromImage(bmp))
+				{
+					g.Clear(Color.White);
+					g.FillRectangle(Brushes.Green, 4, 4, 192, 142);
+				}
+				bmp.Save(sheet, ImageFormat.Png);
+			}
+			string csv = PathOf("sheets.csv");
+			File.WriteAllText(csv, "図名,左上緯度（世界測地系）,左上経度（世界測地系）\n" +
+				"sheet,354200,1394200,,,354130,1394200,,,354130,1394240,,,354200,1394240\n", GIS.Localizer.CurrentEncoding);
+			Answer<ImportImageWizardForm>(f => {
+				AnswerFileDialog(csv);
+				Click(f, "buttonSelectScenarioNumericMap");
+			});
+			Drop(sheet);
+			Assert.Null(Dialogs.Error);
+			MapSource clipped = Opened().Last();
+			Assert.Equal(PathOf("sheetClip.png"), clipped.MapFile);
+			using (Image clip = Image.FromFile(clipped.MapFile))
+				Assert.Equal(new Size(191, 141), clip.Size);	// from (4,4), short of the last map column and row
+			double[] lt = Sys(139.7, 35.7), rb = Sys(139.7 + 40 / 3600.0, 35.7 - 30 / 3600.0);
+			Assert.Equal(new[] { lt[0], rb[1], rb[0], lt[1] }.Select(v => Math.Round(v, 3)), clipped.MapBounds.Select(v => Math.Round(v, 3)));
+			Look(139.7 + 20 / 3600.0, 35.7 - 15 / 3600.0, 5000);
+			AssertColor(Color.Green, PixelAt(139.7 + 20 / 3600.0, 35.7 - 15 / 3600.0));
 		}
 
 		// An image with no location at all is placed as a box 1000 system units wide at the
@@ -767,6 +806,14 @@ namespace AlnoRex.Tests
 			AssertLineAt(Color.Red, 139.702, 35.699);
 			AssertColor(Color.Orange, PixelAt(139.7027, 35.701));
 			AssertColor(Color.White, PixelAt(139.7005, 35.7005));	// the hidden block
+
+			// saved under another name, the project keeps its maps' corner coordinates and legends
+			MapProjectFile project = new MapProjectFile(xml);
+			project.FileName = PathOf("Copy.xml");
+			Assert.True(project.Save());
+			MapProjectFile copy = new MapProjectFile(PathOf("Copy.xml"));
+			Assert.Equal(new[] { 139.7025, 35.7015, 139.7035, 35.7015, 139.7035, 35.7005, 139.7025, 35.7005 }, copy.MapFiles[0].CornerCoords);
+			Assert.Equal(Color.Red.ToArgb(), copy.MapFiles[1].Legend.PenColor.ToArgb());
 		}
 	}
 }
