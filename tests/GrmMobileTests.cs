@@ -267,6 +267,8 @@ namespace AlnoRex.Tests
 			m_view.ViewArea.Y = y;
 			m_view.ViewArea.Scale = 5000;
 			m_view.Redraw();
+			// the dialog restores the last system chosen; the goal is entered as latitude/longitude
+			GIS.AppConfig.Update("PointSpecifyFormSelectedCoord", GeoCoords.WGS84.ToString());
 			GeoCoord coord = null;
 			Answer<GpsTargetPlaceForm>(f => {
 				coord = f.SelectedCoord;
